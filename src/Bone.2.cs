@@ -1,0 +1,5 @@
+using AdvanceMath;
+
+namespace TE
+{
+}

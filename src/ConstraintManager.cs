@@ -1,0 +1,7 @@
+using FarseerPhysics.Dynamics.Joints;
+using FarseerPhysics.Dynamics;
+using AdvanceMath;
+
+namespace TE
+{
+}

@@ -1,0 +1,6 @@
+using Microsoft.Win32;
+using AdvanceMath;
+
+namespace TE
+{
+}

@@ -1,0 +1,8 @@
+namespace TE
+{
+    public interface IFadeable
+    {
+        void FadeOut(float speed);
+        void FadeIn(float speed);
+    }
+}

@@ -1,0 +1,34 @@
+using AdvanceMath;
+
+namespace TE
+{
+    public interface IFrictionJoint
+    {
+
+        float MaxForce { get; set; }
+
+        float MaxTorque { get; set; }
+
+        Vector2D WorldAnchorA { get; }
+
+        Vector2D WorldAnchorB { get; }
+
+        Vector2D LocalAnchorA { get; }
+
+        Vector2D LocalAnchorB { get; }
+
+        Vector2D GetReactionForce(float invDt);
+        float GetReactionTorque(float invDt);
+
+        IPhysicsBody BodyA { get; set; }
+
+        IPhysicsBody BodyB { get; set; }
+
+        /// <summary>
+        /// Generic interface for elements to store information
+        /// </summary>
+        object UserData { get; set; }
+
+        bool CollideConnected { get; set; }
+    }
+}

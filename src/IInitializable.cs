@@ -1,0 +1,7 @@
+namespace TE
+{
+    public interface IInitializable
+    {
+        void Init(GameControllerBase gameControllerThatInitializes);
+    }
+}

@@ -1,0 +1,8 @@
+namespace TE
+{
+    public interface IKeyboardInputEventProvider
+    {
+        void RegisterKeyboardInputEventReceiver(IKeyboardInputEventReceiver receiver);
+        void RegisterKeyboardInputEventReceiverMenu(IKeyboardInputEventReceiver receiver);
+    }
+}

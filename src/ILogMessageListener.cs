@@ -1,0 +1,7 @@
+namespace TE
+{
+    public interface ILogMessageListener
+    {
+        void OnMessageAdded(string message, DebugLevel debugLevel);
+    }
+}

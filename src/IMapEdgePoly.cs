@@ -1,0 +1,7 @@
+namespace TE
+{
+    public interface IMapEdgePoly
+    {
+        DynamicValue CustomMapVisibilityScript { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace TE
+{
+    public interface IPhysicsController
+    {
+        bool IsEnabled { get; set; }
+    }
+}

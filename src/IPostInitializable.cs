@@ -1,0 +1,7 @@
+namespace TE
+{
+    public interface IPostInitializable
+    {
+        void PostInit(GameControllerBase gameControllerThatInitializes);
+    }
+}

@@ -1,0 +1,98 @@
+using AdvanceMath;
+
+namespace TE
+{
+	public interface IPrismaticJoint {
+		        float JointTranslation {
+            get;
+        }
+
+        float JointSpeed {
+            get;
+        }
+
+        bool LimitEnabled {
+            get;
+            set;
+        }
+
+        float LowerLimit {
+            get;
+            set;
+        }
+
+        float UpperLimit {
+            get;
+            set;
+        }
+
+        bool MotorEnabled {
+            get;
+            set;
+        }
+
+        float MotorSpeed {
+            get;
+            set;
+        }
+
+        float MaxMotorForce {
+            get;
+            set;
+        }
+
+        float MotorForce {
+            get;
+            set;
+        }
+
+        Vector2D LocalXAxis1 {
+            get;
+            set;
+        }
+
+        Vector2D WorldAnchorA {
+            get;
+        }
+
+        Vector2D WorldAnchorB {
+            get;
+        }
+
+        Vector2D LocalAnchorA {
+            get;
+            set;
+        }
+
+        Vector2D LocalAnchorB {
+            get;
+            set;
+        }
+
+        Vector2D GetReactionForce(float invDt);
+
+		float GetReactionTorque(float invDt);
+
+        IPhysicsBody BodyA {
+            get;
+            set;
+        }
+
+        IPhysicsBody BodyB {
+            get;
+            set;
+        }
+
+        object UserData {
+            get;
+            set;
+        }
+
+        bool CollideConnected {
+            get;
+            set;
+        }
+
+        void Remove();
+    }
+}

@@ -1,0 +1,7 @@
+namespace TE
+{
+    public interface IProgressChangeListener
+    {
+        void OnProgressChanged(ProgressKeyEvent changeEvent);
+    }
+}

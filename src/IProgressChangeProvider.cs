@@ -1,0 +1,8 @@
+namespace TE
+{
+    public interface IProgressChangeProvider
+    {
+        void OnProgressChanged(ProgressKeyEvent changeEvent);
+        void OnProgressSaved();
+    }
+}

@@ -1,0 +1,72 @@
+using AdvanceMath;
+
+namespace TE
+{
+	public interface IPulleyJoint {
+
+        Vector2D GroundAnchorA {
+            get;
+            set;
+        }
+
+        Vector2D GroundAnchorB {
+            get;
+            set;
+        }
+
+        float LengthA {
+            get;
+            set;
+        }
+
+        float LengthB {
+            get;
+            set;
+        }
+
+        float Ratio {
+            get;
+            set;
+        }
+
+        Vector2D WorldAnchorA {
+            get;
+        }
+
+        Vector2D WorldAnchorB {
+            get;
+        }
+
+        Vector2D LocalAnchorA {
+            get;
+        }
+
+        Vector2D LocalAnchorB {
+            get;
+        }
+
+        Vector2D GetReactionForce(float invDt);
+
+		float GetReactionTorque(float invDt);
+
+        IPhysicsBody BodyA {
+            get;
+            set;
+        }
+
+        IPhysicsBody BodyB {
+            get;
+            set;
+        }
+
+        object UserData {
+            get;
+            set;
+        }
+
+        bool CollideConnected {
+            get;
+            set;
+        }
+    }
+}

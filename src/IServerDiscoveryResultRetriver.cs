@@ -1,0 +1,7 @@
+namespace TE
+{
+    public interface IServerDiscoveryResultRetriver
+    {
+        void OnServerDiscovered(ServerInfo server);
+    }
+}

@@ -1,0 +1,27 @@
+using System;
+using AdvanceMath;
+
+namespace TE
+{
+    public interface ITextureDepth : IDisposable
+    {
+        Vector2D Size { get; }
+        Vector2D Center { get; set; }
+
+        int GLTextureHandle { get; }
+
+        void Draw(float x, float y, float z);
+        void Draw(float x, float y, float z, float angle, float xscale, float yscale, ColorF coloralpha, BlendingMode blend);
+        void Draw(float x, float y, float z, float angle, float xscale, float yscale, float r, float g, float b, float a, BlendingMode blend);
+        void Draw(float x, float y, float z, float angle, float xscale, float yscale, ColorF coloralpha, BlendSrc src, BlendDest dest);
+        void Draw(float x, float y, float z, float angle, float xscale, float yscale, float r, float g, float b, float a, BlendSrc src, BlendDest dest);
+        void Draw(float x, float y, float z, float angle, float xscale, float yscale, ColorF coloralpha, BlendSrc src, BlendDest dest, BlendSrc srcA, BlendDest destA);
+        void Draw(float x, float y, float z, float angle, float xscale, float yscale, float r, float g, float b, float a, BlendSrc src, BlendDest dest, BlendSrc srcA, BlendDest destA);
+        void DrawNonTexturedQuad(float x, float y, float z, float angle, float xscale, float yscale);
+
+        void BeginRenderToTexture();
+        void EndRenderToTexture();
+        void CopyBackbufferToTexture();
+        void Dispose();
+    }
+}

@@ -1,0 +1,7 @@
+namespace TE
+{
+    public interface ITransformationAttachable
+    {
+        TransformationAttachmentHandler GetAttachmentHandler();
+    }
+}

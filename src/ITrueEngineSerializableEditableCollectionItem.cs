@@ -1,0 +1,9 @@
+using System;
+
+namespace TE
+{
+    public interface ITrueEngineSerializableEditableCollectionItem
+    {
+        String GetDisplayText();
+    }
+}

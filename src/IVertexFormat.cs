@@ -1,0 +1,7 @@
+namespace TE
+{
+    public interface IVertexFormat
+    {
+        VertexFormatSettings GetSettings();
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace TE
+{
+    public interface IVertexShader : IDisposable
+    {
+        bool IsCompiledSuccesfully { get; }
+    }
+}

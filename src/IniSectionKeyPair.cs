@@ -1,0 +1,8 @@
+namespace TE
+{
+    public struct IniSectionKeyPair
+    {
+        public string Section;
+        public string Key;
+    }
+}

@@ -1,0 +1,4 @@
+namespace TE
+{
+    public enum KeyOrButtonState { Up, Pressed, JustUp, JustPressed }
+}

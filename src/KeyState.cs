@@ -1,0 +1,4 @@
+namespace TE
+{
+    public enum KeyState { JustPressed, JustReleased, Down }
+}

@@ -1,0 +1,5 @@
+using TE.Graphics;
+
+namespace TE
+{
+}

@@ -1,0 +1,11 @@
+namespace TE
+{
+    internal enum LightType : byte
+    {
+        None = 0,
+        Directional,
+        Point,
+        Spot,
+        Path
+    }
+}

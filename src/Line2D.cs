@@ -1,0 +1,10 @@
+using AdvanceMath;
+
+namespace TE
+{
+    public struct Line2D
+    {
+        public Vector2D start;
+        public Vector2D end;
+    }
+}

@@ -1,0 +1,8 @@
+namespace TE
+{
+    public struct ModelRenderBatchSettings
+    {
+        public IShaderTexture ShaderTexture;
+        public TextureRenderData TextureRenderData;
+    }
+}

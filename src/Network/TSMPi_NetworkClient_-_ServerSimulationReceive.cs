@@ -1,0 +1,6 @@
+using TE.Network;
+using TE.Logging;
+
+namespace TE.Network
+{
+}

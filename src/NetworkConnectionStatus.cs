@@ -1,0 +1,6 @@
+namespace TE
+{
+    public enum NetworkConnectionStatus{
+        Initializing, Connected, Closing
+    }
+}

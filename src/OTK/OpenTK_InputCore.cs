@@ -1,0 +1,40 @@
+using AdvanceMath;
+using TrueEngine;
+
+namespace TE.OTK
+{
+    public class OpenTK_InputCore : IInputCore
+    {
+        public void CenterMouse()
+        {
+            System.Windows.Forms.Cursor.Position = Globals.RenderWindow.ClientCenterOnScreen.ToPoint();
+        }
+
+        public void SetMousePosition(Vector2i position)
+        {
+            System.Windows.Forms.Cursor.Position = (Globals.RenderWindow.ClientTopLeft + position).ToPoint();
+        }
+
+        public void SetMousePositionOnNormalizedViewportCoordinates(Vector2D position)
+        {
+            System.Windows.Forms.Cursor.Position = InputHelper.RelativeWindowCoordinatesToMousePosInWindowCoordinates(position);
+        }
+
+        bool isCursorVisible;
+        public bool IsCursorVisible
+        {
+            get
+            {
+                return isCursorVisible;
+            }
+            set
+            {
+                isCursorVisible = value;
+                if (isCursorVisible)
+                    System.Windows.Forms.Cursor.Show();
+                else
+                    System.Windows.Forms.Cursor.Hide();
+            }
+        }
+    }
+}

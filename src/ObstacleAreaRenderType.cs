@@ -1,0 +1,8 @@
+namespace TE
+{
+    public enum ObstacleAreaRenderType
+    {
+        DiagonalNorthEastToSouthWest,
+        DiagonalNorthWestToSouthEast
+    }
+}

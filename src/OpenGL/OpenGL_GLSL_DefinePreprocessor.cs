@@ -1,0 +1,60 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using TE.API;
+using System.Text;
+using TK = OpenTK;
+
+namespace TE.OpenGL
+{
+  /// <summary>
+  /// This class handles #ifdef and #endif preprocessor statements in shader source code
+  /// </summary>
+  internal class OpenGL_GLSL_DefinePreprocessor
+  {
+    private const string STR_DEFINE = "#define";
+    private const string STR_IFDEF = "#ifdef";
+    private const string STR_ENDIF = "#endif";
+    public static string Preprocess(string sourceCode, List<string> defines)
+    {
+      StringReader reader = new StringReader(sourceCode);
+      string line;
+      string lineWithoutWhitespaces = "";
+      StringBuilder resultingString = new StringBuilder(sourceCode.Length);
+      while ((line = reader.ReadLine()) != null)
+      {
+        lineWithoutWhitespaces = line.Replace(" ", "");
+        if (lineWithoutWhitespaces.Length > STR_IFDEF.Length && lineWithoutWhitespaces.StartsWith(STR_IFDEF, StringComparison.InvariantCulture))
+        {
+          string statement = lineWithoutWhitespaces.Substring(STR_IFDEF.Length);
+          string lineWithoutWhitespaces2;
+          if (!defines.Contains(statement))
+          {
+            while ((line = reader.ReadLine()) != null)
+            {
+              lineWithoutWhitespaces2 = line.Replace(" ", "");
+              if (lineWithoutWhitespaces2.StartsWith(STR_ENDIF))
+                break;
+            }
+            continue;
+          }
+          else
+          {
+            while ((line = reader.ReadLine()) != null)
+            {
+              lineWithoutWhitespaces2 = line.Replace(" ", "");
+              if (lineWithoutWhitespaces2.StartsWith(STR_ENDIF))
+                break;
+              resultingString.AppendLine(line);
+            }
+          }
+        }
+        else
+        {
+          resultingString.AppendLine(line);
+        }
+      }
+      return resultingString.ToString();
+    }
+  }
+}

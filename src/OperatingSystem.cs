@@ -1,0 +1,11 @@
+using System;
+
+namespace TE
+{
+    public enum OperatingSystem
+    {
+        Windows,
+        Linux,
+        OSX
+    }
+}

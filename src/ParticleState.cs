@@ -1,0 +1,9 @@
+namespace TE
+{
+    public enum ParticleState : byte
+    {
+        Dead,
+        Alive,
+        Respawn
+    }
+}

@@ -1,0 +1,4 @@
+namespace TE
+{
+    public delegate void ParticleUpdateStartDelegate(ParticleData[] particles, float deltatimeSeconds);
+}

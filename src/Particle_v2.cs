@@ -1,0 +1,59 @@
+using AdvanceMath;
+using TE.Graphics;
+
+namespace TE
+{
+    public struct ParticleData
+    {
+        public ParticleState state;
+        public Vector3D velocity;
+        public Vector3D direction;
+        public float mass;
+        public float springK;
+        public float linearDrag;
+        public float angularFriction;
+        public float windEffectorMultiplier;
+        public float depthScaling;
+        public float windUpMultiplier;
+        public float rotationAngle;
+        public bool additiveBlend;
+        public float width, height;
+        public Paint actualPaint;
+    }
+    public enum ParticleState { Alive, Dead, Respawn}
+    public class ParticleSameZBucket
+    {
+        internal readonly ParticleData[] Particles;
+        public float Z;
+        public bool InUse;
+
+        public ParticleSameZBucket(int size)
+        {
+            Particles = new ParticleData[size];
+        }
+
+        public void Update(float deltatimeSeconds, ref ParticleSystemSettings settings)
+        {
+            var initFunc = settings.particleInitFunc;
+
+            if (settings.particleUpdateStartFunc != null)
+                settings.particleUpdateStartFunc(Particles,deltatimeSeconds);
+
+            var pSize = Particles.Length - 1;
+
+            for (int i = pSize; i > -1; i--)
+            {
+                if (Particles[i].state == ParticleState.Alive)
+                    settings.particleUpdateFunc(ref Particles[i], deltatimeSeconds);
+
+                if (Particles[i].state == ParticleState.Respawn)
+                {
+                    initFunc(ref Particles[i]);
+                    Particles[i].state = ParticleState.Alive;
+                }
+
+            }
+        }
+    }
+
+}

@@ -1,0 +1,9 @@
+namespace TE
+{
+    public enum PhysicsBodyType
+    {
+        Static,
+        Kinematic,
+        Dynamic
+    }
+}

@@ -1,0 +1,4 @@
+namespace TE
+{
+    public delegate void PhysicsEndContactDelegate(IPhysicsBody bodyA, IPhysicsBody bodyB);
+}

@@ -1,0 +1,8 @@
+namespace TE
+{
+    public enum PhysicsGravityType
+    {
+        Linear,
+        DistanceSquared
+    }
+}

@@ -1,0 +1,9 @@
+namespace TE
+{
+    public enum PhysicsShapeType
+    {
+        Sphere,
+        Rectangle,
+        Polygon
+    }
+}

@@ -1,0 +1,9 @@
+namespace TE
+{
+    public enum RenderMode
+    {
+        Default,
+        Blurriness,
+        DistortionBlockers
+    }
+}

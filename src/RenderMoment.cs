@@ -1,0 +1,14 @@
+namespace TE
+{
+    public enum RenderMoment
+    {
+        BeforePostfx,
+        BeforePostfxForwardRendering,
+        AfterPostfxForwardRendering,
+        HudBeforePostfx,
+        HudAfterPostfx,
+        BeforeAndAfterPostfxForwardRendering,
+        AfterHud,
+        AfterHudHudForwardRendering
+    }
+}

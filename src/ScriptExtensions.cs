@@ -1,0 +1,6 @@
+namespace TE
+{
+    class ScriptExtensions
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace TE
+{
+    public enum ServerStatus
+    {
+        Registering, Hosting, Closed
+    }
+}

@@ -1,0 +1,7 @@
+namespace TE
+{
+    public enum ShaderImplementations
+    {
+        OpenGL_GLSL
+    }
+}

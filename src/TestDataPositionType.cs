@@ -1,0 +1,27 @@
+using AdvanceMath;
+using AdvanceMath.Geometry2D;
+using Microsoft.Xna.Framework;
+using TE.Utility;
+
+namespace TE
+{
+    public enum TestDataPositionType
+    {
+        PlayerPosition,
+        PlayerDeathPosition,
+        CloneDeathPosition,
+        LevelChange,
+        SwapShootPosition,
+        SwapHitClonePosition = 6,
+        SwapHitWallPosition,
+        SwapHitLightPosition,
+        CloneCreatedPosition,
+        CloneCreatedOnInvalidLightPosition,
+        EnteredPauseMenu,
+        ReturnedFromPauseMenu,
+        OrbFound,
+        ConsoleInteracted,
+        TeleportMachineBigUsed,
+        VoiceOverOrSubtitleInterrupted
+    }
+}

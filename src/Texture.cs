@@ -1,0 +1,6 @@
+using TE.Rendering;
+
+namespace TE
+{
+    public delegate void TextureRenderDataRenderThreadUpdateCallback(ref TextureRenderData data);
+}

@@ -1,0 +1,150 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using AdvanceMath;
+
+namespace TE
+{
+  public class TransformationAttachmentHandler : LogicEntity
+  {
+    private class Target
+    {
+      public Entity _entity;
+      public Vector3D _offset;
+      public float _rotationOffset;
+      public float _offsetWeight;
+      public bool _followSmoothly;
+      public bool _followRotation;
+      public Vector3D pos;
+    }
+    private readonly Entity _attachedEntity;
+    private readonly List<Target> _targets = new List<Target>();
+    public TransformationAttachmentHandler(Entity attachedEntity)
+    {
+      _attachedEntity = attachedEntity;
+    }
+    public override void Update(float deltatime, float realDeltatime)
+    {
+      if (_attachedEntity.IsRemoved)
+      {
+        Remove();
+        return;
+      }
+      if (!_attachedEntity.Enabled) return;
+      if (_targets.Count <= 0) return;
+      float totalWeights = 0.0f;
+      Vector3D totalOffset = new Vector3D();
+      float angleToUse = 0.0f;
+      bool useAngle = false;
+      foreach (var target in _targets)
+      {
+        // -----Update the target's poses
+        // rotate animated offset
+        var animatedOffset = target._offset;
+        animatedOffset.RotateZ(-target._entity.ZAngle);
+        totalWeights += target._offsetWeight;
+        // smooth the position
+        if (target._followSmoothly)
+        {
+          float speed = 2.0f;
+          target.pos.X = Matf.InterpolateTowardsValue(target.pos.X, target._entity.Position.X + animatedOffset.X, realDeltatime, speed);
+          target.pos.Y = Matf.InterpolateTowardsValue(target.pos.Y, target._entity.Position.Y + animatedOffset.Y, realDeltatime, speed);
+          target.pos.Z = Matf.InterpolateTowardsValue(target.pos.Z, target._entity.Position.Z + animatedOffset.Z, realDeltatime, speed);
+        }
+        else
+          target.pos = target._entity.Position + animatedOffset;
+        totalOffset += target.pos * target._offsetWeight;
+        // if we follow rotation, add the weighted angle
+        if (target._followRotation)
+        {
+          angleToUse += (target._entity.ZAngle + target._rotationOffset) * target._offsetWeight;
+          useAngle = true;
+        }
+      }
+      totalOffset.X /= totalWeights;
+      totalOffset.Y /= totalWeights;
+      totalOffset.Z /= totalWeights;
+      angleToUse /= totalWeights;
+      _attachedEntity.Position = totalOffset;
+      if (useAngle)
+        _attachedEntity.ZAngle = angleToUse;
+      _attachedEntity.Update(0.0f, 0.0f);
+    }
+    public void Attach(string entityGroup, Vector3D offset, float rotationOffset, float offsetWeight, bool followRotation, bool followSmoothly, bool relative)
+    {
+      if (string.IsNullOrEmpty(entityGroup)) return;
+      List<Entity> list = SceneManager.CurrentScene.GetEntityList();
+      int count = list.Count;
+      for (int i = 0; i < count; i++)
+      {
+        Entity entity = list[i];
+        if (entity.EntityGroup.Equals(entityGroup))
+        {
+          if (relative)
+          {
+            offset = _attachedEntity.Position - entity.Position;
+            rotationOffset = _attachedEntity.ZAngle - entity.ZAngle;
+            offset.RotateZ(rotationOffset);
+          }
+          Target target = new Target
+          {
+            _entity = entity,
+            _offset = offset,
+            _rotationOffset = rotationOffset,
+            _offsetWeight = offsetWeight,
+            _followRotation = followRotation,
+            _followSmoothly = followSmoothly
+          };
+          _targets.Add(target);
+        }
+      }
+      if (_targets.Count == 1)
+      {
+        Vector3D pos = _targets[0]._entity.Position;
+        _targets[0].pos = pos;
+        _attachedEntity.Position = pos;
+      }
+    }
+    public void AttachToBone(string entityGroup, string boneName, Vector3D offset, float rotationOffset, float offsetWeight, bool followRotation, bool followSmoothly, bool relative)
+    {
+      if (string.IsNullOrEmpty(entityGroup))
+        return;
+      List<Entity> list = SceneManager.CurrentScene.GetEntityList();
+      int count = list.Count;
+      for(int i = 0; i < count; i++)
+      {
+        Entity entity = list[i];
+        if (entity.EntityGroup.Equals(entityGroup))
+        {
+          IBoneProvider boneProvider = entity as IBoneProvider;
+          if(boneProvider != null)
+          {
+            Bone bone = boneProvider.GetBoneByName(boneName);
+            if (bone != null)
+            {
+              if (relative)
+              {
+                offset = _attachedEntity.Position - bone.Position;
+                rotationOffset = _attachedEntity.ZAngle - bone.ZAngle;
+              }
+              Target target = new Target
+              {
+                _entity = bone,
+                _offset = offset,
+                _rotationOffset = rotationOffset,
+                _offsetWeight = offsetWeight,
+                _followRotation = followRotation,
+                _followSmoothly = followSmoothly
+              };
+              _targets.Add(target);
+            }
+          }
+        }
+      }
+    }
+    public void UnAttach()
+    {
+      _targets.Clear();
+    }
+  }
+}

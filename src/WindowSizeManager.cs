@@ -1,0 +1,5 @@
+using PreciseTimers;
+
+namespace TE
+{
+}

@@ -1,0 +1,41 @@
+using AdvanceMath;
+using TrueEngine;
+
+namespace TE.Winforms
+{
+    public class Winforms_InputCore : IInputCore
+    {
+        public void CenterMouse()
+        {
+            System.Windows.Forms.Cursor.Position = Globals.RenderWindow.ClientCenterOnScreen.ToPoint();
+        }
+
+        public void SetMousePosition(Vector2i position)
+        {
+            System.Windows.Forms.Cursor.Position = position.ToPoint();
+        }
+
+        public void SetMousePositionOnNormalizedViewportCoordinates(Vector2D position)
+        {
+            System.Windows.Forms.Cursor.Position = InputHelper.RelativeWindowCoordinatesToMousePosInWindowCoordinates(position);
+        }
+
+        bool isCursorVisible;
+
+        public bool IsCursorVisible
+        {
+            get
+            {
+                return isCursorVisible;
+            }
+            set
+            {
+                isCursorVisible = value;
+                if (isCursorVisible)
+                    System.Windows.Forms.Cursor.Show();
+                else
+                    System.Windows.Forms.Cursor.Hide();
+            }
+        }
+    }
+}

@@ -1,0 +1,7 @@
+using AdvanceMath;
+using TE.Graphics;
+
+
+namespace TE
+{
+}
