@@ -52,17 +52,17 @@ namespace TE
         /// <summary>
         /// X position of the cube
         /// </summary>
-        public float XPos { get; set; }
+        public float XPos { get { return position.X; } set { position.X = value; cornersNeedUpdate = true; } }
 
         /// <summary>
         /// Y position of the cube
         /// </summary>
-        public float YPos { get; set; }
+        public float YPos { get { return position.Y; } set { position.Y = value; cornersNeedUpdate = true; } }
 
         /// <summary>
         /// Z position of the cube
         /// </summary>
-        public float ZPos { get; set; }
+        public float ZPos { get { return position.Z; } set { position.Z = value; cornersNeedUpdate = true; } }
 
         /// <summary>
         /// Scale that corresponds to the X size of the cube

@@ -1,5 +1,5 @@
-using FarseerPhysics.Dynamics.Joints;
-using FarseerPhysics.Dynamics;
+using FarseerPhysics331.Dynamics.Joints;
+using FarseerPhysics331.Dynamics;
 using AdvanceMath;
 
 namespace TE

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using TE.OpenGL;
 #if LINUX || !MONOGAME
 using C5;
 #endif

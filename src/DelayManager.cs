@@ -14,7 +14,7 @@ namespace TE
         /// <exception cref="T:System.ArgumentNullException"><paramref name="tick"/> must not be null.</exception>
         public Delay Create(float tickLength, bool usesGameTime, System.Action<Delay> tick)
         {
-            return Create(tickLength, false, usesGameTime ? TimeType.GameTime : TimeType.RealTime, tick);
+            return Create(tickLength, false, usesGameTime ? TimeType.GameTimeSeconds : TimeType.RealTimeSeconds, tick);
         }
 
         /// <summary>
@@ -99,7 +99,7 @@ namespace TE
 
             lock (delays)
             {
-                Delay d = Create(tickLength, repeats, usesGameTime ? TimeType.GameTime : TimeType.RealTime, tick);
+                Delay d = Create(tickLength, repeats, usesGameTime ? TimeType.GameTimeSeconds : TimeType.RealTimeSeconds, tick);
 
                 return d;
             }

@@ -5,7 +5,7 @@ using System.Text;
 
 namespace TE
 {
-    public class DoorLinkageDataCollection : IPritaTraSerializableDataType
+    public class DoorLinkageDataCollection : ITrueEngineSerializableDataType
     {
         public static readonly char[] separator = new char[] { '/' };
 

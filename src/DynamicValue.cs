@@ -41,7 +41,6 @@ namespace TE {
 
 			if (!triedCompile) {
 				if (value.StartsWith("?")) {
-					this.value = value.Substring(1, value.Length - 1);
 					compiledScript = CompiledScript;
 				}
 			}
@@ -94,7 +93,7 @@ namespace TE {
 				if (compiledScript == null) {
 					if (!triedCompile) {
 						if (!string.IsNullOrEmpty(value)) {
-							compiledScript = ScriptInstance.TryCreateScript(value);
+							compiledScript = ScriptInstance.TryCreateScript(value.Substring(1));
 						}
 					}
 					triedCompile = true;

@@ -48,11 +48,11 @@ namespace TE {
 
                 particleSystemSettings = ParticleSystemSettingsFactory.ElectricityArc(this.TransformedVertices, mat);
 
-                particles = SceneManager.CurrentScene.ParticleSystemManager.CreateSystem(particleSystemSettings);
-
                 ArcDisplacement = 0.1f;
                 ArcDetail = 16;
                 ArcThickness = 1;
+
+                particles = SceneManager.CurrentScene.ParticleSystemManager.CreateSystem(particleSystemSettings);
             }
             
             if (Globals.inEditor) {
@@ -128,6 +128,7 @@ namespace TE {
             if (Globals.inEditor)
                 return;
             
+            EditorUpdate(deltaTime, realDeltaTime);
             base.Update(deltaTime, realDeltaTime);
         }
 

@@ -389,6 +389,15 @@ namespace TE
         {
             return Position.ToString() + "  " + base.ToString();
         }
+        /// <summary>
+        /// The natural order is the draw order of EntityZSorter: larger Z first, and an entity is
+        /// equal only to itself, so entities at the same depth are all kept by sorted sets.
+        /// </summary>
+        public int CompareTo(object obj)
+        {
+            return ((IComparer<Entity>)zSorter).Compare(this, (Entity)obj);
+        }
+        static readonly EntityZSorter zSorter = new EntityZSorter();
         protected override Entity GetReferencedEntity_Internal()
         {
             return this;

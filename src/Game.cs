@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Windows.Forms;
 using AdvanceMath;
-using TrueEngine;
-using GM = TrueEngine.GameModelator.Code;
 namespace TE
 {
     public class EntityState

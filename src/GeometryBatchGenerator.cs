@@ -12,7 +12,6 @@ using System;
 using System.Collections.Generic;
 
 using AdvanceMath;
-using TrueEngine;
 
 using OpenTK.Graphics.OpenGL;
 using OpenTK;

@@ -2,9 +2,6 @@ using AdvanceMath;
 
 namespace TE
 {
-    #region "Delegates"
-    public delegate void GuiButtonClickDelegate(GuiButton sender);
-    #endregion
     /// <summary>
     /// Defines a button that can be pressed and has an onClicked Event.
     /// </summary>

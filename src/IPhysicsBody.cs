@@ -1,7 +1,7 @@
 using System;
 
 using AdvanceMath;
-using FarseerPhysics.Dynamics.Contacts;
+using FarseerPhysics331.Dynamics.Contacts;
 
 namespace TE
 {

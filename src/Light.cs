@@ -19,11 +19,6 @@ using System.Windows.Forms;
 
 using AdvanceMath;
 using TE.Graphics;
-using TE.Rendering;
-using TE.ComponentModel;
-using TE.Content;
-using TE.Threading;
-using TE.MathLib;
 
 namespace TE
 {

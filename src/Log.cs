@@ -323,7 +323,7 @@ namespace TE
         {
             string bugReporterPath = FileHandling.PathGame + "BugReporter.exe";
             
-            if (ProfileManager.CommonSettingsProfile.CrashReporterEnabled == true)
+            if (ProfileManager.CommonSettingsProfile != null && ProfileManager.CommonSettingsProfile.CrashReporterEnabled == true)
             {
                 WriteLowlevel("Closing the program and launching crash reporter.", level);
 
@@ -353,15 +353,16 @@ namespace TE
                 arg2 = "\"" + arg2 + "\"";
                 string arg4 = "\"\"";
 
-                new Process() { StartInfo = new ProcessStartInfo(bugReporterPath, 
-                    gameNameArg + " " 
-                    + arg0 + " " 
-                    + arg1 + " " 
-                    + arg3 + " "
-                    + arg2 + " "
-                    + arg4 + " 0"
-                    )
-                }.Start();           
+                if (File.Exists(bugReporterPath))
+                    new Process() { StartInfo = new ProcessStartInfo(bugReporterPath, 
+                        gameNameArg + " " 
+                        + arg0 + " " 
+                        + arg1 + " " 
+                        + arg3 + " "
+                        + arg2 + " "
+                        + arg4 + " 0"
+                        )
+                    }.Start();           
             }
             else
             {
@@ -370,7 +371,8 @@ namespace TE
 
                 WriteLowlevel("Closing the program.", level);
 
-                new Process() { StartInfo = new ProcessStartInfo(bugReporterPath, "\"" + message.Replace("\"", "\\\"") + "\"") }.Start();
+                if (File.Exists(bugReporterPath))
+                    new Process() { StartInfo = new ProcessStartInfo(bugReporterPath, "\"" + message.Replace("\"", "\\\"") + "\"") }.Start();
             }
 
             SteamManagedWrapper.Steam.Shutdown();

@@ -1,22 +1,22 @@
 namespace TE
 {
     [System.Reflection.Obfuscation(Feature = "properties renaming")]
-    [PritaTraSerializable("MusicManagerMusicTrackConfig")]
-    public class MusicManagerMusicTrackConfig : IPritaTraSerializableEditableCollectionItem
+    [TrueEngineSerializable("MusicManagerMusicTrackConfig")]
+    public class MusicManagerMusicTrackConfig : ITrueEngineSerializableEditableCollectionItem
     {
-        [PritaTraSerializable("VolumeRelativeToPlayerDistance")]
+        [TrueEngineSerializable("VolumeRelativeToPlayerDistance")]
         public bool VolumeRelativeToPlayerDistance { get; set; }
 
-        [PritaTraSerializable("MinRadius")]
+        [TrueEngineSerializable("MinRadius")]
         public float MinRadius { get; set; }
 
-        [PritaTraSerializable("MaxRadius")]
+        [TrueEngineSerializable("MaxRadius")]
         public float MaxRadius { get; set; }
 
-        [PritaTraSerializable("PositionTargetNodeId")]
+        [TrueEngineSerializable("PositionTargetNodeId")]
         public int PositionTargetNodeId { get; set; }
 
-        [PritaTraSerializable("TargetTrackId")]
+        [TrueEngineSerializable("TargetTrackId")]
         public int TargetTrackId { get; set; }
 
 

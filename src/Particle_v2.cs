@@ -3,24 +3,6 @@ using TE.Graphics;
 
 namespace TE
 {
-    public struct ParticleData
-    {
-        public ParticleState state;
-        public Vector3D velocity;
-        public Vector3D direction;
-        public float mass;
-        public float springK;
-        public float linearDrag;
-        public float angularFriction;
-        public float windEffectorMultiplier;
-        public float depthScaling;
-        public float windUpMultiplier;
-        public float rotationAngle;
-        public bool additiveBlend;
-        public float width, height;
-        public Paint actualPaint;
-    }
-    public enum ParticleState { Alive, Dead, Respawn}
     public class ParticleSameZBucket
     {
         internal readonly ParticleData[] Particles;

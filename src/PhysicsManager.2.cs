@@ -1,11 +1,9 @@
-using FarseerPhysics.Dynamics;
-using FarseerPhysics.Factories;
-using FarseerPhysics.Dynamics.Joints;
-using FarseerPhysics.Collision.Shapes;
-using FarseerPhysics.Common;
+using FarseerPhysics331.Dynamics;
+using FarseerPhysics331.Dynamics.Joints;
+using FarseerPhysics331.Collision.Shapes;
+using FarseerPhysics331.Common;
 using AdvanceMath;
 using TE.Graphics;
-using TE.MathematicHelper;
 
 namespace TE
 {

@@ -39,6 +39,23 @@ namespace TE
         public RenderMoment RenderMoment { get { return RenderMoment.BeforePostfx; } }
         public float DepthZ { get { return position.Z; } }
 
+        /// <summary>
+        /// Draws the model, or else the diffuse texture as a quad (the renderer's deferred passes
+        /// draw these buffers themselves).
+        /// </summary>
+        public void Render(RendererState state)
+        {
+            if (model != null)
+            {
+                model.Bind();
+                model.Draw();
+            }
+            else
+            {
+                shaderTexture.Texture.Draw(position.X, position.Y, position.Z, degreeAngle, scale.X, scale.Y, color, BlendingMode.Default);
+            }
+        }
+
         internal static RenderBufferNormalmapped FromShaderTextureObj(ShaderTextureRenderData obj)
         {
             return new RenderBufferNormalmapped(

@@ -1,24 +1,8 @@
 using System;
 using System.Collections.Generic;
 using AdvanceMath;
-using EntityComponent;
-using EntityComponent.Attachable;
-using EntityComponent.Attachable.SwapperCollidable;
-using EntityComponent.Interface;
-using EntityComponent.Physicalized;
-using Scripting;
 using TE.Graphics;
-using TE.Graphics.Animation;
-using TE.Rumble;
-using TE.Serialization;
-using TE.Sound;
-using TE.Entities;
-using TE.Interfaces;
-using TE.ProgressKeys;
-using TE.Scripting;
-using TrueEngine.Rpg.Core;
 using System.Globalization;
-using TE.Delegates;
 
 namespace TE
 {

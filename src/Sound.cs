@@ -2,8 +2,6 @@ using System;
 using OpenTK;
 using OpenTK.Audio;
 using OpenTK.Audio.OpenAL;
-using TE.Rendering;
-using TE.Utility;
 #if !SDL2
 using System.Windows.Forms;
 #else

@@ -62,21 +62,21 @@ namespace TE
 		/// </summary>
 		public static string FindSettingFile (string fullSoundPathAndName)
 		{
-			string fileName = Path.ChangeExtension (Path.GetFileName (fullSoundPathAndName), Sound.FileHandling.FileExtensionAudioAssetSettings);
-			string directoryName = Path.GetDirectoryName (fullSoundPathAndName) + Sound.FileHandling.DirectorySeparator;
+			string fileName = Path.ChangeExtension (Path.GetFileName (fullSoundPathAndName), FileHandling.FileExtensionAudioAssetSettings);
+			string directoryName = Path.GetDirectoryName (fullSoundPathAndName) + FileHandling.DirectorySeparator;
 			string foundSettingFullPath = directoryName + fileName;
 			// The loop ends once the last built path exists or GetDirectoryName has returned null
 			// at a filesystem root. In the second case the returned path may not exist.
 			while (!File.Exists (foundSettingFullPath) && directoryName != null) {
-				foundSettingFullPath = directoryName + Sound.FileHandling.DefaultSettingFileName;
+				foundSettingFullPath = directoryName + FileHandling.DefaultSettingFileName;
 				if (!File.Exists (foundSettingFullPath)) {
 					directoryName = Path.GetDirectoryName (directoryName);
 					// This only logs when the climb reaches the data root folder; the climb itself
 					// continues past it.
-					if (directoryName + Sound.FileHandling.DirectorySeparator == Sound.FileHandling.PathData) {
+					if (directoryName + FileHandling.DirectorySeparator == FileHandling.PathData) {
 						Log.Write ("Could not find config file for the sound " + fullSoundPathAndName, DebugLevel.Error);
 					}
-					foundSettingFullPath = directoryName + Sound.FileHandling.DirectorySeparator + Sound.FileHandling.DefaultSettingFileName;
+					foundSettingFullPath = directoryName + FileHandling.DirectorySeparator + FileHandling.DefaultSettingFileName;
 				}
 			}
 			return foundSettingFullPath;
@@ -164,7 +164,7 @@ namespace TE
 			
 			// reading audio start points
 			
-			string startPointsFilePath = Path.ChangeExtension(fullFilename, Sound.FileHandling.FileExtensionAudioStartpoints);
+			string startPointsFilePath = Path.ChangeExtension(fullFilename, FileHandling.FileExtensionAudioStartpoints);
 			// A missing start-points file is not an error: StartingPoints simply stays null and
 			// nothing is logged.
 			if (File.Exists(startPointsFilePath)) {

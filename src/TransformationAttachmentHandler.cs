@@ -84,7 +84,7 @@ namespace TE
           {
             offset = _attachedEntity.Position - entity.Position;
             rotationOffset = _attachedEntity.ZAngle - entity.ZAngle;
-            offset.RotateZ(rotationOffset);
+            offset.RotateZ(entity.ZAngle);
           }
           Target target = new Target
           {
@@ -126,6 +126,7 @@ namespace TE
               {
                 offset = _attachedEntity.Position - bone.Position;
                 rotationOffset = _attachedEntity.ZAngle - bone.ZAngle;
+                offset.RotateZ(bone.ZAngle);
               }
               Target target = new Target
               {

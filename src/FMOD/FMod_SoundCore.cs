@@ -4,8 +4,6 @@ using System.Linq;
 using AdvanceMath;
 using FMOD;
 
-using TE.Core;
-using TE.Components;
 using System.Runtime.ConstrainedExecution;
 
 namespace TE.Fmod
@@ -37,6 +35,40 @@ namespace TE.Fmod
         private float envMasterFade;
         private PRESET reverbPresets;
         private List<FMod_ReverbWrapper> reverbAreas;
+        private float listenerMetersPerUnit = 1f;
+
+        public FMod_SoundCore()
+        {
+            currentInstance = this;
+            CheckForFModErrors(Factory.System_Create(ref this.system), "Factory.System_Create");
+            CheckForFModErrors(this.system.init(64, INITFLAGS.NORMAL, IntPtr.Zero), "system.init");
+            CheckForFModErrors(this.system.getMasterChannelGroup(ref this.groupMaster), "system.getMasterChannelGroup");
+            CheckForFModErrors(this.system.createChannelGroup("EffectMaster", ref this.groupEffectMaster), "system.createChannelGroup");
+            this.channelGroupContainers = new Dictionary<SoundPlayerGroup, ChannelGroupContainer>();
+            foreach (SoundPlayerGroup group in Enum.GetValues(typeof(SoundPlayerGroup)))
+            {
+                bool isEffect = group == SoundPlayerGroup.Effect || group == SoundPlayerGroup.EffectDontFadeOnRoomChange || group == SoundPlayerGroup.EffectDontFadeOnRoomChangeOrVacuum;
+                this.channelGroupContainers.Add(group, new ChannelGroupContainer(this, group.ToString(), !isEffect));
+            }
+            this.streamChannels = new List<ISoundPlayer>[streamChannelCount];
+            this.streamsRemoved = new List<FMod_SoundPlayer>[streamChannelCount];
+            this.streamsLastPlayed = new Queue<ISound>[streamChannelCount];
+            for (int i = 0; i < streamChannelCount; i++)
+            {
+                this.streamChannels[i] = new List<ISoundPlayer>();
+                this.streamsRemoved[i] = new List<FMod_SoundPlayer>();
+                this.streamsLastPlayed[i] = new Queue<ISound>();
+            }
+            this.soundPlayers = new List<ISoundPlayer>();
+            this.soundPlayersRemoved = new List<FMod_SoundPlayer>();
+            this.reverbAreas = new List<FMod_ReverbWrapper>();
+            this.reverbPresets = new PRESET();
+            this.endCallback = channelEndCallback;
+            this.volumeMaster = 1f;
+            this.fmodListenerForward.z = 1f;
+            this.fmodListenerUp.y = 1f;
+            this.soundMasteringManager = new FMod_SoundMasteringManager(this);
+        }
 
         public ISound LoadSound(string filename, bool loadAudioDataToMemoryNow)
         {
@@ -92,6 +124,19 @@ namespace TE.Fmod
                 direction.Rotate(value.Z.ToRadians());
                 fmodListenerUp.x = direction.X;
                 fmodListenerUp.y = direction.Y;
+            }
+        }
+
+        public float ListenerMetersPerUnit
+        {
+            get
+            {
+                return this.listenerMetersPerUnit;
+            }
+            set
+            {
+                this.listenerMetersPerUnit = value;
+                CheckForFModErrors(this.system.set3DSettings(1f, 1f / value, 1f), "system.set3DSettings");
             }
         }
 
@@ -264,6 +309,18 @@ namespace TE.Fmod
         #endregion
         #region Play routines
 
+        public ISoundPlayer Play(ISound sound, SoundPlayConfig playConfig, SoundPlayTransformation playTransformation)
+        {
+            FMod_SoundPlayer sp = new FMod_SoundPlayer((FMod_Sound)sound, playConfig, playTransformation, this);
+            this.soundPlayers.Add(sp);
+            if (sound.LoadConfig.IsStreamed)
+            {
+                this.streamChannels[0].Add(sp);
+                this.streamChannels[1].Add(sp);
+            }
+            return sp;
+        }
+
         public ISoundPlayer Play(ISound sound, Vector3D position, float volume)
         {
             FMod_SoundPlayer sp = new FMod_SoundPlayer((FMod_Sound)sound, position, volume, this);
@@ -380,7 +437,7 @@ namespace TE.Fmod
             {
                 var stream = streams[i];
                 if ((stream.FadeState == FadeState.None && stream.Fade > 0f) ||
-                    stream.FadeState == FadeState.In)
+                    stream.FadeState == FadeState.FadingIn)
                 {
                     return stream;
                 }

@@ -29,9 +29,9 @@ namespace TE.Fmod
             FMod_SoundCore.CheckForFModErrors(coreSystem.createDSPByType(DSP_TYPE.LOWPASS, ref dspLowpass), "system.createDSPByType");
             
 
-            dspCompressorAttached = true;
-            dspNormalizeAttached = true;
-            dspLowpassAttached = true;
+            dspCompressorAttached = false;
+            dspNormalizeAttached = false;
+            dspLowpassAttached = false;
         }
 
         public SoundMasteringSettings Settings
@@ -52,6 +52,7 @@ namespace TE.Fmod
                     this.dspCompressor.remove();
                     this.dspNormalize.remove();
                     this.dspLowpass.remove();
+                    this.dspCompressorAttached = this.dspNormalizeAttached = this.dspLowpassAttached = false;
                 }
 
 
@@ -80,7 +81,7 @@ namespace TE.Fmod
                 {
                     this.dspNormalize.setParameter((int)(DSP_NORMALIZE.FADETIME), settings.FMOD_DSP_NORMALIZE_FADETIME);
                     this.dspNormalize.setParameter((int)(DSP_NORMALIZE.MAXAMP), settings.FMOD_DSP_NORMALIZE_MAXAMP);
-                    this.dspNormalize.setParameter((int)(DSP_NORMALIZE.THRESHOLD), settings.FMOD_DSP_NORMALIZE_THRESHOLD);
+                    this.dspNormalize.setParameter((int)(DSP_NORMALIZE.THRESHHOLD), settings.FMOD_DSP_NORMALIZE_THRESHOLD);
 
                     if (this.dspNormalizeAttached != this.settings.NORMALIZE_ENABLED)
                     {

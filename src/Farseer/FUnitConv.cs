@@ -14,7 +14,7 @@ namespace Farseer
             return simUnits * 200f;
         }
 
-        public static FarseerPhysics331.Vector2 ToSimUnits(AdvanceMath.Vector2D dispUnits)
+        public static FarseerPhysics331.Vector2 ToSimUnits(this AdvanceMath.Vector2D dispUnits)
         {
             return new FarseerPhysics331.Vector2(
                 dispUnits.X * 0.005f,
@@ -22,7 +22,7 @@ namespace Farseer
                 );
         }
 
-        public static AdvanceMath.Vector2D ToDispUnits(FarseerPhysics331.Vector2 simUnits)
+        public static AdvanceMath.Vector2D ToDispUnits(this FarseerPhysics331.Vector2 simUnits)
         {
             return new AdvanceMath.Vector2D(
                 simUnits.X * 200f,

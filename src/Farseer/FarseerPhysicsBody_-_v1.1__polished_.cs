@@ -5,7 +5,6 @@ using FarseerPhysics331;
 using FarseerPhysics331.Common;
 using FarseerPhysics331.Dynamics;
 using FarseerPhysics331.Dynamics.Contacts;
-using FarseerPhysics331.Factories;
 using FarseerPhysics331.Collision.Shapes;
 using TE;
 
@@ -257,26 +256,26 @@ namespace Farseer
 
 		public TE.PhysicsBodyType BodyType
 		{
-			get { return body.BodyType; }
-			set { body.BodyType = value; }
+			get { return (TE.PhysicsBodyType)body.BodyType; }
+			set { body.BodyType = (BodyType)value; }
 		}
 
 		public PhysicsCollisionGroup CollisionGroup
 		{
-			get => body.FixtureList[0].CollisionCategories;
+			get => (PhysicsCollisionGroup)body.FixtureList[0].CollisionCategories;
             set
             {
-				body.CollisionCategories = value;
+				body.CollisionCategories = (Category)value;
 				Farseer_PhysicsWorld world = (Farseer_PhysicsWorld)PhysicsManager.Core.CurrentWorld;
 
-				body.CollidesWith = world.groupCollisionDefinitions[(int)value];
+				body.CollidesWith = (Category)world.groupCollisionDefinitions[value];
 			}
 		}
 
 		public TE.PhysicsCollisionGroup CollidesWith
 		{
-			get => body.FixtureList[0].CollidesWith;
-			set => body.CollidesWith = value;
+			get => (TE.PhysicsCollisionGroup)body.FixtureList[0].CollidesWith;
+			set => body.CollidesWith = (Category)value;
 		}
 
 		public short CollidesWithGroup

@@ -5,8 +5,6 @@ using FarseerPhysics331.Common;
 using FarseerPhysics331.Dynamics;
 using FarseerPhysics331.Dynamics.Contacts;
 using FarseerPhysics331.Dynamics.Joints;
-using FarseerPhysics331.Factories;
-using FarseerPhysics331.Common.ConvexHull;
 using FarseerPhysics331.Common.Decomposition;
 using FarseerPhysics331.Common.PolygonManipulation;
 
@@ -85,6 +83,12 @@ namespace Farseer
         {
             get { return FUnitConv.ToDispUnits(joint.LocalAnchorA); }
             set { joint.LocalAnchorA = FUnitConv.ToSimUnits(value); }
+        }
+
+        public Vector2D LocalAnchorB
+        {
+            get { return FUnitConv.ToDispUnits(joint.WorldAnchorB); }
+            set { joint.WorldAnchorB = FUnitConv.ToSimUnits(value); }
         }
 
 

@@ -4,7 +4,7 @@ using TE;
 
 namespace Farseer
 {
-	public class Farseer_FixedPrismaticJoint : Farseer_Joint, IFixedPrismaticJoint
+	public class Farseer_FixedPrismaticJoint : Farseer_Joint, IFixedPrismaticJoint, Farseer_IGearJointPart
 	{
 		/// <summary>
 		/// Don't modify

@@ -194,6 +194,12 @@ namespace Farseer
             }
         }
 
+        public Vector2D LocalAnchorB
+        {
+            get { return FUnitConv.ToDispUnits(joint.WorldAnchorB); }
+            set { joint.WorldAnchorB = FUnitConv.ToSimUnits(value); }
+        }
+
         public Vector2D GetReactionForce(float inv_dt)
         {
             return FUnitConv.ToDispUnits(joint.GetReactionForce(inv_dt));

@@ -10,7 +10,7 @@ namespace Farseer
         public Farseer_GravityWellController(float minRadius, float maxRadius, float force, PhysicsGravityType gravityType)
         {
             this.controller = new GravityController(force, FUnitConv.ToSimUnits(maxRadius), FUnitConv.ToSimUnits(minRadius));
-            this.controller.GravityType = gravityType;
+            this.controller.GravityType = (GravityType)gravityType;
 
             Farseer_PhysicsWorld pworld = (Farseer_PhysicsWorld)PhysicsManager.Core.CurrentWorld;
             
@@ -59,11 +59,11 @@ namespace Farseer
         {
             get
             {
-                return controller.GravityType;
+                return (PhysicsGravityType)controller.GravityType;
             }
             set
             {
-                controller.GravityType = value;
+                controller.GravityType = (GravityType)value;
             }
         }
 

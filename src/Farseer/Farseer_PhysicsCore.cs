@@ -249,7 +249,7 @@ namespace Farseer
 			Vector2 lowerBound = simExplosionPosition + radiusVec;
 			AABB box = new AABB(upperBound, lowerBound);
 			
-			Category cat = groupToAffect;
+			Category cat = (Category)groupToAffect;
 			
 			float simRadiusSquared = simRadius * simRadius;
 			this.world.QueryAABB(
@@ -281,7 +281,7 @@ namespace Farseer
 			Vector2 lowerBound = simExplosionPosition + radiusVec;
 			AABB box = new AABB(upperBound, lowerBound);
 			
-			Category cat = groupToAffect;
+			Category cat = (Category)groupToAffect;
 			
 			float simRadiusSquared = simRadius * simRadius;
 			this.world.QueryAABB(
@@ -367,7 +367,7 @@ namespace Farseer
 			
 			Fixture myFixture = null;
 			
-			Category cat = groupToCheck;
+			Category cat = (Category)groupToCheck;
 			
 			this.world.QueryAABB((Fixture fixture) => 
 			    {
@@ -401,7 +401,7 @@ namespace Farseer
 			
 			Fixture myFixture = null;
 			
-			Category cat = groupToCheck;
+			Category cat = (Category)groupToCheck;
 			
 			this.world.QueryAABB((Fixture fixture) => 
 			    {
@@ -436,8 +436,8 @@ namespace Farseer
 			
 			Fixture myFixture = null;
 			
-			Category cat = groupToCheck;
-			BodyType bType = type;
+			Category cat = (Category)groupToCheck;
+			BodyType bType = (BodyType)type;
 			
 			this.world.QueryAABB((Fixture fixture) => 
 			    {
@@ -472,7 +472,7 @@ namespace Farseer
 			
 			Fixture myFixture = null;
 			
-			Category cat = groupToCheck;
+			Category cat = (Category)groupToCheck;
 			
 			this.world.QueryAABB((Fixture fixture) => 
 			    {
@@ -501,7 +501,7 @@ namespace Farseer
 			
 			Body myBody = null;
 			
-			Category cat = groupToCheck;
+			Category cat = (Category)groupToCheck;
 			
 			point = new Vector2D();
 			normal = new Vector2D();
@@ -543,7 +543,7 @@ namespace Farseer
 			
 			Body myBody = null;
 			
-			Category cat = groupToCheck;
+			Category cat = (Category)groupToCheck;
 			
 			point = new Vector2D();
 			normal = new Vector2D();
@@ -620,8 +620,8 @@ namespace Farseer
 				Vector2 contactPoint = v[0];
 				Vector2 velPointA = bodyA.GetLinearVelocityFromWorldPoint(contactPoint);
 				Vector2 velPointB = bodyB.GetLinearVelocityFromWorldPoint(contactPoint);
-				contactPoint = velPointB - velPointA;
-				float relativeVelOnNormal = contactPoint.X * normal.X + contactPoint.Y * normal.Y;
+				Vector2 relativeVel = velPointB - velPointA;
+				float relativeVelOnNormal = relativeVel.X * normal.X + relativeVel.Y * normal.Y;
 				//dot product
 				this.PhysicsBeginContactNotifier(FUnitConv.ToDispUnits(contactPoint), FUnitConv.ToDispUnits(relativeVelOnNormal), 
 				                                 (Vector2D)normal, FUnitConv.ToDispUnits(velPointA), FUnitConv.ToDispUnits(velPointB), 

@@ -1,7 +1,6 @@
 using System.Linq;
 
 using AdvanceMath;
-using Color = AdvanceMath.Color;
 using OpenTK;
 using OpenTK.Graphics.OpenGL;
 

@@ -1,0 +1,289 @@
+using System;
+using System.Collections.Generic;
+using AdvanceMath;
+using C5;
+
+namespace TE
+{
+    /// <summary>
+    /// Drives each frame. The update thread (UpdateManager) calls OnUpdateFrame: it times the
+    /// frame, runs the current scene (culling, delays, tweens, then every entity of the update
+    /// list), its particle systems, sound and music, and fills ThreadManager's updated
+    /// RendererState from the draw and light lists. The render thread (the window) calls
+    /// OnRenderFrame: it draws the loading bar while assets load, else initialises the renderer
+    /// once and draws ThreadManager's rendered state.
+    /// </summary>
+    public static class GameStateController
+    {
+        /// <summary>
+        /// The longest step the scene takes in one frame, so that a stall (loading, a hitch) does
+        /// not throw entities and timers far ahead. The precise times are not limited.
+        /// </summary>
+        const float MAX_FRAME_DELTATIME = 0.1f;
+
+        static bool rendererInitialized;
+        static volatile bool stopCurrentFrameUpdate;
+        static float realDeltaTimeAccumulator;
+        static readonly List<Entity> shadowCasters = new List<Entity>();
+
+        /// <summary>
+        /// Game time runs at this multiple of real time (slow motion below 1).
+        /// </summary>
+        public static float GameSpeed = 1f;
+
+        /// <summary>
+        /// True while the start sequence loads assets: the scene is not run and the renderer
+        /// draws LoadbarState instead of the scene.
+        /// </summary>
+        public static bool isLoadingAssets;
+
+        /// <summary>
+        /// What the loading bar shows; the start sequence fills it.
+        /// </summary>
+        public static RendererLoadbarState LoadbarState = new RendererLoadbarState();
+
+        /// <summary>
+        /// The number of the update frame being run, counting from 1.
+        /// </summary>
+        public static int CurrentFrame { get; private set; }
+
+        /// <summary>
+        /// The real time of the last frame, in seconds.
+        /// </summary>
+        public static float PreciseRealDeltaTime { get; private set; }
+
+        /// <summary>
+        /// Ends the running update frame's pass over the scene, as when its scene is removed.
+        /// </summary>
+        public static void StopCurrentFrameUpdate()
+        {
+            stopCurrentFrameUpdate = true;
+        }
+
+        public static void OnUpdateFrame()
+        {
+            stopCurrentFrameUpdate = false;
+            CurrentFrame++;
+
+            PreciseRealDeltaTime = UpdateManager.DeltaTime;
+            float realDeltaTime = Math.Min(PreciseRealDeltaTime, MAX_FRAME_DELTATIME);
+            float preciseDeltaTime = PreciseRealDeltaTime * GameSpeed;
+            float deltaTime = realDeltaTime * GameSpeed;
+            realDeltaTimeAccumulator += realDeltaTime;
+
+            RendererState state = ThreadManager.CurrentUpdatedState;
+            state.ClearRenderBuffers();
+
+            // The start sequence (loading assets, then the start level) belongs here and in
+            // OnRenderFrame.
+
+            Scene scene = SceneManager.CurrentScene;
+            if (scene != null && !isLoadingAssets)
+            {
+                SceneManager.Update(realDeltaTime, PreciseRealDeltaTime, deltaTime, preciseDeltaTime);
+
+                SortedArray<Entity> updateList = scene.GetUpdateList();
+                for (int i = 0; i < updateList.Count && !stopCurrentFrameUpdate; i++)
+                {
+                    updateList[i].Update(deltaTime, realDeltaTime);
+                }
+
+                if (!stopCurrentFrameUpdate)
+                {
+                    scene.ParticleSystemManager.Update(deltaTime, state);
+                    FillRenderBuffers(scene, state);
+                    FillLights(scene, state);
+
+                    if (scene.ShadowLayerColorsCanBeAskedNotifier != null)
+                    {
+                        scene.ShadowLayerColorsCanBeAskedNotifier(deltaTime, realDeltaTime);
+                    }
+                }
+            }
+
+            SoundManager.Core.Update(deltaTime, realDeltaTime);
+            MusicManager.Update(realDeltaTime);
+
+            state.SetRendererState(realDeltaTime, realDeltaTimeAccumulator, false);
+        }
+
+        public static void OnRenderFrame()
+        {
+            RendererState state = ThreadManager.CurrentRenderedState;
+            if (state.renderingLoadingBar)
+            {
+                // The start sequence loads the assets from here, one step per frame.
+                if (LoadbarState.progressBar.Texture != null && LoadbarState.progressBarBg.Texture != null)
+                {
+                    GraphicsManager.Renderer.RenderLoadProgressBar(LoadbarState);
+                }
+                return;
+            }
+
+            if (!rendererInitialized)
+            {
+                GraphicsManager.Renderer.Init();
+                rendererInitialized = true;
+            }
+            GraphicsManager.Renderer.Render(state);
+        }
+
+        /// <summary>
+        /// Hands the draw list's sprites, normal-mapped quads and models, shape buffers and
+        /// self-drawing entities to the renderer's lists for their render moments.
+        /// </summary>
+        static void FillRenderBuffers(Scene scene, RendererState state)
+        {
+            SortedArray<Entity> drawList = scene.GetDrawList();
+
+            // Normal-mapped quads become vertices of the dynamic geometry buffer, one range per texture.
+            GeometryBatchGenerator.GenerateLevelStaticMesh(drawList, ref state.renderBuffersBeforePostFxNormalMapped, ref state.renderBuffersBeforePostFxTextured, ref state.dynamicGeometryVertices, out state.dynamicGeometryVerticeCount);
+
+            int count = drawList.Count;
+            for (int i = 0; i < count; i++)
+            {
+                Entity entity = drawList[i];
+
+                List<ShaderTextureRenderData> normalmapped = entity.NormalmappedDrawList;
+                for (int j = 0; j < normalmapped.Count; j++)
+                {
+                    if (normalmapped[j].model != null)
+                    {
+                        state.renderBuffersBeforePostFxNormalMapped.Add(RenderBufferNormalmapped.FromShaderTextureObj(normalmapped[j]));
+                    }
+                }
+
+                ListPublicArray<TextureRenderData> textured = entity.TexturedDrawList;
+                for (int j = 0; j < textured.Count; j++)
+                {
+                    TextureRenderData data = textured.Items[j];
+                    if (data.Texture == null)
+                    {
+                        continue;
+                    }
+
+                    RenderBufferTextured buffer = new RenderBufferTextured(data);
+                    if (entity is FogParticle)
+                    {
+                        state.renderBuffersFogParticles.Add(buffer);
+                        continue;
+                    }
+                    if (entity.isLightShaftSource)
+                    {
+                        state.renderBuffersLightshafts.Add(buffer);
+                    }
+
+                    switch (data.RenderMoment)
+                    {
+                        case RenderMoment.BeforePostfx:
+                        case RenderMoment.BeforePostfxForwardRendering:
+                        case RenderMoment.BeforeAndAfterPostfxForwardRendering:
+                            state.renderBuffersBeforePostFxTextured.Add(buffer);
+                            break;
+                        case RenderMoment.AfterHud:
+                            state.renderBuffersAfterHudTextured.Add(buffer);
+                            break;
+                        default:
+                            AddForwardBuffer(state, data.RenderMoment, buffer);
+                            break;
+                    }
+                }
+
+                List<IShapeBuffer> shapes = entity.ForwardDrawBufferList;
+                for (int j = 0; j < shapes.Count; j++)
+                {
+                    AddForwardBuffer(state, entity.RenderMoment, new RenderBufferEntitywrapper(entity, shapes[j]));
+                }
+
+                // Entities of the forward and HUD moments draw themselves on the render thread.
+                switch (entity.RenderMoment)
+                {
+                    case RenderMoment.BeforePostfx:
+                    case RenderMoment.AfterHud:
+                        break;
+                    case RenderMoment.BeforePostfxForwardRendering:
+                        state.renderBuffersBeforePostFxEntities.Add(new RenderBufferEntitywrapper(entity));
+                        break;
+                    case RenderMoment.BeforeAndAfterPostfxForwardRendering:
+                        state.renderBuffersBeforePostFxEntities.Add(new RenderBufferEntitywrapper(entity));
+                        state.renderBuffersAfterPostFx.Add(new RenderBufferEntitywrapper(entity));
+                        break;
+                    default:
+                        AddForwardBuffer(state, entity.RenderMoment, new RenderBufferEntitywrapper(entity));
+                        break;
+                }
+            }
+        }
+
+        static void AddForwardBuffer(RendererState state, RenderMoment moment, IRenderBuffer buffer)
+        {
+            switch (moment)
+            {
+                case RenderMoment.AfterPostfxForwardRendering:
+                    state.renderBuffersAfterPostFx.Add(buffer);
+                    break;
+                case RenderMoment.HudBeforePostfx:
+                    state.renderBuffersHudBeforePostFx.Add(buffer);
+                    break;
+                case RenderMoment.HudAfterPostfx:
+                    state.renderBuffersHudAfterPostFx.Add(buffer);
+                    break;
+                case RenderMoment.AfterHudHudForwardRendering:
+                    state.renderBuffersAfterHudHud.Add(buffer);
+                    break;
+                default:
+                    state.renderBuffersBeforePostFxShapes.Add(buffer);
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// Gives the renderer a copy of each visible light, with its shadow geometry: for every
+        /// light, the shadow quads cast by the update list's shadow casters, then the four vertices
+        /// of the light's own quad, in the shadow vertex buffer.
+        /// </summary>
+        static void FillLights(Scene scene, RendererState state)
+        {
+            shadowCasters.Clear();
+            SortedArray<Entity> updateList = scene.GetUpdateList();
+            for (int i = 0; i < updateList.Count; i++)
+            {
+                if (updateList[i].IsShadowCaster)
+                {
+                    shadowCasters.Add(updateList[i]);
+                }
+            }
+
+            VertexPositionTexcoordNormalScale[] vertices = state.shadowVertices;
+            int vertexIndex = 0;
+            SortedArray<Light> lights = scene.GetLightList();
+            for (int i = 0; i < lights.Count; i++)
+            {
+                Light light = lights[i];
+                light.shadowBuffer.Update(light, shadowCasters);
+
+                List<Vector2D> shadowPolys = light.shadowBuffer.shadowPolys;
+                int shadowVertexCount = shadowPolys.Count;
+                if (vertexIndex + shadowVertexCount + 4 > vertices.Length)
+                {
+                    break;
+                }
+
+                for (int k = 0; k < shadowVertexCount; k++)
+                {
+                    float z = light.shadowBuffer.zDepths[k / 4];
+                    vertices[vertexIndex + k] = new VertexPositionTexcoordNormalScale(shadowPolys[k].ToVector3D(z), Vector3D.Zero, Vector3D.Zero);
+                }
+                Array.Copy(light.shadowBuffer.lightVertices, 0, vertices, vertexIndex + shadowVertexCount, 4);
+
+                Light copy = state.GetPooledLight();
+                light.CopyPropertiesToInstanceAndRegisterItFromPool(copy);
+                copy.SetShadowBufferRange(vertexIndex, shadowVertexCount);
+                state.lightBuffer.Add(copy);
+
+                vertexIndex += shadowVertexCount + 4;
+            }
+            state.shadowVerticeCount = vertexIndex;
+        }
+    }
+}

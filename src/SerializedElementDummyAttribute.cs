@@ -1,0 +1,16 @@
+/*
+ * Names a serialized element of a settings class. It only marks the member: the JSON files use
+ * the member names.
+ */
+using System;
+
+namespace TE
+{
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
+    public class SerializedElementDummyAttribute : Attribute
+    {
+        public SerializedElementDummyAttribute(string name)
+        {
+        }
+    }
+}
