@@ -36,6 +36,7 @@ namespace TE
         public const string FileExtensionFragmentShaderLink = ".fraglink";
         public const string FileExtensionVertexShaderLink = ".vertlink";
         public const string FileExtensionTranslation = ".txt";
+        public const string FileExtensionAnimation = ".anim";
 
         /// <summary>
         /// The program's folder, with a trailing separator.
@@ -59,6 +60,7 @@ namespace TE
         public static string PathFonts { get { return PathData + "Fonts" + DirectorySeparator; } }
         public static string PathAudio { get { return PathData + "Audio" + DirectorySeparator; } }
         public static string PathAudioMoods { get { return PathAudio + "Moods" + DirectorySeparator; } }
+        public static string PathAnimations { get { return PathData + "Animations" + DirectorySeparator; } }
         public static string PathTranslations { get { return PathData + "Translations" + DirectorySeparator; } }
 
         public static void Init(string mainSettingsFileName)

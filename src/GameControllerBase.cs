@@ -1,10 +1,8 @@
 using System.Xml.Serialization;
 using System.Collections.Generic;
 using System.Linq;
-using TrueEngine.Scripting.Attributes;
 using AdvanceMath;
 using CSTimer = System.Timers.Timer;
-using TrueEngine.Internals;
 using System.ComponentModel;
 using System.Reflection;
 using System.Threading;

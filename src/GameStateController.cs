@@ -25,6 +25,8 @@ namespace TE
         static volatile bool stopCurrentFrameUpdate;
         static float realDeltaTimeAccumulator;
         static readonly List<Entity> shadowCasters = new List<Entity>();
+        static bool startLevelPending;
+        static ITerminal startTerminal;
 
         /// <summary>
         /// Game time runs at this multiple of real time (slow motion below 1).
@@ -53,6 +55,17 @@ namespace TE
         public static float PreciseRealDeltaTime { get; private set; }
 
         /// <summary>
+        /// Begins the start sequence: the render thread loads the assets behind the loading bar,
+        /// then the update thread loads the start level. The terminal, if any, goes to the scripts.
+        /// </summary>
+        public static void BeginStartSequence(ITerminal terminal)
+        {
+            startTerminal = terminal;
+            startLevelPending = true;
+            isLoadingAssets = true;
+        }
+
+        /// <summary>
         /// Ends the running update frame's pass over the scene, as when its scene is removed.
         /// </summary>
         public static void StopCurrentFrameUpdate()
@@ -74,8 +87,12 @@ namespace TE
             RendererState state = ThreadManager.CurrentUpdatedState;
             state.ClearRenderBuffers();
 
-            // The start sequence (loading assets, then the start level) belongs here and in
-            // OnRenderFrame.
+            // The start sequence: the assets load in OnRenderFrame, then the start level loads here.
+            if (startLevelPending && !isLoadingAssets)
+            {
+                startLevelPending = false;
+                LoadStartLevel();
+            }
 
             Scene scene = SceneManager.CurrentScene;
             if (scene != null && !isLoadingAssets)
@@ -113,6 +130,10 @@ namespace TE
             if (state.renderingLoadingBar)
             {
                 // The start sequence loads the assets from here, one step per frame.
+                if (isLoadingAssets)
+                {
+                    LoadAssetsStep();
+                }
                 if (LoadbarState.progressBar.Texture != null && LoadbarState.progressBarBg.Texture != null)
                 {
                     GraphicsManager.Renderer.RenderLoadProgressBar(LoadbarState);
@@ -126,6 +147,90 @@ namespace TE
                 rendererInitialized = true;
             }
             GraphicsManager.Renderer.Render(state);
+        }
+
+        /// <summary>
+        /// One step of the asset loading, with the loading bar (Data/Textures/Loadbar) filled to
+        /// the progress; at the end the scene may start.
+        /// </summary>
+        static void LoadAssetsStep()
+        {
+            if (LoadbarState.progressBar.Texture == null)
+            {
+                LoadbarState.cameraPosition = new Vector3D(0, 0, -640);
+                LoadbarState.bgColor = ColorF.Black;
+                LoadbarState.progressBarBg = LoadLoadbarTexture("loadbarbg");
+                LoadbarState.progressBar = LoadLoadbarTexture("loadbar");
+            }
+
+            float progress = Globals.LoadAssets();
+            LoadbarState.progressBar.Scale.X = Math.Min(progress, 1f);
+            if (progress > 1f)
+            {
+                isLoadingAssets = false;
+            }
+        }
+
+        /// <summary>
+        /// A loading bar texture, placed centred on the screen; it grows to the right from its
+        /// left edge as its X scale does.
+        /// </summary>
+        static TextureRenderData LoadLoadbarTexture(string name)
+        {
+            string file = FileHandling.PathTextures + "Loadbar" + FileHandling.DirectorySeparator + name + ".png";
+            TextureSettings settings = new TextureSettings(TextureSettings.FindSettingFile(file));
+            TextureRenderData data = TextureRenderData.Create(GraphicsManager.Core.LoadTexture(file, ref settings));
+            data.Position = new Vector3D(-data.Texture.Size.X * 0.5f, -data.Texture.Size.Y * 0.5f, 0);
+            return data;
+        }
+
+        /// <summary>
+        /// Loads the start level, the one World.ini names in the levels folder: the world map
+        /// first, then the level into a new scene whose header is a Globals.gameControllerType
+        /// (else a GameControllerBase). Its entities get Init and PostInit, and the level starts.
+        /// </summary>
+        internal static void LoadStartLevel()
+        {
+            SerializationManager.InitEntities();
+            WorldManager.Init();
+
+            string levelName = WorldManager.worldLevelKey;
+            Scene scene = new Scene(new CullingSystemBruteForce(), levelName);
+            SceneManager.AddScene(scene);
+            SceneManager.CurrentScene = scene;
+
+            GameControllerBase header = Globals.gameControllerType != null ? (GameControllerBase)Activator.CreateInstance(Globals.gameControllerType) : new GameControllerBase();
+            PhysicsManager.Core.CurrentWorld = PhysicsManager.Core.CreateWorld(header.StartGravity);
+            LevelFile.LoadFromFile(FileHandling.PathSpLevels + levelName + FileHandling.FileExtensionLevel, header);
+            PhysicsManager.Core.Gravity = header.StartGravity;
+
+            ScriptFunctions.GameController = header;
+            if (startTerminal != null)
+            {
+                ScriptFunctions.SetTerminal(startTerminal);
+            }
+
+            List<Entity> entities = new List<Entity>(scene.GetEntityList());
+            foreach (Entity entity in entities)
+            {
+                IInitializable initializable = entity as IInitializable;
+                if (initializable != null)
+                {
+                    initializable.Init(header);
+                }
+            }
+            foreach (Entity entity in entities)
+            {
+                IPostInitializable postInitializable = entity as IPostInitializable;
+                if (postInitializable != null)
+                {
+                    postInitializable.PostInit(header);
+                }
+            }
+
+            WorldManager.OnLevelStart();
+            header.OnLevelStart();
+            Log.Write("Start level " + levelName + " started.");
         }
 
         /// <summary>

@@ -21,7 +21,7 @@ namespace TE
             string controllerMappingsPath = FileHandling.PathProfiles + controllerMappingsFileNameUser;
             string controllerMappingsOwnPath = FileHandling.PathData + controllerMappingsFileName;
 
-            if (!File.Exists(controllerMappingsOwnPath))
+            if (File.Exists(controllerMappingsOwnPath))
                 LoadGamepadMappings(controllerMappingsOwnPath);
 
 

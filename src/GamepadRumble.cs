@@ -1,5 +1,4 @@
 using Microsoft.Xna.FrameworkMono;
-using Microsoft.Xna.FrameworkMono.Input;
 using AdvanceMath;
 using TE;
 

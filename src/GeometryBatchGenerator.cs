@@ -128,7 +128,7 @@ namespace TE
                     {
                         // The test depends on the entity, not the item, so either all of an
                         // entity's textured items are taken or none are.
-                        if (entity.RenderMoment == EntityRenderMoment.BeforeNormalmapping)
+                        if (entity.RenderMoment == RenderMoment.BeforePostfx)
                         {
                             if (!generateMinimalInfo && !hasUpdatedLevelEntities)
                             {

@@ -4,7 +4,6 @@ using System.Reflection;
 using System.Threading;
 using AdvanceMath;
 using System.IO;
-using MiniTK;
 
 namespace TE
 {public class Globals

@@ -288,9 +288,16 @@ namespace TE
 			}
 			ITexture tex;
 			if(reload) {
+				// Reloaded in place, so that whoever holds the texture draws the new image.
 				tex = textureCollection[key];
+				tex.UnloadFromGPU();
+				tex.LoadBitmap();
+				tex.LoadToGPU();
+				tex.DisposeBitmap();
+				return;
 			} else {
 				tex = Core.LoadTexture(fullFileName, ref settings);
+				lastModified[fullFileName] = File.GetLastWriteTime(fullFileName);
 			}
 			LoadTextureGeneral(key, tex, ref settings);
 		}
@@ -411,8 +418,8 @@ namespace TE
 				Vector3D atlasTextureNormal = new Vector3D(0, 1, 1);//z == anything but 0
 				
 				TextureAtlasInfoSingleImage atlasInfo = tex.TextureAtlasInfo;
-				float widthOrig = atlasInfo.Right - atlasInfo.Left;
-				float heightOrig = atlasInfo.Bottom - atlasInfo.Top;
+				float widthOrig = (float)(atlasInfo.Right - atlasInfo.Left);
+				float heightOrig = (float)(atlasInfo.Bottom - atlasInfo.Top);
 				var rx = (widthOrig * atlasInfo.AtlasWidth) / tex.TextureAtlasInfo.WidthOriginal;
 				var ry = (heightOrig * atlasInfo.AtlasHeight) / tex.TextureAtlasInfo.HeightOriginal;
 				calculationObrect.Width = rx;
@@ -426,10 +433,10 @@ namespace TE
 					calculationObrect.CenterYOffset = calculationObrect.Height * 0.5f;
 				}
 				
-				Vector3D atlasTexCoordUpperLeft = new Vector3D(atlasInfo.Left, atlasInfo.Top, 0);
-				Vector3D atlasTexcoordUpperRight = new Vector3D(atlasInfo.Right, atlasInfo.Top, 0);
-				Vector3D atlasTexcoordLowerRight = new Vector3D(atlasInfo.Right, atlasInfo.Bottom, 0);
-				Vector3D atlasTexCoordLowerLeft = new Vector3D(atlasInfo.Left, atlasInfo.Bottom, 0);
+				Vector3D atlasTexCoordUpperLeft = new Vector3D((float)atlasInfo.Left, (float)atlasInfo.Top, 0);
+				Vector3D atlasTexcoordUpperRight = new Vector3D((float)atlasInfo.Right, (float)atlasInfo.Top, 0);
+				Vector3D atlasTexcoordLowerRight = new Vector3D((float)atlasInfo.Right, (float)atlasInfo.Bottom, 0);
+				Vector3D atlasTexCoordLowerLeft = new Vector3D((float)atlasInfo.Left, (float)atlasInfo.Bottom, 0);
 				
 				atlasInfo.ModelRenderBatch = new ModelRenderBatchVirtual(model, model.VerticeCount, 4);
 				model.AddVertice(new VertexPositionTexcoordNormalScale(calculationObrect.UpperLeftCorner.ToVector3D(0), atlasTexCoordUpperLeft, atlasTextureNormal));

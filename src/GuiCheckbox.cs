@@ -164,31 +164,31 @@ namespace TE
                 style.checkboxCheckedTexture.Draw(this.XPosition+16.0f,
                     this.YPosition + 13.0f,
                     this.ZPosition,
-                    Angle:
+                    angle:
                     0.0f,
-                    XScale:
+                    xscale:
                     lerpedScale * 0.5f,
-                    YScale:
+                    yscale:
                     lerpedScale * 0.5f,
-                    Color:
-                    lerpedColorCheckbox);
+                    coloralpha:
+                    lerpedColorCheckbox, blend: BlendingMode.Default);
             }
             else
             {
                 style.checkboxUncheckedTexture.Draw(this.XPosition+16.0f,
                     this.YPosition+ 13.0f ,
                     this.ZPosition,
-                    Angle:
+                    angle:
                     0.0f,
-                    XScale:
+                    xscale:
                     lerpedScale * 0.5f,
-                    YScale:
+                    yscale:
                     lerpedScale * 0.5f,
-                    Color:
-                    lerpedColorCheckbox);
+                    coloralpha:
+                    lerpedColorCheckbox, blend: BlendingMode.Default);
             }
             style.buttonTextStyle.DrawString(text, this.XPosition - 32.0f, this.YPosition - 6f, this.ZPosition,
-                lerpedColorText, lerpedScale, 1f, 0f, hAlign: TextAlignment.Right);
+                lerpedColorText, lerpedScale, 1f, 0f, format: TextAlignment.Right);
         }
 
         /// <summary>

@@ -47,7 +47,7 @@ namespace TE
 
 
             var canMove = !GamepadInputManager.IsAnyGamepadConnected;
-            this.magnetHelper = new MagnetHelper(MagnetUpdaterMenuStyle, isStrong: true, canMove: canMove);
+            this.magnetHelper = new MagnetHelper(MagnetUpdaterMenuStyle, strictlyStraigthAngles: true, unsnap: canMove);
             magnetHelper.Activate(1);
 
         }

@@ -66,7 +66,7 @@ namespace TE
             Vector3D scrollBarPos = new Vector3D(dimensions.X - 40, 40, -0.7f) + Position;
             float height = dimensions.Y - 16 - 39;
             scrollBarMaxValue = (int)height;
-            scrollBarVertical = new GuiSliderVertical("", 0, scrollBarMaxValue, null, scrollBarPos, height);
+            scrollBarVertical = new GuiSliderVertical("", 0, scrollBarMaxValue, null, scrollBarPos, height, this, 1);
             scrollBarVertical.OnValueChanged += scrollBarVertical_OnValueChanged;
             scrollBarVertical.ValueAndTextVisible = false;
         }
@@ -145,7 +145,7 @@ namespace TE
 
             // Draw title text
             style.paragraphTextStyle.DrawString(text, XPosition + 5f, YPosition, ZPosition,
-                lerpedColorParagraph, lerpedScale);
+                lerpedColorParagraph, lerpedScale, lerpedScale, 0f);
 
             // Offsets that shrink the scissor area to the content region below the header.
             Vector3D pointToUpperLeftCornerOfWindow = new Vector3D(15.0f, 36.0f, 0f);

@@ -105,7 +105,7 @@ namespace TE
 				}
 			}
 			
-			for (int i = 0; i < 13; i++)
+			for (int i = 0; i < mouse.ButtonCount; i++)
 			{
 				if (!mouse.IsDown(MouseButton.Left) && (mouseLeftHasBeenRealeased == false))
 				{

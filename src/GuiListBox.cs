@@ -76,7 +76,7 @@ namespace TE
         /// <param name="text">The text of the new item.</param>
         public GuiButton AddItem(string text)
         {
-            GuiButton item = new GuiButton(text, nextItemAddPosition, null);
+            GuiButton item = new GuiButton(text, nextItemAddPosition, null, 1);
             item.UseParentWidgetPosition = true;
             item.Toggleable = ItemsCanBeSelected;
 

@@ -32,11 +32,11 @@ namespace TE
         public override void Draw()
         {
             style.titleTextStyle.SetCorrection(true);
-            style.titleTextStyle.DrawString(this.text, this.XPosition, this.YPosition, this.ZPosition, Color: style.titleTextColor);
+            style.titleTextStyle.DrawString(this.text, this.XPosition, this.YPosition, this.ZPosition, color: style.titleTextColor);
             if (this.RenderDofMask && GraphicsManager.RenderingMode == RenderMode.Blurriness)
             {
                 // The mask is centred on the box and scaled 5 across and 1.5 down.
-                texDofMask.Draw(this.XPosition + this.boundingBox.Width * 0.5f, this.YPosition + this.boundingBox.Height * 0.5f, ZPosition, 0, 5, 1.5f, ColorF.White);
+                texDofMask.Draw(this.XPosition + this.boundingBox.Width * 0.5f, this.YPosition + this.boundingBox.Height * 0.5f, ZPosition, 0, 5, 1.5f, ColorF.White, BlendingMode.Default);
             }
         }
     }

@@ -46,6 +46,8 @@ namespace TE
                 }
                 while (nCount > 0);
 
+                // Frees the connection; only two at a time are open to one host.
+                response.Close();
                 pageSource = sb.ToString();
 
                 pageFetchState = HttpFetchState.Finished;

@@ -1,7 +1,6 @@
 using System;
 using AdvanceMath;
 using AdvanceMath.Geometry2D;
-using Microsoft.Xna.Framework.Graphics;
 
 namespace TE
 {

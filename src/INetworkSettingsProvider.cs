@@ -26,7 +26,7 @@ namespace TE
 
         string GenerateEncryptionKey();
 
-        INetEncryption CreateEncryptionObject(string key);
+        NetEncryption CreateEncryptionObject(string key);
 
         bool AreVersionsCompatible(int clientVersion, int serverVersion);
     }

@@ -8,6 +8,7 @@ namespace TE
     /// The bindings describes if a key, should be converted to another key of to a mouse button,
     /// in that case the second key is pressed artificaially too, or the button is pressed.
     /// </summary>
+    [JsonObject(MemberSerialization.Fields)]
     public class InputBindingConverter
     {
         internal int[]
@@ -59,7 +60,7 @@ namespace TE
         {
             if (keyOrButton.IsKey){
                 //To Key:
-                if (KeyKeyBindings[keyOrButton.Value] != (int)Key.Unknown)
+                if (isKeyBindedToKey[keyOrButton.Value] && KeyKeyBindings[keyOrButton.Value] != (int)Key.Unknown)
                     return new KeyOrButton((Key)KeyKeyBindings[keyOrButton.Value]);
                 //To Mouse:
                 if (KeyMouseBindings[keyOrButton.Value] != (int)MouseButton.Undefined)
@@ -67,7 +68,7 @@ namespace TE
             }
             else{
                 //To Key:
-                if (MouseKeyBindings[keyOrButton.Value] != (int)Key.Unknown)
+                if (!isMouseButtonBindedToMouse[keyOrButton.Value] && MouseKeyBindings[keyOrButton.Value] != (int)Key.Unknown)
                     return new KeyOrButton((Key)MouseKeyBindings[keyOrButton.Value]);
                 //To Mouse:
                 if (MouseMouseBindings[keyOrButton.Value] != (int)MouseButton.Undefined)

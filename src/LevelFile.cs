@@ -4,7 +4,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using AdvanceMath;
-using Microsoft.Xna.Framework;
 
 namespace TE
 {

@@ -1,5 +1,4 @@
 using AdvanceMath;
-using Microsoft.Xna.Framework;
 
 namespace TE
 {

@@ -3,7 +3,6 @@
 using System;
 
 using AdvanceMath;
-using Microsoft.Xna.Framework.Input;
 
 #endregion
 

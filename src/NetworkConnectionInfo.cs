@@ -41,7 +41,7 @@ namespace TE
 		public bool IsInitialized { get; set; }
 
 		public bool IsEncrypted { get; private set; }
-		public INetEncryption Encryption { get; private set; }
+		public NetEncryption Encryption { get; private set; }
 		public string EncryptionKey { get; private set; }
 
 		public string UserName { get; set; }

@@ -616,7 +616,7 @@ namespace TE
 				switch(ProfileManager.CurrentProfile.PostFxBlurQuality) {
 					case GfxSetting.Medium:
 			      this.PostFxDrawBlur();
-			      if(this.state.lightShaftType == LightshaftType.Auto || 
+			      if(this.state.lightShaftType == LightshaftType.Separate20 || 
 							  this.state.lightShaftType == LightshaftType.Separate40
 							) {
 							  this.PostFxDrawLightshafts();
@@ -772,7 +772,7 @@ namespace TE
     // ########################################
     // ########## Postfx-related functions #####
     // ########################################
-    public void PostFxBlurMaskSetAttributesAndEnableShader(ITexture alphaTexture, float zDepth, float xvelocity, float yvelocity)
+    public void PostFxBlurMaskSetAttributesAndEnableShader(ITexture alphaTexture, float zDepth, float xvelocity = 0, float yvelocity = 0)
     {
       this.shBlurPass0Mask.Enable();
 
@@ -1923,7 +1923,7 @@ namespace TE
 		}
 		float GetLightshaftSampleCount {
 			get {
-				return (this.state.lightShaftType == LightshaftType.Bloom20 || this.state.lightShaftType == LightshaftType.Auto) ? 20.0f : (this.state.lightShaftType == LightshaftType.Bloom40 ? 21.0f : 31.0f); 
+				return (this.state.lightShaftType == LightshaftType.Bloom20 || this.state.lightShaftType == LightshaftType.Separate20) ? 20.0f : (this.state.lightShaftType == LightshaftType.Bloom40 ? 21.0f : 31.0f); 
 			}
 		}
 		float GetGlitchTime()
@@ -1937,7 +1937,7 @@ namespace TE
 				GL_StateMachine.SetBlend(BlendingFactorSrc.One, BlendingFactorDest.One);
 				
 				var lightScreenspacePosition = this.CalculateLightShaftLightPos();
-				OpenGL_GLSL_LinkedShader shLightshafts = (this.state.lightShaftType == LightshaftType.Auto) ? this.shLightshafts_20 : this.shLightshafts_40;
+				OpenGL_GLSL_LinkedShader shLightshafts = (this.state.lightShaftType == LightshaftType.Separate20) ? this.shLightshafts_20 : this.shLightshafts_40;
 	      shLightshafts.Enable();                                  
 	      float numberOfSamples = this.GetLightshaftSampleCount;
 	      shLightshafts.SetParameter(           0, this.texLightshafts);
@@ -2195,7 +2195,7 @@ namespace TE
     		
       int w = (int)Globals.RenderWindow.ViewportSize.X;
       int h = (int)Globals.RenderWindow.ViewportSize.Y;
-      TextureWrapMode mode = this.lightShaftTextureWarppingMode;
+      TextureWrapMode mode = (TextureWrapMode)this.lightShaftTextureWarppingMode;
       
       if(ProfileManager.CurrentProfile.DiffuseQuality == GfxQuality.Best) {
 				int div = 2;      

@@ -107,6 +107,11 @@ namespace TE
                             p.SetValue(profile, ParseSetting(p.PropertyType, value), null);
                         }
                     }
+                    string inputBindings = ini.GetSetting(SettingsSection, "InputBindings");
+                    if (inputBindings != null)
+                    {
+                        Newtonsoft.Json.JsonConvert.PopulateObject(inputBindings, profile.InputBindings);
+                    }
                 }
 
                 foreach (string line in File.ReadAllLines(profileFilename))
@@ -144,6 +149,7 @@ namespace TE
             {
                 ini.AddSetting(SettingsSection, p.Name, p.GetValue(this, null));
             }
+            ini.AddSetting(SettingsSection, "InputBindings", Newtonsoft.Json.JsonConvert.SerializeObject(InputBindings));
 
             StringBuilder progress = new StringBuilder();
             progress.AppendLine(KindOrbs + "\t" + OrbsCollected.ToStringInvariant());
@@ -223,18 +229,29 @@ namespace TE
 
         public void RemoveProgressKey(string key)
         {
+            bool existed = IsProgressKeyAvailable(key);
+            string oldValue = GetValueProgressKey(key);
             foreach (HashSet<string> keys in progressKeys.Values)
             {
                 keys.Remove(key);
             }
             valueProgressKeys.Remove(key);
             tempProgressKeys.Remove(key);
+            if (existed)
+            {
+                NotifyProgressChanged(new ProgressKeyEvent(false, true, key, oldValue));
+            }
         }
 
         public void AddOrSetValueProgressKey(string key, object value)
         {
+            string oldValue = GetValueProgressKey(key);
             valueProgressKeys[key] = IniParser.ToInvariantString(value);
             tempProgressKeys.Add(key);
+            if (oldValue != valueProgressKeys[key])
+            {
+                NotifyProgressChanged(new ProgressKeyEvent(true, false, key, oldValue));
+            }
         }
 
         /// <summary>
@@ -260,6 +277,26 @@ namespace TE
             if (progressKeys[kind].Add(key))
             {
                 tempProgressKeys.Add(key);
+                NotifyProgressChanged(new ProgressKeyEvent(true, key));
+            }
+        }
+
+        /// <summary>
+        /// Tells the progress change listeners in the current scene that a key was added, set or removed.
+        /// </summary>
+        private static void NotifyProgressChanged(ProgressKeyEvent changeEvent)
+        {
+            if (SceneManager.CurrentScene == null)
+            {
+                return;
+            }
+            foreach (Entity entity in SceneManager.CurrentScene.GetEntityList().ToArray())
+            {
+                IProgressChangeListener listener = entity as IProgressChangeListener;
+                if (listener != null)
+                {
+                    listener.OnProgressChanged(changeEvent);
+                }
             }
         }
         #endregion

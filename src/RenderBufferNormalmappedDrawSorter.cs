@@ -29,8 +29,8 @@ namespace TE {
 			if (a.model == null && b.model != null)
 				return 1;
 
-			ShaderTexture aTex = a.shaderTexture;
-			ShaderTexture bTex = b.shaderTexture;
+			IShaderTexture aTex = a.shaderTexture;
+			IShaderTexture bTex = b.shaderTexture;
 			TextureAtlasInfoSingleImage atlasInfoA = aTex.Texture.TextureAtlasInfo;
 			TextureAtlasInfoSingleImage atlasInfoB = bTex.Texture.TextureAtlasInfo;
 

@@ -577,7 +577,7 @@ namespace TE
                 Log.Write("Getting game assembly types.", DebugLevel.Info);
 
                 var assembly = System.Reflection.Assembly.Load(PrivateConfig.GameCodeName);
-                var types = assembly.GetTypes();
+                var types = assembly == engineAssembly ? new Type[0] : assembly.GetTypes(); // a program that is its own game has its types once
                 int totalSize = result.Length;
                 System.Array.Resize(ref result, totalSize + types.Length);
                 types.CopyTo(result, totalSize);

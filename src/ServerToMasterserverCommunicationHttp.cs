@@ -65,6 +65,7 @@ namespace TE
                 case HttpFetchState.Error:
                     this.RegistrationStatus = MasterserverCommunicationStatus.INTERNALERROR_MASTERSERVER_CONNECTIONERROR;
                     serverCommunication.MessageHandler.HandleDebugMessage("Could not create server: Masterserver connection error.");
+                    serverCommunication.OnCouldNotRegisterToMasterServer(this.RegistrationStatus);
                     break;
                 default:
                     return;

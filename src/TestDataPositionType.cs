@@ -1,7 +1,5 @@
 using AdvanceMath;
 using AdvanceMath.Geometry2D;
-using Microsoft.Xna.Framework;
-using TE.Utility;
 
 namespace TE
 {

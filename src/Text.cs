@@ -1,8 +1,5 @@
 using OpenTK;
-using TE.Content;
 using TE.Graphics;
-using TE.Rendering;
-using TE.Utility;
 
 namespace TE
 {

@@ -10,8 +10,6 @@ using System.Drawing.Text;
 using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
 using TE.OpenGL;
-using TE.OpenGL.COMMON;
-using ImageManipulation;
 
 #endregion
 

@@ -1,8 +1,6 @@
 using System.Drawing.Imaging;
 using AdvanceMath.Geometry2D;
-using TE.Content;
 using TE.Graphics;
-using TE.Utility;
 using AdvanceMath;
 
 namespace TE

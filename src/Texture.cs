@@ -1,4 +1,3 @@
-using TE.Rendering;
 
 namespace TE
 {

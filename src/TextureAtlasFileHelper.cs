@@ -6,7 +6,6 @@ using System.IO;
 using ValraVel.ImageManipulation.Psd;
 
 using System.Drawing.Imaging;
-using ValraVel.ImageManipulation.Image;
 
 namespace TE
 {

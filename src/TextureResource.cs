@@ -6,7 +6,6 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Text;
-using Xna = Microsoft.Xna.FrameworkMono;
 
 namespace TE
 {

@@ -19,6 +19,7 @@ namespace TE
                     ShaderManager.LookForFileChangesAndUpdateIfNeeded();
                     AnimationManager.LookForUpdatedFilesAndUpdateIfNeeded();
                     MusicManager.LookForUpdatedFilesAndUpdateIfNeeded();
+                    GraphicsManager.LookForFileChangesAndUpdateIfNeeded();
                 }
             }
         }

@@ -1,4 +1,3 @@
-using PreciseTimers;
 
 namespace TE
 {

@@ -473,13 +473,13 @@ namespace TE.Fmod
 		}
 
 		/// <summary>
-		/// Acts only when a channel exists. The end callback is detached before stop, and finished
+		/// Acts only once, and only when a channel exists. The end callback is detached before stop, and finished
 		/// handlers are dropped without being called, so they run only through the OnFinished path
 		/// in Update.
 		/// </summary>
 		public void Remove ()
 		{
-			if (channel != null)
+			if (channel != null && !IsRemoved)
 			{
 				channel.setCallback(null);
 				

@@ -21,7 +21,7 @@ namespace TE.Lidgren
 
         public void Update(float realDeltaTime)
         {
-            if (this.retriever == null) { return; }
+            if (this.retriever == null || this.Status != ClientServerListFetcherStatus.GettingServers) { return; }
 
             switch (this.http.PageFetchState)
             {

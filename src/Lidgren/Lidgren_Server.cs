@@ -20,7 +20,7 @@ namespace TE.Lidgren
         // We're gonna send an encrypted message once the client connects so that all following messages are encrypted,
         // but in the meantime, encrypt it with a secret key.
         private string outGoingMsgEncryptionKey;
-        private INetEncryption outGoingMsgEncryption;
+        private NetEncryption outGoingMsgEncryption;
         private NetPeerConfiguration config;
 
         private ServerInfo serverInfo;
@@ -185,8 +185,9 @@ namespace TE.Lidgren
                 NetConnection connection = msg.SenderConnection;
                 NetworkConnectionInfo connectionInfo = (NetworkConnectionInfo)GetConnectionInfo(connection);
 
-                // Decrypt the message using the normal encryption method.
-                if (connectionInfo != null)
+                // Decrypt the message using the normal encryption method; only data comes from the client, status
+                // changes come from Lidgren itself.
+                if (connectionInfo != null && msg.MessageType == NetIncomingMessageType.Data)
                     connectionInfo.DecryptMessage(msg);
 
                 switch (msg.MessageType)
@@ -243,12 +244,11 @@ namespace TE.Lidgren
                             // has otherwise good data to join.
                             if (HasFreeConnections() && messageHandler.CanClientConnect(msg))
                             {
-                                // Approve them, and start negotiation next frame.
+                                // Approve them; once connected, the client starts the negotiation with a ConnectionInit message
+                                // (nothing can be sent to it before that).
                                 msg.SenderConnection.Approve();
                                 NetworkConnectionInfo netInfo = new NetworkConnectionInfo(msg.SenderConnection, settings, true);
                                 msg.SenderConnection.Tag = netInfo;
-
-                                HandleClientConnectionInit(msg);
                             }
                             else
                                 msg.SenderConnection.Deny("Connection not approved");
@@ -282,7 +282,7 @@ namespace TE.Lidgren
                         int appVersion = msg.ReadInt32();
 
                         if (appIdentifier == settings.AppIdentifier && appVersion == settings.Version)
-                            SendNatPunchMessage(new NatPunchData(msg.SenderEndpoint, msg.SenderEndpoint, true));
+                            SendNatPunchMessage(new NatPunchData(msg.SenderEndPoint, msg.SenderEndPoint, true));
 
                         // NOTE: This will trigger the peer to send an empty message to the recieving party, and thus add it as a 
                         // connection option to the server face. However, this is 'unsafe', as it is up to the client to decide 
@@ -400,7 +400,7 @@ namespace TE.Lidgren
             string tag = serverInfo.ToString();
 
             response.Write(tag);
-            server.SendDiscoveryResponse(response, msg.SenderEndpoint);
+            server.SendDiscoveryResponse(response, msg.SenderEndPoint);
         }
         #endregion
         private bool HasFreeConnections()

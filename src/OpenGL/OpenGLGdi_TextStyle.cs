@@ -3,6 +3,7 @@ using System.IO;
 using AdvanceMath;
 using OpenTK.Graphics.OpenGL;
 using System.Drawing;
+using Boolean = System.Boolean;
 
 namespace TE.OpenGL
 {
@@ -279,7 +280,7 @@ namespace TE.OpenGL
                     GL_StateMachine.SetBlend(BlendingFactorSrc.SrcAlpha, BlendingFactorDest.One);
                     break;
             }
-            if (GraphicsManager.RenderingMode == RenderingModeType.Normal)
+            if (GraphicsManager.RenderingMode == RenderMode.Default)
             {
                 GL_StateMachine.Texture2DEnabled = true;
 

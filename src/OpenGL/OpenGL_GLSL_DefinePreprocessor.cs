@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using TE.API;
 using System.Text;
 using TK = OpenTK;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using MiniTK.Math;
 using OpenTK.Graphics.OpenGL;
 using AdvanceMath;
 

@@ -51,7 +51,7 @@ namespace TE.OpenGL
             if (version == "")
             {
                 Log.Write("   Version: Not detected. SHUTTING DOWN.");
-                TE.SDL2.ExitHelper.Exit();
+                ExitHelper.Exit();
                 return false;
             }
 

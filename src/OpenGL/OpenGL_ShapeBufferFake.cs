@@ -5,7 +5,6 @@ using AdvanceMath;
 using OpenTK;
 using OpenTK.Graphics.OpenGL;
 using OpenTK.Graphics;
-using ImageManipulation;
 
 namespace TE.OpenGL
 {

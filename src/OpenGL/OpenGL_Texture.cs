@@ -109,7 +109,7 @@ namespace TE.OpenGL
 			center.X = xcenter;
 			center.Y = ycenter;
 			
-			GL.GenTextures(1, ref textureGLHandle);
+			GL.GenTextures(1, out textureGLHandle);
 			
 			GL_StateMachine.BindTexture(textureGLHandle);
 			
@@ -306,7 +306,7 @@ namespace TE.OpenGL
 				{
 					if (File.Exists(FileName))
 					{
-						data = SDL2.SDL_image.IMG_Load(FileName);
+						data = global::SDL2.SDL_image.IMG_Load(FileName);
 					}
 					else
 					{
@@ -320,7 +320,7 @@ namespace TE.OpenGL
 						byte[] imageBytes = TargaImage.LoadTargaImage(FileName, ref width, ref height);
 		                dataPtr = Marshal.AllocHGlobal(imageBytes.Length);
 		                Marshal.Copy(imageBytes, 0, dataPtr, imageBytes.Length);
-		                data = SDL2.SDL.SDL_CreateRGBSurfaceFrom(dataPtr, width, height, 32, width * 4, 255u << 16, 255u << 8, 255u, 255u << 24);
+		                data = global::SDL2.SDL.SDL_CreateRGBSurfaceFrom(dataPtr, width, height, 32, width * 4, 255u << 16, 255u << 8, 255u, 255u << 24);
 					}
 					else
 					{
@@ -343,7 +343,7 @@ namespace TE.OpenGL
 		{
 			if (data != IntPtr.Zero)
 			{
-				SDL2.SDL.SDL_FreeSurface(data);
+				global::SDL2.SDL.SDL_FreeSurface(data);
 				data = IntPtr.Zero;
 			}
 			mipmapsCompressed = null;
@@ -405,7 +405,7 @@ namespace TE.OpenGL
 		/// </summary>
 		public void Draw(float x, float y, float z)
 		{
-			if (GraphicsManager.RenderingMode == RenderingMode.Normal)
+			if (GraphicsManager.RenderingMode == RenderMode.Default)
 			{
 				GL_StateMachine.Texture2DEnabled = true;
 				GL_StateMachine.BindTexture(this);
@@ -440,7 +440,7 @@ namespace TE.OpenGL
 		/// </summary>
 		public void Draw(float x, float y, float z, float angle, float xscale, float yscale, ColorF coloralpha, BlendingMode blend)
 		{
-			if (GraphicsManager.RenderingMode == RenderingMode.Normal)
+			if (GraphicsManager.RenderingMode == RenderMode.Default)
 			{
 			    switch (blend)
 			    {
@@ -549,7 +549,7 @@ namespace TE.OpenGL
 		/// </summary>
 		public void Draw(float x, float y, float z, float angle, float xscale, float yscale, float r, float g, float b, float a, BlendSrc src, BlendDest dest)
 		{
-			if (GraphicsManager.RenderingMode == RenderingMode.Normal)
+			if (GraphicsManager.RenderingMode == RenderMode.Default)
 			{
 				GL_StateMachine.Texture2DEnabled = true;
 				GL_StateMachine.BindTexture(textureGLHandle);
@@ -622,7 +622,7 @@ namespace TE.OpenGL
 		/// </summary>
 		public void Draw(float x, float y, float z, float angle, float xscale, float yscale, float r, float g, float b, float a, BlendSrc src, BlendDest dest, BlendSrc srcA, BlendDest destA)
 		{
-			if (GraphicsManager.RenderingMode == RenderingMode.Normal)
+			if (GraphicsManager.RenderingMode == RenderMode.Default)
 			{
 				GL_StateMachine.Texture2DEnabled = true;
 				GL_StateMachine.BindTexture(this);
@@ -837,7 +837,7 @@ namespace TE.OpenGL
         {
             if (data != IntPtr.Zero)
 			{
-				SDL2.SDL.SDL_FreeSurface(data);
+				global::SDL2.SDL.SDL_FreeSurface(data);
 				data = IntPtr.Zero;
 			}
 			
@@ -946,7 +946,7 @@ namespace TE.OpenGL
 		/// </returns>
 		unsafe bool LoadToGPUFromBitmap(IntPtr bitmap, TextureWrappingMode wrapping)
 		{
-			SDL2.SDL.SDL_Surface surface;
+			global::SDL2.SDL.SDL_Surface surface;
 			
 			int w, h;
 			if (mipmapsCompressed != null)
@@ -956,7 +956,7 @@ namespace TE.OpenGL
 			}
 			else
 			{
-				surface = (SDL2.SDL.SDL_Surface)Marshal.PtrToStructure(data, typeof(SDL2.SDL.SDL_Surface));
+				surface = (global::SDL2.SDL.SDL_Surface)Marshal.PtrToStructure(data, typeof(global::SDL2.SDL.SDL_Surface));
 				w = surface.w;
 				h = surface.h;
 			}
@@ -970,7 +970,7 @@ namespace TE.OpenGL
 
 			GL_StateMachine.Texture2DEnabled = true;
 
-			GL.GenTextures(1, ref textureGLHandle);
+			GL.GenTextures(1, out textureGLHandle);
 			GL_StateMachine.BindTexture(textureGLHandle);
 			
 			PixelInternalFormat internalFormat;
@@ -1049,11 +1049,11 @@ namespace TE.OpenGL
 				internalFormat = GetInternalFormat(settings.format);
 
 				GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.GenerateMipmap, 1);
-				surface = (SDL2.SDL.SDL_Surface)Marshal.PtrToStructure(data, typeof(SDL2.SDL.SDL_Surface));
+				surface = (global::SDL2.SDL.SDL_Surface)Marshal.PtrToStructure(data, typeof(global::SDL2.SDL.SDL_Surface));
 
 				PixelFormat format;
 
-				SDL2.SDL.SDL_PixelFormat fmt = (SDL2.SDL.SDL_PixelFormat)Marshal.PtrToStructure(surface.format, typeof(SDL2.SDL.SDL_PixelFormat));
+				global::SDL2.SDL.SDL_PixelFormat fmt = (global::SDL2.SDL.SDL_PixelFormat)Marshal.PtrToStructure(surface.format, typeof(global::SDL2.SDL.SDL_PixelFormat));
 				switch (fmt.BytesPerPixel)
 				{
 					case 1:

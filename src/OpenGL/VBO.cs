@@ -99,7 +99,7 @@ namespace TE.OpenGL
                             EboID = 0;
                         }
 
-                        (GraphicsManager.Renderer as OpenGLRenderer).ChangeGPUVBOMemoryUsed(-totalSizeInBytes);
+                        GraphicsManager.ChangeGPUVBOMemoryUsed(-totalSizeInBytes);
                         if (PrivateConfig.DebugLogGPUVBOEvents)
                         {
                             Log.Write("Freeing " + totalSizeInBytes.ToStringInvariant() + " bytes of VBO memory.");

@@ -1,5 +1,4 @@
 using System;
-using TE.API;
 using AdvanceMath;
 using System.Drawing;
 using SDL2;

@@ -191,7 +191,7 @@ namespace TE.SDL2
             else
             {
                 //Get info back from the normal input stream
-                MouseState m = InputManager.GetInput(PlayerIndex.One).MouseState;
+                MouseState m = InputManager.GetInput(Xna.PlayerIndex.One).MouseState;
                 this.mouseState.Position = m.Position;
                 this.mouseState.PositionDelta = m.PositionDelta;
             }
@@ -411,6 +411,7 @@ namespace TE.SDL2
 
             this.GamepadStateCombined.StickLeft = new GamepadThumbstickState();
             this.GamepadStateCombined.StickRight = new GamepadThumbstickState();
+            Array.Clear(this.GamepadStateCombined.buttonsStates, 0, this.GamepadStateCombined.ButtonCount);
 
             for (int i = 0; i < this.gamepads.GamepadCount; i++)
             {

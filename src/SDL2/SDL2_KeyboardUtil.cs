@@ -187,7 +187,7 @@ namespace SDL2
         /// Returns the engine key for a scancode with one dictionary lookup. It does not throw for
         /// an unlisted scancode, and it returns only values from the table or Key.Unknown.
         /// </summary>
-        public static Key ToKey(SDL.SDL_Scancode key)
+        public static Key ToKey(this SDL.SDL_Scancode key)
         {
             Key keyOut;
             // TryGetValue does the lookup once, with no separate ContainsKey call and no

@@ -5,11 +5,8 @@ using OpenTK.Graphics;
 using OpenTK.Graphics.OpenGL;
 using AdvanceMath;
 using SDL2;
-using TE.DisplayHelpers;
 using TE.Graphics;
 using TE.OpenGL;
-using TE.Profiles;
-using TE.ScriptingInterfaces;
 using Timer = TE.PrecisionTimer;
 
 namespace TE.SDL2
@@ -278,17 +275,17 @@ namespace TE.SDL2
 				}
 			}
 
-			Log.Write("      SDL window handle: " + this.sdlWindow.ToInt32().ToStringInvariant());
+			Log.Write("      SDL window handle: " + this.sdlWindow.ToInt64().ToStringInvariant());
 
 			///////// Create OpenGL Context.
 			Log.Write("   Calling 'SDL.SDL_GL_CreateContext'");
 			this.sdlGLContext = SDL.SDL_GL_CreateContext(this.sdlWindow);
 			CheckForSDL2Errors("SDL.SDL_GL_CreateContext");
 
-			Log.Write("      OpenGL context handle: " + this.sdlGLContext.ToInt32().ToStringInvariant());
+			Log.Write("      OpenGL context handle: " + this.sdlGLContext.ToInt64().ToStringInvariant());
 
 			///////// Give the SDL2 created OpenGL context to OpenTK again to use by the TE.OpenGL.
-			OpenTK.Graphics.GraphicsContext.CurrentContext = sdlGLContext;
+			new OpenTK.Graphics.GraphicsContext(new OpenTK.ContextHandle(sdlGLContext), SDL.SDL_GL_GetProcAddress, () => new OpenTK.ContextHandle(SDL.SDL_GL_GetCurrentContext()));
 
 			///////// Rebind to GL commands using OpenTK.
 			Log.Write("   Calling 'GL.LoadAll'");

@@ -1,5 +1,4 @@
 using AdvanceMath;
-using TrueEngine;
 
 namespace TE.Winforms
 {

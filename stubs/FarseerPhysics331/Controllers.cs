@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using FarseerPhysics331.Dynamics;
 using AGravityController = nkast.Aether.Physics2D.Controllers.GravityController;
 using AGravityType = nkast.Aether.Physics2D.Controllers.GravityType;
+using AWorld = nkast.Aether.Physics2D.Dynamics.World;
 
 namespace FarseerPhysics331.Controllers
 {
@@ -20,6 +21,7 @@ namespace FarseerPhysics331.Controllers
     public class GravityController
     {
         internal readonly AGravityController aether;
+        internal AWorld world;
 
         public GravityController(float strength, float maxRadius, float minRadius)
         {
@@ -53,7 +55,15 @@ namespace FarseerPhysics331.Controllers
         public bool Enabled
         {
             get { return aether.Enabled; }
-            set { aether.Enabled = value; }
+            set
+            {
+                aether.Enabled = value;
+                // Aether steps every controller in its world, enabled or not: a disabled one leaves it.
+                if (!value && aether.World != null)
+                    world.Remove(aether);
+                else if (value && aether.World == null && world != null)
+                    world.Add(aether);
+            }
         }
 
         public List<nkast.Aether.Physics2D.Dynamics.Body> Bodies

@@ -67,7 +67,8 @@ namespace FarseerPhysics331.Dynamics
         // points are world points.
         internal readonly ABody Ground;
 
-        // Aether refuses changes while it steps; Farseer took them and applied them after the step.
+        // Aether refuses some changes while it steps (in contact callbacks); Farseer took them. They
+        // are applied after the step.
         readonly List<Action> changesDuringStep = new List<Action>();
 
         public readonly ContactManager ContactManager = new ContactManager();
@@ -116,7 +117,7 @@ namespace FarseerPhysics331.Dynamics
             }
         }
 
-        void Change(Action change)
+        internal void Change(Action change)
         {
             if (aether.IsLocked)
                 changesDuringStep.Add(change);
@@ -152,7 +153,9 @@ namespace FarseerPhysics331.Dynamics
 
         public void AddController(GravityController controller)
         {
-            aether.Add(controller.aether);
+            controller.world = aether;
+            if (controller.Enabled)
+                aether.Add(controller.aether);
         }
 
         public void QueryAABB(Func<Fixture, bool> callback, ref AABB aabb)
@@ -204,27 +207,29 @@ namespace FarseerPhysics331.Dynamics
 
         public Fixture CreateFixture(Shape shape)
         {
-            Fixture fixture = new Fixture(this, aether.CreateFixture(shape.aether));
+            AFixture created = new AFixture(shape.aether);
+            Fixture fixture = new Fixture(this, created);
             FixtureList.Add(fixture);
+            World.Change(() => aether.Add(created));
             return fixture;
         }
 
         public BodyType BodyType
         {
             get { return (BodyType)aether.BodyType; }
-            set { aether.BodyType = (ABodyType)value; }
+            set { World.Change(() => aether.BodyType = (ABodyType)value); }
         }
 
         public bool IsStatic
         {
             get { return aether.BodyType == ABodyType.Static; }
-            set { aether.BodyType = value ? ABodyType.Static : ABodyType.Dynamic; }
+            set { BodyType = value ? BodyType.Static : BodyType.Dynamic; }
         }
 
         public Vector2 Position
         {
             get { return aether.Position; }
-            set { aether.Position = value; }
+            set { SetTransform(value, aether.Rotation); }
         }
 
         public float Rotation
@@ -234,7 +239,11 @@ namespace FarseerPhysics331.Dynamics
 
         public void SetTransform(Vector2 position, float rotation)
         {
-            aether.SetTransform(position, rotation);
+            World.Change(() =>
+            {
+                if (aether.World != null)
+                    aether.SetTransform(position, rotation);
+            });
         }
 
         public Vector2 LinearVelocity
@@ -264,7 +273,7 @@ namespace FarseerPhysics331.Dynamics
         public float Mass
         {
             get { return aether.Mass; }
-            set { aether.Mass = value; }
+            set { World.Change(() => aether.Mass = value); }
         }
 
         public float Inertia
@@ -299,7 +308,7 @@ namespace FarseerPhysics331.Dynamics
         public bool Enabled
         {
             get { return aether.Enabled; }
-            set { aether.Enabled = value; }
+            set { World.Change(() => aether.Enabled = value); }
         }
 
         public Category CollisionCategories
@@ -360,9 +369,9 @@ namespace FarseerPhysics331.Dynamics
         {
             foreach (Fixture fixture in FixtureList)
             {
-                short group = fixture.aether.CollisionGroup;
-                fixture.aether.CollisionGroup = (short)(group + 1);
-                fixture.aether.CollisionGroup = group;
+                short group = fixture.CollisionGroup;
+                fixture.CollisionGroup = (short)(group + 1);
+                fixture.CollisionGroup = group;
             }
         }
 
@@ -431,19 +440,19 @@ namespace FarseerPhysics331.Dynamics
         public Category CollisionCategories
         {
             get { return (Category)aether.CollisionCategories; }
-            set { aether.CollisionCategories = (ACategory)value; }
+            set { Body.World.Change(() => aether.CollisionCategories = (ACategory)value); }
         }
 
         public Category CollidesWith
         {
             get { return (Category)aether.CollidesWith; }
-            set { aether.CollidesWith = (ACategory)value; }
+            set { Body.World.Change(() => aether.CollidesWith = (ACategory)value); }
         }
 
         public short CollisionGroup
         {
             get { return aether.CollisionGroup; }
-            set { aether.CollisionGroup = value; }
+            set { Body.World.Change(() => aether.CollisionGroup = value); }
         }
 
         public bool IsSensor

@@ -7,7 +7,7 @@
  * its world anchor is Aether's LocalAnchorA. Aether has no line joint either: it is a prismatic joint
  * to a light helper body and a revolute joint from that helper to body B.
  */
-using FarseerPhysics331.Common;
+using System;
 using AVector2 = nkast.Aether.Physics2D.Common.Vector2;
 using AWorld = nkast.Aether.Physics2D.Dynamics.World;
 using ABody = nkast.Aether.Physics2D.Dynamics.Body;
@@ -414,6 +414,7 @@ namespace FarseerPhysics331.Dynamics.Joints
 
         public FixedLineJoint(Body body, Vector2 worldAnchor, Vector2 axis)
         {
+            axis.Normalize();
             aether = wheel = new AWheelJoint(body.World.Ground, body.aether, worldAnchor, axis, true);
         }
 
@@ -449,7 +450,11 @@ namespace FarseerPhysics331.Dynamics.Joints
         public Vector2 LocalXAxis1
         {
             get { return wheel.LocalXAxis; }
-            set { wheel.Axis = value; }
+            set
+            {
+                value.Normalize();
+                wheel.Axis = value;
+            }
         }
 
         public float JointTranslation
@@ -489,11 +494,10 @@ namespace FarseerPhysics331.Dynamics.Joints
 
         public LineJoint(Body bodyA, Body bodyB, Vector2 localAnchorA, Vector2 localAnchorB, Vector2 axis)
         {
-            helper = new ABody();
-            helper.BodyType = ABodyType.Dynamic;
-            helper.SetTransform(bodyB.aether.GetWorldPoint(localAnchorB), bodyA.aether.Rotation);
-            helper.Mass = 0.001f;
-            helper.Inertia = 0.0001f;
+            helper = bodyA.World.aether.CreateBody(bodyB.aether.GetWorldPoint(localAnchorB), bodyA.aether.Rotation, ABodyType.Dynamic);
+            // A tenth of body B: much lighter and the limit makes it bounce.
+            helper.Mass = Math.Max(0.1f * bodyB.aether.Mass, 0.001f);
+            helper.Inertia = Math.Max(0.1f * bodyB.aether.Inertia, 0.0001f);
             aether = slide = new APrismaticJoint(bodyA.aether, helper, localAnchorA, new AVector2(), axis);
             pivot = new ARevoluteJoint(helper, bodyB.aether, new AVector2(), localAnchorB);
             bodyA.IgnoreCollisionWith(bodyB);
@@ -501,7 +505,6 @@ namespace FarseerPhysics331.Dynamics.Joints
 
         internal override void AddTo(AWorld world)
         {
-            world.Add(helper);
             world.Add(slide);
             world.Add(pivot);
         }
