@@ -167,6 +167,9 @@ namespace TE
             LoadbarState.progressBar.Scale.X = Math.Min(progress, 1f);
             if (progress > 1f)
             {
+                // The menu widgets' style takes the loaded font, textures and sounds.
+                GuiManager.Init();
+                GuiManager.AreWidgetsEnabled = true;
                 isLoadingAssets = false;
             }
         }

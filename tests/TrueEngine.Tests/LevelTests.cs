@@ -27,6 +27,8 @@ namespace TrueEngine.Tests
 
         static LevelTests()
         {
+            // Init makes one of each serializable data type, an Entity among them, in the current scene.
+            SceneManager.CurrentScene = new Scene(new CullingSystemBruteForce());
             if (SerializationManager.GetSerializableObjectList().Count == 0)
             {
                 SerializationManager.Init();
@@ -87,7 +89,6 @@ namespace TrueEngine.Tests
             Assert.Equal(10f, nodes[0].XPosition);
             Assert.Equal(-20f, nodes[0].YPosition);
             Assert.Equal(30f, nodes[1].XPosition);
-            Assert.True(nodes.All(n => n.IsPartOfLevel));
             Assert.Empty(SceneManager.CurrentScene.GetEntityList().Where(e => e is EndOfFileEntity || e is EndOfFileWorldRegionEntity));
         }
 

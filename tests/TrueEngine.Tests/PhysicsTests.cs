@@ -308,6 +308,10 @@ namespace TrueEngine.Tests
             IPhysicsBody light = Box(6400, -200, 50, 50, true);
             heavy.Density = 3;
             new Farseer_PulleyJoint(heavy, light, new Vector2D(6000, 0), new Vector2D(6400, 0), new Vector2D(), new Vector2D(), 1, world);
+            IPhysicsBody hub = Box(9000, 0, 50, 50, false);
+            IPhysicsBody rotor = Box(9000, -100, 100, 20, true);
+            var axle = new Farseer_DistanceRevoluteJoint(hub, rotor, new Vector2D(0, -100), world);
+            rotor.AngularVelocity = 2;
 
             Run(1);
             Assert.InRange(Distance(hanging.PositionNonInterpolated, new Vector2D()), 297f, 303f);
@@ -320,6 +324,8 @@ namespace TrueEngine.Tests
             Assert.Equal(5000f, piston.PositionNonInterpolated.X, 0);
             Assert.InRange(line.JointTranslation, -153f, -147f);
             Assert.True(heavy.PositionNonInterpolated.Y < -300 && light.PositionNonInterpolated.Y > -100);
+            Assert.True(Distance(rotor.PositionNonInterpolated, new Vector2D(9000, -100)) < 2);
+            Assert.True(Math.Abs(axle.JointAngle) > 90);
 
             core.Remove(rope);
             Run(0.5f);

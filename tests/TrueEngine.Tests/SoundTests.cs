@@ -77,7 +77,7 @@ namespace TrueEngine.Tests
             WriteWav(audio + "Music/music2.wav", 0.5f);
 
             if (SceneManager.CurrentScene == null)
-                SceneManager.CurrentScene = new Scene(null);
+                SceneManager.CurrentScene = new Scene(new CullingSystemBruteForce());
             typeof(SoundManager).GetMethod("Init", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
             MethodInfo load = typeof(SoundManager).GetMethod("LoadAssets", BindingFlags.Static | BindingFlags.NonPublic);
             float progress = 0;
