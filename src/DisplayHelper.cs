@@ -81,7 +81,7 @@ namespace TE
         {
             int displaysCount = SDL.SDL_GetNumVideoDisplays();
 
-            bool foundSecondary = displaysCount > 0;
+            bool foundSecondary = displaysCount > 1;
             if (foundSecondary)
             {
                 SDL.SDL_GetDisplayBounds(1, out rect);

@@ -189,8 +189,9 @@ namespace TE
 
         /// <summary>
         /// Loads the start level, the one World.ini names in the levels folder: the world map
-        /// first, then the level into a new scene whose header is a Globals.gameControllerType
-        /// (else a GameControllerBase). Its entities get Init and PostInit, and the level starts.
+        /// first, then the level into a new scene and physics world (its gravity the header's)
+        /// whose header is a Globals.gameControllerType (else a GameControllerBase). Its entities
+        /// get Init and PostInit, and the level starts.
         /// </summary>
         internal static void LoadStartLevel()
         {
@@ -202,8 +203,8 @@ namespace TE
             SceneManager.AddScene(scene);
             SceneManager.CurrentScene = scene;
 
+            PhysicsManager.Core.CurrentWorld = PhysicsManager.Core.CreateWorld(new Vector2D());
             GameControllerBase header = Globals.gameControllerType != null ? (GameControllerBase)Activator.CreateInstance(Globals.gameControllerType) : new GameControllerBase();
-            PhysicsManager.Core.CurrentWorld = PhysicsManager.Core.CreateWorld(header.StartGravity);
             LevelFile.LoadFromFile(FileHandling.PathSpLevels + levelName + FileHandling.FileExtensionLevel, header);
             PhysicsManager.Core.Gravity = header.StartGravity;
 

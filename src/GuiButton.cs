@@ -299,12 +299,12 @@ namespace TE
             if (IsSelected)
             {
                 this.buttonTextStyle.DrawString(text, XPosition,
-                                            YPosition, ZPosition, lerpedColorText, scale * lerpedScale, scale * lerpedScale, 0f);
+                                            YPosition, ZPosition, lerpedColorText, lerpedScale, lerpedScale, 0f);
             }
             else
             {
                 this.buttonTextStyle.DrawString(text, XPosition, YPosition, 
-                    ZPosition, lerpedColorText, scale * lerpedScale, scale * lerpedScale, 0f);
+                    ZPosition, lerpedColorText, lerpedScale, lerpedScale, 0f);
             }
 
             if (ShouldRenderDofMask && GraphicsManager.RenderingMode == RenderMode.Blurriness)

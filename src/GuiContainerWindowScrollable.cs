@@ -66,7 +66,7 @@ namespace TE
             Vector3D scrollBarPos = new Vector3D(dimensions.X - 40, 40, -0.7f) + Position;
             float height = dimensions.Y - 16 - 39;
             scrollBarMaxValue = (int)height;
-            scrollBarVertical = new GuiSliderVertical("", 0, scrollBarMaxValue, null, scrollBarPos, height, this, 1);
+            scrollBarVertical = new GuiSliderVertical("", 0, scrollBarMaxValue, null, scrollBarPos, height, null, 1);
             scrollBarVertical.OnValueChanged += scrollBarVertical_OnValueChanged;
             scrollBarVertical.ValueAndTextVisible = false;
         }

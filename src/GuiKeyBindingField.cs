@@ -4,7 +4,7 @@ namespace TE
 {
     /// <summary>
     /// A button that shows the key or button bound to one input; a click raises OnFieldClicked with
-    /// the field, so the handler can ask for a new binding (GuiKeyBindingbox) and set it here.
+    /// the field, so the handler can ask for a new binding (GuiKeyBindingbox).
     /// </summary>
     public class GuiKeyBindingField : GuiButton
     {

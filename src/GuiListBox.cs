@@ -169,6 +169,7 @@ namespace TE
                 GuiButton button = items[i];
                 button.ClearEventSubscriptions();
                 button.Remove();
+                RemoveChild(button);
             }
 
             items.Clear();

@@ -242,19 +242,19 @@ namespace TE
         /// <returns>Non-normalized value that is needed move slider slider to mouse.</returns>
         private int CalculateFinalValue(float normalizedValue)
         {
-            return (int)Math.Round(min + max * normalizedValue);
+            return (int)Math.Round(min + (max - min) * normalizedValue);
         }
 
         /// <summary>
         ///         Calculates movable asrt x position on screen.
         /// </summary>
         /// <param name="finalValue">Unnormalized value</param>
-        /// <returns>X position of slider in range where theres: left edge -> value = 0, right edge -> value = max.</returns>
+        /// <returns>X position of slider in range where theres: left edge -> value = min, right edge -> value = max.</returns>
         private float CalculateSliderXPosition(int finalValue)
         {
             float bbo = 11.0f;
 
-            return Position.X + bbo + (((width - 2 * bbo) / (max - min)) * value);
+            return Position.X + bbo + (((width - 2 * bbo) / (max - min)) * (value - min));
         }
 
         /// <summary>

@@ -260,8 +260,7 @@ namespace TE {
 		}
 		
 		private int CalculateFinalValue(float normalizedValue) {
-			// min + max * normalizedValue
-			return (int)Math.Round(min + max * normalizedValue);
+			return (int)Math.Round(min + (max - min) * normalizedValue);
 		}
 		
 
@@ -273,7 +272,7 @@ namespace TE {
 			float halfSliderY = sliderSize.Y * 0.5f;	// half of slider movable part height
 
 			// Position of slider is start position of the widget, center of the slider movable part (symetric) and interval of movable part from start to end position of the widget (minus half of slider movable height because of the center positioning) and Interpolation of (min/max) and actual value
-			return Position.Y + halfSliderY + ((height - halfSliderY) / ((float)(max - min) ) * (value));
+			return Position.Y + halfSliderY + ((height - halfSliderY) / ((float)(max - min) ) * (value - min));
 		}
 		
 		

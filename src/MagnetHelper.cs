@@ -175,6 +175,7 @@ namespace TE
         public Vector2D SnapToMagnet(Vector2D position, Vector2D thumbStickPosition, out bool isSnapTargetExists)
         {
             Vector2D originalThumbStickPosition = thumbStickPosition;
+            RebuildList();
 
             position = GraphicsManager.Camera.MouseToHudPoint(position);
 
@@ -429,36 +430,39 @@ namespace TE
 
         public Vector2D snapThumbStickToMainDirections(Vector2D thumbstickPosition)
         {
-            float extraFrame = MathHelper.Pi * 1 / 8;
-            if (thumbstickPosition.Angle >= 7 * extraFrame || thumbstickPosition.Angle < 1 * extraFrame)
+            // Quarter turns; the angle is taken from 0 to 2 pi (Y points down, as on the screen).
+            float extraFrame = MathHelper.Pi * 1 / 4;
+            float angle = thumbstickPosition.Angle < 0 ? thumbstickPosition.Angle + 8 * extraFrame : thumbstickPosition.Angle;
+            if (angle >= 7 * extraFrame || angle < 1 * extraFrame)
                 thumbstickPosition.Angle = 0 * extraFrame;
-            else if (thumbstickPosition.Angle >= 1 * extraFrame && thumbstickPosition.Angle < 3 * extraFrame)
-                thumbstickPosition.Angle = 6 * extraFrame;
-            else if (thumbstickPosition.Angle >= 3 * extraFrame && thumbstickPosition.Angle < 5 * extraFrame)
-                thumbstickPosition.Angle = 4 * extraFrame;
-            else if (thumbstickPosition.Angle >= 5 * extraFrame && thumbstickPosition.Angle < 7 * extraFrame)
+            else if (angle >= 1 * extraFrame && angle < 3 * extraFrame)
                 thumbstickPosition.Angle = 2 * extraFrame;
+            else if (angle >= 3 * extraFrame && angle < 5 * extraFrame)
+                thumbstickPosition.Angle = 4 * extraFrame;
+            else if (angle >= 5 * extraFrame && angle < 7 * extraFrame)
+                thumbstickPosition.Angle = 6 * extraFrame;
 
             return thumbstickPosition;
         }
 
         public Vector2D snapThumbStickToUpDownDirections(Vector2D thumbstickPosition)
         {
-            float extraFrame = MathHelper.Pi * 1 / 8;
-            if (thumbstickPosition.Angle >= 7 * extraFrame || thumbstickPosition.Angle < 1 * extraFrame)
+            float extraFrame = MathHelper.Pi * 1 / 4;
+            float angle = thumbstickPosition.Angle < 0 ? thumbstickPosition.Angle + 8 * extraFrame : thumbstickPosition.Angle;
+            if (angle >= 7 * extraFrame || angle < 1 * extraFrame)
             {
                 thumbstickPosition = new Vector2D(0, 0);
                 ResetStickyness();
             }
-            else if (thumbstickPosition.Angle >= 1 * extraFrame && thumbstickPosition.Angle < 3 * extraFrame)
-                thumbstickPosition.Angle = 6 * extraFrame;
-            else if (thumbstickPosition.Angle >= 3 * extraFrame && thumbstickPosition.Angle < 5 * extraFrame)
-            {
-                thumbstickPosition = new Vector2D(0, 0);
-                ResetStickyness();
-            }
-            else if (thumbstickPosition.Angle >= 5 * extraFrame && thumbstickPosition.Angle < 7 * extraFrame)
+            else if (angle >= 1 * extraFrame && angle < 3 * extraFrame)
                 thumbstickPosition.Angle = 2 * extraFrame;
+            else if (angle >= 3 * extraFrame && angle < 5 * extraFrame)
+            {
+                thumbstickPosition = new Vector2D(0, 0);
+                ResetStickyness();
+            }
+            else if (angle >= 5 * extraFrame && angle < 7 * extraFrame)
+                thumbstickPosition.Angle = 6 * extraFrame;
     
             return thumbstickPosition;
         }

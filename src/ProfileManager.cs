@@ -228,6 +228,7 @@ namespace TE
                 if (PrivateConfig.TestDataCollectionEnabled)
                 {
                     currentProfile.TestDataLogger = new TestDataLogger(FileHandling.PathProfiles + currentProfile.Name + FileHandling.FileExtensionTestData, false);
+                    TestData.Logger = currentProfile.TestDataLogger;
                 }
                 return true;
             }

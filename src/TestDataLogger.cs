@@ -28,12 +28,12 @@ namespace TE
 				string line = null;
 				while (true)
 				{
-					line = this.file.GetLineString();
+					line = this.file.GetLineStringReturnEOLAtEnd();
 					if (line == null)
 					{
 						return;
 					}
-					TrueEngineSerializableEditableItemHelper.DeSerialize(line);
+					this.testDataList.Add((TestData)TrueEngineSerializableEditableItemHelper.DeSerialize(line));
 				}
 			}
 		}

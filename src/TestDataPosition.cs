@@ -45,6 +45,13 @@ namespace TE
         [TrueEngineSerializable("RT", DefaultValue = -1)]
         public float RenderTime { get; set; }
 
+        /// <summary>
+        /// For reading a logged position back (TestDataLogger).
+        /// </summary>
+        public TestDataPosition()
+        {
+        }
+
         public TestDataPosition(Vector2D positionOnLevel, string levelName, TestDataPositionType type) : this(positionOnLevel, levelName, null, type)
         {
         }

@@ -71,7 +71,7 @@ namespace TE.OpenGL
             }
             else
             {
-                Log.Write("Error compiling vertex shader", DebugLevel.Error);
+                Log.Write("Error compiling fragment shader", DebugLevel.Error);
                 return null;
             }
         }

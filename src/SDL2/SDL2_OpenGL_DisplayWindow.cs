@@ -403,6 +403,7 @@ namespace TE.SDL2
 
 			// Store time elapsed since last frame and waited for wake for fps print after a S, when we've drawn the frame.
 			RenderTime = renderTimer.GetDeltaSeconds();
+			averageFpsCalculator.UpdateAverageFps(1.0 / RenderTime);
 
 			// Check asset update.
 			UpdatedAssetPoller.LookForUpdatedAssets();
