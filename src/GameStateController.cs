@@ -118,6 +118,7 @@ namespace TE
                 }
             }
 
+            TextureStreamManager.Instance.Update(deltaTime);
             SoundManager.Core.Update(deltaTime, realDeltaTime);
             MusicManager.Update(realDeltaTime);
 
@@ -206,6 +207,14 @@ namespace TE
             PhysicsManager.Core.CurrentWorld = PhysicsManager.Core.CreateWorld(new Vector2D());
             GameControllerBase header = Globals.gameControllerType != null ? (GameControllerBase)Activator.CreateInstance(Globals.gameControllerType) : new GameControllerBase();
             LevelFile.LoadFromFile(FileHandling.PathSpLevels + levelName + FileHandling.FileExtensionLevel, header);
+
+            // With texture streaming on, the level's textures are loaded and the ones no longer needed freed.
+            TextureStreamManager.Instance.ResetTextureRefCounts();
+            if (header.NeededTextureKeys != null)
+            {
+                TextureStreamManager.Instance.LoadTextures(header.NeededTextureKeys.Items, true);
+            }
+            TextureStreamManager.Instance.FreeUnUsedStreamedTextures();
             PhysicsManager.Core.Gravity = header.StartGravity;
 
             ScriptFunctions.GameController = header;

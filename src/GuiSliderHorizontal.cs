@@ -290,6 +290,7 @@ namespace TE
 
             this.min = min;
             this.max = max;
+            this.value = min;
             this.text = text;
             if( valueNames != null )
             {

@@ -56,6 +56,7 @@ namespace TE {
 			Log.Write(min >= max, "Gui slider max value must be greater than min value.", DebugLevel.Error);
 			this.min = min;
 			this.max = max;
+			this.value = min;
 
 
 			if (valueNames != null && valueNames.Length != max - min) {

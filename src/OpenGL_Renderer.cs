@@ -201,6 +201,7 @@ namespace TE
 	      shader.Dispose();
 	    }
 	    this.shaders.Clear();
+	    this.shBlit = null; // disposed above with the others; ShBlit makes it again
 
 			// Deferred
 			this.shDeferredPass0Model					    = this.AddShaderProgram("deferredpass0_model", "deferredpass0_model");			
@@ -614,6 +615,7 @@ namespace TE
       if(!PrivateConfig.DebugLightCoverageEnabled && ProfileManager.CurrentProfile.IsPostFxEnabled) {
 				// Check blur setting
 				switch(ProfileManager.CurrentProfile.PostFxBlurQuality) {
+					case GfxSetting.Best:
 					case GfxSetting.Medium:
 			      this.PostFxDrawBlur();
 			      if(this.state.lightShaftType == LightshaftType.Separate20 || 

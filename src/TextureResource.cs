@@ -232,8 +232,8 @@ namespace TE
                     // SOF0(Start Of Frame 0) marker
                     if (type == 0xc0)
                     {
-                        size.X = data[1] << 8 | data[2]; // width
-                        size.Y = data[3] << 8 | data[4]; // height
+                        size.X = data[3] << 8 | data[4]; // width
+                        size.Y = data[1] << 8 | data[2]; // height
 
                         found = true;
                     }
@@ -247,8 +247,8 @@ namespace TE
             Vector2i size = new Vector2i();
 
             System.IO.BinaryReader r = new System.IO.BinaryReader(fileStream);
-            r.ReadInt32(); //skip first 4 bytes
-            r.ReadInt32(); //skip second 4 bytes
+            r.ReadByte(); //skip the format byte
+            r.ReadInt32(); //skip the mip level count
             size.X = r.ReadInt32();
             size.Y = r.ReadInt32();
 

@@ -230,6 +230,31 @@ namespace TrueEngine.Tests
         }
 
         [Fact]
+        public void ModAndLevelsFlagsChooseTheDataAndLevelsFoldersOfTheStart()
+        {
+            var window = new TestWindow();
+            string gameName = PrivateConfig.GameName;
+            try
+            {
+                Globals.ParseCommandLineArgs(new[] { "-debug", "-mod", "MyMod", "-levels", "MyLevels", "-mod" });
+                Globals.InitSystemsNeededOnVeryStartOfGame("title", new Vector2D(16, 9), 1280, false, window);
+
+                Assert.Equal(FileHandling.PathGame + "MyMod" + FileHandling.DirectorySeparator + "MyLevels" + FileHandling.DirectorySeparator, FileHandling.PathSpLevels);
+                Assert.Equal("MyMod", PrivateConfig.GameName);
+                Assert.True(PrivateConfig.DebugModeEnabled);
+                Assert.Same(window, Globals.RenderWindow);
+            }
+            finally
+            {
+                Globals.ParseCommandLineArgs(new[] { "-mod", "Data", "-levels", "Levels" });
+                Globals.InitSystemsNeededOnVeryStartOfGame("title", new Vector2D(16, 9), 1280, false, window);
+                PrivateConfig.GameName = gameName;
+                PrivateConfig.DebugModeEnabled = false;
+                PrivateConfig.Cheats.IsMapTeleportEnabled = false;
+            }
+        }
+
+        [Fact]
         public void StartLevelIsWorldIniLevelRunByTheCallersControllerAfterInitAndPostInit()
         {
             File.WriteAllText(FileHandling.PathSpLevels + "World.ini", "[World]\nWorld=Start\n");
