@@ -290,26 +290,26 @@ namespace TE {
 			// argument selects in the solver.
 			IKSolver.Solve(upperIKBone, lowerIKBone, ikTarget, face*IKFaceMultiplier);
 
-			// Places the child bone so its joint point lands on this joint. The solved angle plus
-			// a quarter turn gives the bone angle, which is stored in degrees.
+			// Places the child bone so its joint point lands on this joint. The solved angle less
+			// a quarter turn gives the bone angle (a bone points along its +Y), stored in degrees.
 			Vector2D parentOffset = -OffsetFromChildBoneCenter;
 			parentOffset.X *= face;
-			parentOffset.Rotate(upperIKBone.WorldRadianAngle + Matf.PiOver2);
+			parentOffset.Rotate(upperIKBone.WorldRadianAngle - Matf.PiOver2);
 			childBone.CurrentWorldPos = worldPosition + parentOffset;
-			childBone.CurrentWorldAngle = Matf.ToDegrees(upperIKBone.WorldRadianAngle + Matf.PiOver2);
+			childBone.CurrentWorldAngle = Matf.ToDegrees(upperIKBone.WorldRadianAngle - Matf.PiOver2);
 
 			// The upper segment's end, shifted by this joint's world X and Y, gives the point
 			// where the lower bone attaches.
 			Vector2D newAngle0Pos = upperIKBone.endPosition;
 			newAngle0Pos.X += worldPosition.X;
 			newAngle0Pos.Y += worldPosition.Y;
-			parentOffset = -lower.OffsetFromChildBoneCenter.Rotated(lowerIKBone.WorldRadianAngle + Matf.PiOver2);
+			parentOffset = -lower.OffsetFromChildBoneCenter.Rotated(lowerIKBone.WorldRadianAngle - Matf.PiOver2);
 
             normalAngle = 0;
             // Depth comes from the bone's ZPosition minus its TextureZPositionOffset, since the 2D
             // result carries no depth.
             lowerBone.CurrentWorldPos = (newAngle0Pos + parentOffset).ToVector3D(lowerBone.ZPosition - lowerBone.TextureZPositionOffset);
-            lowerBone.CurrentWorldAngle = Matf.ToDegrees(Matf.CosineInterpolate(lowerIKBone.WorldRadianAngle + Matf.PiOver2,
+            lowerBone.CurrentWorldAngle = Matf.ToDegrees(Matf.CosineInterpolate(lowerIKBone.WorldRadianAngle - Matf.PiOver2,
                 normal.Angle, normalAngle));
 
             List<AnimationJoint> lowerBoneJoints = lowerBone.GetChildJoints();
@@ -319,7 +319,7 @@ namespace TE {
 			{
                 AnimationJoint angle0j = lowerBoneJoints[0];
 
-				float angle0Angle = lowerIKBone.WorldRadianAngle + Matf.PiOver2;
+				float angle0Angle = lowerIKBone.WorldRadianAngle - Matf.PiOver2;
                 Vector2D angle0Offset = angle0j.OffsetFromParentBoneCenter;
                 Vector2D angle0OffsetInChild = angle0j.OffsetFromChildBoneCenter;
                 angle0Offset.X *= face;

@@ -24,7 +24,7 @@ namespace TE
 			GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.GenerateMipmap, 1);
 
 			var bits = bitmap.LockBits(new System.Drawing.Rectangle(0, 0, width, height), System.Drawing.Imaging.ImageLockMode.ReadOnly, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
-			GL.TexImage2D(TextureTarget.Texture2D, 0, GetInternalFormat(format), width, height, 0, OpenTK.Graphics.OpenGL.PixelFormat.Bgra, PixelType.UnsignedByte, bits.Scan0);
+			GL.TexImage2D(TextureTarget.Texture2D, 0, TE.OpenGL.OpenGL_Texture.GetInternalFormat(format), width, height, 0, OpenTK.Graphics.OpenGL.PixelFormat.Bgra, PixelType.UnsignedByte, bits.Scan0);
 			bitmap.UnlockBits(bits);
 
 			var mipmaps = new Mipmaps(format, mipLevelCount, width, height);
@@ -53,22 +53,6 @@ namespace TE
 			GL_StateMachine.BindTexture(0);
 			GL.DeleteTextures(1, ref textureHandle);
 			return mipmaps;
-		}
-
-		private static PixelInternalFormat GetInternalFormat(TextureFormat format)
-		{
-			switch (format)
-			{
-				case TextureFormat.RgbaS3tcDxt1:
-					return PixelInternalFormat.CompressedRgbaS3tcDxt1Ext;
-				case TextureFormat.RgbaS3tcDxt3:
-					return PixelInternalFormat.CompressedRgbaS3tcDxt3Ext;
-				case TextureFormat.RgbaS3tcDxt5:
-					return PixelInternalFormat.CompressedRgbaS3tcDxt5Ext;
-				case TextureFormat.Luminance:
-					return PixelInternalFormat.Luminance8;
-			}
-			return PixelInternalFormat.Rgba8;
 		}
 	}
 }

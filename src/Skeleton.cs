@@ -839,7 +839,7 @@ namespace TE
 			{
 				result += bone.Texture.Texture.Name;
 				result += propertySeperator;
-				result += ValueTypeStringConverter.ToStringInvariant(bone.ZPosition);
+				result += ValueTypeStringConverter.ToStringInvariant(bone.TextureZPositionOffset);
 				result += propertySeperator;
 				result += ValueTypeStringConverter.ToStringInvariant(bone.TextureScale.X);
 				result += propertySeperator;
@@ -1056,7 +1056,7 @@ namespace TE
 					{
 						b.BindPhysicsBody(
 							ValueTypeStringConverter.Float(nodeStrings[stringIndexCounter++]),
-							ValueTypeStringConverter.Float(nodeStrings[stringIndexCounter++]));
+							ValueTypeStringConverter.Float(nodeStrings[++stringIndexCounter]));
 						stringIndexCounter++;
 					}
 				}

@@ -9,6 +9,7 @@ namespace TE
     /// </summary>
     public class Timeline
     {
+        private const float MinimumFadeInWeight = 0.000001f;
         private float fadeSpeed;
         private float slowdownStartPosition = -1;
         private Action animationFinishedActions;
@@ -33,6 +34,9 @@ namespace TE
         public void FadeIn(float fadeTime)
         {
             fadeSpeed = fadeTime > 0 ? 1.0f / fadeTime : float.PositiveInfinity;
+            // A timeline fading in counts from the start, so that an advance by no time (Skeleton.Flip
+            // updates with 0) doesn't leave it at weight 0, which TimelineBlender drops.
+            FadeWeight = Math.Max(FadeWeight, MinimumFadeInWeight);
         }
 
         public void FadeOut(float fadeTime)

@@ -1177,7 +1177,7 @@ namespace TE.OpenGL
 			return sizeInBytes;
 		}
 		
-		PixelInternalFormat GetInternalFormat(TextureFormat format)
+		internal static PixelInternalFormat GetInternalFormat(TextureFormat format)
 		{
 			switch (format)
 			{
