@@ -287,8 +287,9 @@ namespace TE {
 			lowerIKBone.radianAngle = lowerBone.worldAngleBeforeIK;
 
 			// Passes face times IKFaceMultiplier, so a multiplier of -1 flips whatever that
-			// argument selects in the solver.
-			IKSolver.Solve(upperIKBone, lowerIKBone, ikTarget, face*IKFaceMultiplier);
+			// argument selects in the solver; negated, so that multiplier 1 bends the joint below
+			// to positive angles (the solver's first point is on the counter-clockwise side).
+			IKSolver.Solve(upperIKBone, lowerIKBone, ikTarget, -face*IKFaceMultiplier);
 
 			// Places the child bone so its joint point lands on this joint. The solved angle less
 			// a quarter turn gives the bone angle (a bone points along its +Y), stored in degrees.

@@ -127,6 +127,82 @@ namespace TrueEngine.Tests
             File.Delete(file);
         }
 
+        // Root bone, joint "hip" (at (0, 10) of the root, (0, -25) of the thigh), thigh, joint "knee", shin.
+        internal static Skeleton Leg()
+        {
+            var s = new Skeleton();
+            Bone root = new Bone(), thigh = new Bone(), shin = new Bone();
+            s.AddBone(root);
+            s.AddBone(thigh);
+            s.AddBone(shin);
+            root.Name = "root";
+            shin.Name = "shin";
+            var hip = new AnimationJoint("hip") { OffsetFromParentBoneCenter = new Vector2D(0, 10), OffsetFromChildBoneCenter = new Vector2D(0, -25), MinAngle = -45, MaxAngle = 120 };
+            var knee = new AnimationJoint("knee") { OffsetFromParentBoneCenter = new Vector2D(0, 25), OffsetFromChildBoneCenter = new Vector2D(0, -25) };
+            s.AddJoint(hip);
+            s.AddJoint(knee);
+            root.AddChildJoint(hip);
+            hip.ChildBone = thigh;
+            thigh.AddChildJoint(knee);
+            knee.ChildBone = shin;
+            root.BindPhysicsBody(30, 20, 1.5f);
+            thigh.BindPhysicsBody(12, 0.7f);
+            thigh.IsPhysicsRoot = true;
+            shin.EndOffsetFromCenter = new Vector2D(0, 25);
+            thigh.IKLength = shin.IKLength = 50;
+            s.RootBone = root;
+            return s;
+        }
+
+        internal static SkeletonAnimation Pose(string name, float hip, float knee)
+        {
+            var animation = new SkeletonAnimation { name = name, Speed = 10 };
+            animation.AddTrack("hip", Track(0, hip), true);
+            animation.AddTrack("knee", Track(0, knee), true);
+            return animation;
+        }
+
+        [Fact]
+        public void SkeletonFileSavesAndLoadsBackItsBonesJointsAndBodies()
+        {
+            string file = Path.GetTempFileName();
+            Skeleton skeleton = Leg();
+            skeleton.SaveToFile(file);
+
+            Skeleton loaded = Skeleton.LoadSkeleton(file);
+            Assert.Equal(skeleton.Serialize(), loaded.Serialize());
+            Assert.Equal(3, loaded.GetBones().Count);
+            Assert.Same(loaded.GetBone("shin"), loaded.GetJoint("knee").ChildBone);
+            Assert.Same(loaded.GetBone("root"), loaded.RootBone);
+            Assert.Equal(0.7f, loaded.GetJoint("hip").ChildBone.PhysicsDensity);
+            Assert.Equal(120, loaded.GetJoint("hip").MaxAngle);
+            File.Delete(file);
+        }
+
+        [Fact]
+        public void AnimationsPlayedOnASkeletonBlendAndTurnItsBonesAboutTheirJoints()
+        {
+            Skeleton skeleton = Leg();
+            AnimationJoint hip = skeleton.GetJoint("hip");
+            hip.OffsetFromChildBoneCenter = new Vector2D(0, -64);
+            skeleton.AddAnim(Pose("a", 60, 0));
+            skeleton.UpdateAnimations(0.1f);
+            Assert.Equal(60, hip.LocalAngleDegrees, 3);
+            // The thigh's bounds (128 square, as its texture would) turn with it: their top middle stays on the hip.
+            var bounds = (OBRect2D)hip.ChildBone.BoundingShape;
+            Vector2D top = (bounds.UpperLeftCorner + bounds.UpperRightCorner) * 0.5f;
+            Assert.Equal(hip.WorldPosition.X, top.X, 2);
+            Assert.Equal(hip.WorldPosition.Y, top.Y, 2);
+
+            // Turning round (an update by no time) right after a fading animation is added keeps it.
+            skeleton.AddAnim(Pose("b", -20, 0), 1);
+            skeleton.FacingDirection = FacingDirection.Left;
+            skeleton.UpdateAnimations(0.5f);
+            Assert.Equal(20, hip.LocalAngleDegrees, 2);
+            skeleton.UpdateAnimations(0.6f);
+            Assert.Equal(-20, hip.LocalAngleDegrees, 3);
+        }
+
         [Fact]
         public void IKReachesATargetWithinReachAndStretchesTowardsOneOutOfReach()
         {
@@ -141,6 +217,55 @@ namespace TrueEngine.Tests
             IKSolver.Solve(upper, lower, new Vector2D(-100, 0), 1);
             Assert.Equal(-10, upper.endPosition.X, 2);
             Assert.Equal(-10, lower.endPosition.X, 2);
+        }
+    }
+
+    // AnimationJoint.UpdateIK casts rays through PhysicsManager.Core, so it runs with the physics tests.
+    [Collection("Physics")]
+    public class AnimationIKTests
+    {
+        static Vector2D End(Bone shin)
+        {
+            return shin.CurrentWorldPos.ToVector2D() + shin.EndOffsetFromCenter.Rotated(Matf.ToRadians(shin.CurrentWorldAngle));
+        }
+
+        static void Run(Skeleton skeleton)
+        {
+            for (int i = 0; i < 60; i++)
+            {
+                skeleton.UpdateAnimations(1 / 60f);
+                skeleton.UpdateIK(1 / 60f);
+            }
+        }
+
+        [Fact]
+        public void IKBonesKeepTheAnimatedPoseReachATargetAndStretchTowardsOneOutOfReach()
+        {
+            PhysicsManager.Init();
+            PhysicsManager.Core.CurrentWorld = PhysicsManager.Core.CreateWorld(new Vector2D(0, -10));
+            Skeleton skeleton = AnimationTests.Leg();
+            AnimationJoint hip = skeleton.GetJoint("hip"), knee = skeleton.GetJoint("knee");
+            Bone shin = knee.ChildBone;
+            skeleton.AddAnim(AnimationTests.Pose("bent", 30, 40));
+            skeleton.UpdateAnimations(0.1f);
+            Vector2D animatedKnee = knee.WorldPosition.ToVector2D(), animatedEnd = End(shin);
+            hip.IKEnabled = true;
+
+            Run(skeleton);                                   // the animated limb end as the target
+            Vector2D shinTop = shin.CurrentWorldPos.ToVector2D() + knee.OffsetFromChildBoneCenter.Rotated(Matf.ToRadians(shin.CurrentWorldAngle));
+            Assert.True((shinTop - animatedKnee).Magnitude < 0.5f, "knee " + shinTop + ", animated " + animatedKnee);
+            Assert.True((End(shin) - animatedEnd).Magnitude < 0.5f, "end " + End(shin) + ", animated " + animatedEnd);
+
+            hip.AnimationIKTargetVsCustomIKTargetInterpolation = 1;
+            hip.CustomIKTarget = new Vector2D(40, 60);
+            Run(skeleton);
+            Assert.True((End(shin) - hip.CustomIKTarget).Magnitude < 0.5f, "end " + End(shin));
+
+            hip.CustomIKTarget = new Vector2D(200, 150);
+            Run(skeleton);
+            Vector2D reach = End(shin) - hip.WorldPosition.ToVector2D(), wanted = hip.CustomIKTarget - hip.WorldPosition.ToVector2D();
+            Assert.Equal(100, reach.Magnitude, 0);
+            Assert.Equal(wanted.Angle, reach.Angle, 2);
         }
     }
 }
