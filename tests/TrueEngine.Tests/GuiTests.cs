@@ -53,7 +53,14 @@ namespace TrueEngine.Tests
     public class GuiTests : IDisposable
     {
         const float Dt = 0.05f;
+        static readonly FieldInfo[] streams = { Stream("menuInput"), Stream("input") };
+        readonly object[] streamsBefore;
         readonly SDL2_InputStream menu;
+
+        static FieldInfo Stream(string name)
+        {
+            return typeof(InputManager).GetField(name, BindingFlags.Static | BindingFlags.NonPublic);
+        }
 
         public GuiTests()
         {
@@ -65,8 +72,11 @@ namespace TrueEngine.Tests
             SceneManager.CurrentScene = new Scene(new CullingSystemBruteForce());
 
             menu = new SDL2_InputStream(true, false);
-            typeof(InputManager).GetField("menuInput", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, menu);
-            typeof(InputManager).GetField("input", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, menu);
+            streamsBefore = streams.Select(f => f.GetValue(null)).ToArray();
+            foreach (FieldInfo stream in streams)
+            {
+                stream.SetValue(null, menu);
+            }
 
             GuiManager.CurrentGuiStyle = new TestGuiStyle(new FixedWidthTextStyle(), SoundManager.Get("beep"));
             GuiManager.AreWidgetsEnabled = true;
@@ -76,7 +86,12 @@ namespace TrueEngine.Tests
 
         public void Dispose()
         {
+            MagnetHelper.Disable();
             GuiManager.ReleaseWidgetFocus();
+            for (int i = 0; i < streams.Length; i++)
+            {
+                streams[i].SetValue(null, streamsBefore[i]);
+            }
             SoundTestData.RemoveAllPlayers();
         }
 
