@@ -192,7 +192,7 @@ namespace TE
         /// Loads the start level, the one World.ini names in the levels folder: the world map
         /// first, then the level into a new scene and physics world (its gravity the header's)
         /// whose header is a Globals.gameControllerType (else a GameControllerBase). Its entities
-        /// get Init and PostInit, and the level starts.
+        /// get Init and PostInit, the header's sun and post effects go to the renderer, and the level starts.
         /// </summary>
         internal static void LoadStartLevel()
         {
@@ -216,6 +216,7 @@ namespace TE
             }
             TextureStreamManager.Instance.FreeUnUsedStreamedTextures();
             PhysicsManager.Core.Gravity = header.StartGravity;
+            ApplyHeaderToRenderer(header);
 
             ScriptFunctions.GameController = header;
             if (startTerminal != null)
@@ -226,6 +227,11 @@ namespace TE
             List<Entity> entities = new List<Entity>(scene.GetEntityList());
             foreach (Entity entity in entities)
             {
+                // A normal-mapped prop copies its place into its draw data in EditorUpdate, which the editor runs.
+                if (entity is NormalMappedProp)
+                {
+                    entity.EditorUpdate(0, 0);
+                }
                 IInitializable initializable = entity as IInitializable;
                 if (initializable != null)
                 {
@@ -244,6 +250,35 @@ namespace TE
             WorldManager.OnLevelStart();
             header.OnLevelStart();
             Log.Write("Start level " + levelName + " started.");
+        }
+
+        /// <summary>
+        /// The level header's sun and post effects become the renderer's.
+        /// </summary>
+        static void ApplyHeaderToRenderer(GameControllerBase header)
+        {
+            OpenGL_Renderer renderer = GraphicsManager.Renderer;
+            renderer.SunPosition = header.StartSunPosition;
+            renderer.SunRadius = header.StartSunRadius;
+            renderer.SunColor = header.StartSunColor;
+            renderer.PostFxSaturation = header.StartPostFxSaturation;
+            renderer.PostFxInBlackRed = header.StartPostFxRedIB;
+            renderer.PostFxInWhiteRed = header.StartPostFxRedIW;
+            renderer.PostFxInBlackGreen = header.StartPostFxGreenIB;
+            renderer.PostFxInWhiteGreen = header.StartPostFxGreenIW;
+            renderer.PostFxInBlackBlue = header.StartPostFxBlueIB;
+            renderer.PostFxInWhiteBlue = header.StartPostFxBlueIW;
+            renderer.PostFxBlurFocalPlaneZ = header.StartPostFxBlurFocalPoint;
+            renderer.PostFxBlurDepthOfField = header.StartPostFxBlurDOF;
+            renderer.PostFxBlurSpread = header.StartPostFxBlurSpread;
+            renderer.PostFxBlurInfinity = header.StartPostFxBlurInfinity;
+            renderer.PostFxBloomThreshold = header.StartPostFxBloomThreshold;
+            renderer.PostFxLightshaftType = header.StartPostFXLightshaftType;
+            renderer.PostFxLightshaftsEnabled = header.StartPostFxLightshaftsEnabled;
+            renderer.PostFxLightshaftExposure = header.StartPostFxLightshaftExposure;
+            renderer.PostFxLightshaftDecay = header.StartPostFxLightshaftDecay;
+            renderer.PostFxLightshaftDensity = header.StartPostFxLightshaftDensity;
+            renderer.SetLightShaftTextureWrappingMode(header.StartPostFxLightshaftTextureWrappingMode);
         }
 
         /// <summary>

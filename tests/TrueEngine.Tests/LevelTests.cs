@@ -258,8 +258,9 @@ namespace TrueEngine.Tests
         public void StartLevelIsWorldIniLevelRunByTheCallersControllerAfterInitAndPostInit()
         {
             File.WriteAllText(FileHandling.PathSpLevels + "World.ini", "[World]\nWorld=Start\n");
-            WriteLevel("Start", "v3", " LevelHeader", "LevelCreator Cy", "StartGravityY 5", " TargetNode", "TargetId 1");
+            WriteLevel("Start", "v3", " LevelHeader", "LevelCreator Cy", "StartGravityY 5", "StartPostFxSaturation 0.5", " TargetNode", "TargetId 1");
             Globals.gameControllerType = typeof(RecordingController);
+            GraphicsManager.Renderer = GraphicsManager.Renderer ?? new OpenGL_Renderer();
             try
             {
                 GameStateController.LoadStartLevel();
@@ -277,6 +278,7 @@ namespace TrueEngine.Tests
             Assert.Equal(new[] { "Init", "PostInit", "OnLevelStart" }, header.Calls);
             Assert.Single(started.GetEntityList().OfType<TargetNode>());
             Assert.Equal(5f, PhysicsManager.Core.Gravity.Y);
+            Assert.Equal(0.5f, GraphicsManager.Renderer.PostFxSaturation);
         }
     }
 }
