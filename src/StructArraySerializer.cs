@@ -9,7 +9,7 @@ namespace TE
         {
             int size = Marshal.SizeOf(default(T)); // The size of your struct type
             T[] chars = new T[str.Length / size];
-            Buffer.BlockCopy(str.ToCharArray(), 0, chars, 0, chars.Length);
+            Buffer.BlockCopy(str.ToCharArray(), 0, chars, 0, chars.Length * size);
             return chars;
         }
 
@@ -17,7 +17,7 @@ namespace TE
         {
             int size = Marshal.SizeOf(default(T)); // The size of your struct type
             char[] chars = new char[array.Length * size];
-            Buffer.BlockCopy(array, 0, chars, 0, array.Length);
+            Buffer.BlockCopy(array, 0, chars, 0, array.Length * size);
             return new string(chars);
         }
     }

@@ -32,5 +32,13 @@ namespace TrueEngine.Tests
             Assert.Equal("127:0:0:1:27015", text);
             Assert.Equal(endpoint, ValueTypeStringConverter.IPEndPoint(text));
         }
+
+        [Fact]
+        public void StructArraysRoundTripThroughAString()
+        {
+            var values = new[] { 1.5f, -2f, 1e10f };
+            string text = StructArraySerializer.GetString(values);
+            Assert.Equal(values, StructArraySerializer.GetArray<float>(text));
+        }
     }
 }
