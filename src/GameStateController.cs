@@ -123,6 +123,15 @@ namespace TE
             MusicManager.Update(realDeltaTime);
 
             state.SetRendererState(realDeltaTime, realDeltaTimeAccumulator, false);
+
+            // The level header's final post effects, which the scripts change, act on the frame.
+            GameControllerBase header = ScriptFunctions.GameController;
+            if (header != null)
+            {
+                state.saturation *= header.PostFxSaturationFinalMultiplier;
+                state.noiseAmount = Matf.LinearInterpolate(state.noiseAmount, 1f, header.PostFxNoiseFinalBlendAmount);
+                state.glitchAmount += header.PostFxGlitchAmount.Value * header.PostFxGlitchAmountFinalMultiplier;
+            }
         }
 
         public static void OnRenderFrame()
