@@ -1,4 +1,4 @@
-// Stand-in for the ValraVel PSD import library, which no package registry serves: it reads the
+// Stand-in for the PSD import library that TextureAtlasFileHelper names, which no package registry serves: it reads the
 // layer names of a Photoshop (PSD) file, the one thing TextureAtlasFileHelper asks of it.
 using System.Collections.Generic;
 using System.IO;
