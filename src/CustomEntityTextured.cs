@@ -314,6 +314,7 @@ namespace TE
 		#region Implementation of IInitializable
 		public void Init(GameControllerBase gameControllerThatInitializes)
 		{
+			base.Init(gameControllerThatInitializes);
 			if (Vertices != null)
 			{
 				model = GraphicsManager.Core.CreateModelRenderBatch();

@@ -128,7 +128,6 @@ namespace TE {
             if (Globals.inEditor)
                 return;
             
-            EditorUpdate(deltaTime, realDeltaTime);
             base.Update(deltaTime, realDeltaTime);
         }
 

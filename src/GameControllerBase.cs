@@ -211,6 +211,7 @@ namespace TE
 
         public override void Update(float deltaTime, float realDeltaTime)
         {
+            PhysicsManager.Core.Gravity = StartGravity;
             PhysicsManager.Core.Update( deltaTime );
             base.Update(deltaTime, realDeltaTime);
         }

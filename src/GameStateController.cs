@@ -236,8 +236,14 @@ namespace TE
             List<Entity> entities = new List<Entity>(scene.GetEntityList());
             foreach (Entity entity in entities)
             {
-                // A normal-mapped prop copies its place into its draw data in EditorUpdate, which the editor runs.
-                if (entity is NormalMappedProp)
+                // A normal-mapped prop copies its place into its draw data, and a polygon entity moves its
+                // polygon into the world, in EditorUpdate, which the editor runs.
+                IPolygonEntity polygonEntity = entity as IPolygonEntity;
+                if (polygonEntity != null)
+                {
+                    polygonEntity.UpdatePoly();
+                }
+                if (entity is NormalMappedProp || polygonEntity != null)
                 {
                     entity.EditorUpdate(0, 0);
                 }

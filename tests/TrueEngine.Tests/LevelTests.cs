@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using AdvanceMath;
 using TE;
 using Xunit;
@@ -254,12 +255,13 @@ namespace TrueEngine.Tests
             }
         }
 
-        [Fact]
-        public void StartLevelIsWorldIniLevelRunByTheCallersControllerAfterInitAndPostInit()
+        /// <summary>
+        /// Runs the level start of the program on the Start level, with the given level header class.
+        /// </summary>
+        static void StartLevel(System.Type controller)
         {
             File.WriteAllText(FileHandling.PathSpLevels + "World.ini", "[World]\nWorld=Start\n");
-            WriteLevel("Start", "v3", " LevelHeader", "LevelCreator Cy", "StartGravityY 5", "StartPostFxSaturation 0.5", " TargetNode", "TargetId 1");
-            Globals.gameControllerType = typeof(RecordingController);
+            Globals.gameControllerType = controller;
             GraphicsManager.Renderer = GraphicsManager.Renderer ?? new OpenGL_Renderer();
             try
             {
@@ -269,6 +271,13 @@ namespace TrueEngine.Tests
             {
                 Globals.gameControllerType = null;
             }
+        }
+
+        [Fact]
+        public void StartLevelIsWorldIniLevelRunByTheCallersControllerAfterInitAndPostInit()
+        {
+            WriteLevel("Start", "v3", " LevelHeader", "LevelCreator Cy", "StartGravityY 5", "StartPostFxSaturation 0.5", " TargetNode", "TargetId 1");
+            StartLevel(typeof(RecordingController));
 
             Scene started = SceneManager.CurrentScene;
             Assert.Equal("Start", started.LevelName);
@@ -279,6 +288,49 @@ namespace TrueEngine.Tests
             Assert.Single(started.GetEntityList().OfType<TargetNode>());
             Assert.Equal(5f, PhysicsManager.Core.Gravity.Y);
             Assert.Equal(0.5f, GraphicsManager.Renderer.PostFxSaturation);
+        }
+
+        [Fact]
+        public void AnAnimatedSpriteOfTheStartLevelMovesToItsScriptedKeyframeWhenItsKeyIsAdded()
+        {
+            ScriptManager.Init();
+            ProfileManager.AddProfile("Lev");
+            Assert.True(ProfileManager.SetCurrentProfile("Lev", false));
+            var sprite = new CustomEntityTextured { IsAnimated = true, AnimationProgressKey = "levSpriteKey" };
+            sprite.AnimationPositions[2] = new Vector3D(40, 20, 0);
+            sprite.AnimationNumScriptSourceCode = "return 2;";
+            sprite.AnimationDurationScriptSourceCode = "return 0.5;";
+            LevelFile.SaveToFile(FileHandling.PathSpLevels + "Start.level", new GameControllerBase(), new List<Entity> { sprite });
+            StartLevel(null);
+
+            ProfileManager.CurrentProfile.AddGeneralProgressKey("levSpriteKey");
+            SceneManager.CurrentScene.InterpolatorManager.Update(0.5f, 0.5f);
+            CustomEntityTextured started = SceneManager.CurrentScene.GetEntityList().OfType<CustomEntityTextured>().Single(e => e.IsAnimated);
+            Assert.Equal(new Vector3D(40, 20, 0), started.Position);
+        }
+
+        [Fact]
+        public void AScriptsChangeOfTheHeadersGravityReachesTheWorldWhileTheLevelRuns()
+        {
+            ScriptManager.Init();
+            WriteLevel("Start", "v3", " LevelHeader", "StartGravityY 5");
+            StartLevel(null);
+
+            ScriptInstance.TryCreateScript("room_make_zerog(false, false);").Execute(null);
+            ScriptFunctions.GameController.Update(0.01f, 0.01f);
+            Assert.Equal(new Vector2D(), PhysicsManager.Core.Gravity);
+        }
+
+        [Fact]
+        public void APolygonEntityOfTheStartLevelHasItsPolygonInTheWorld()
+        {
+            GraphicsManager.Core = GraphicsManager.Core ?? (IGraphicsCore)FormatterServices.GetUninitializedObject(typeof(TE.OpenGL.OpenGL_GraphicsCore));
+            var area = new LightAreaPolygon { XPosition = -300, YPosition = -200 };
+            LevelFile.SaveToFile(FileHandling.PathSpLevels + "Start.level", new GameControllerBase(), new List<Entity> { area });
+            StartLevel(null);
+
+            LightAreaPolygon started = SceneManager.CurrentScene.GetEntityList().OfType<LightAreaPolygon>().Single();
+            Assert.Equal(new Vector2D(-600, -500), started.TransformedVertices[0]);
         }
     }
 }
