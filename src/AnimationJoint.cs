@@ -201,11 +201,11 @@ namespace TE {
 			{
                 Vector2D angle0Offset = lowJoints[0].OffsetFromParentBoneCenter * 0.999f;
                 angle0Offset.X *= face;
-                angle0Offset.Rotate(Matf.ToRadians(lowerBone.worldAngleBeforeIK));
+                angle0Offset.Rotate(-Matf.ToRadians(lowerBone.worldAngleBeforeIK));
 
                 Vector2D endOffsetFromCenter = lowerBone.EndOffsetFromCenter * 0.999f;
                 endOffsetFromCenter.X *= face;
-                endOffsetFromCenter.Rotate(Matf.ToRadians(lowerBone.worldAngleBeforeIK));
+                endOffsetFromCenter.Rotate(-Matf.ToRadians(lowerBone.worldAngleBeforeIK));
 
                 offsetTargetPos = lowerBone.worldPosBeforeIK
                                        + angle0Offset
@@ -214,7 +214,7 @@ namespace TE {
 			else
 			{
                 offsetTargetPos = lowerBone.worldPosBeforeIK
-                       + (lowerBone.EndOffsetFromCenter * 0.999f).Rotated(Matf.ToRadians(lowerBone.worldAngleBeforeIK));
+                       + (lowerBone.EndOffsetFromCenter * 0.999f).Rotated(-Matf.ToRadians(lowerBone.worldAngleBeforeIK));
 			}
 
 			
@@ -287,17 +287,17 @@ namespace TE {
 			lowerIKBone.radianAngle = lowerBone.worldAngleBeforeIK;
 
 			// Passes face times IKFaceMultiplier, so a multiplier of -1 flips whatever that
-			// argument selects in the solver; negated, so that multiplier 1 bends the joint below
-			// to positive angles (the solver's first point is on the counter-clockwise side).
-			IKSolver.Solve(upperIKBone, lowerIKBone, ikTarget, -face*IKFaceMultiplier);
+			// argument selects in the solver.
+			IKSolver.Solve(upperIKBone, lowerIKBone, ikTarget, face*IKFaceMultiplier);
 
 			// Places the child bone so its joint point lands on this joint. The solved angle less
-			// a quarter turn gives the bone angle (a bone points along its +Y), stored in degrees.
+			// a quarter turn turns the offsets (a bone points along its +Y); negated, it gives the
+			// bone angle, which turns counter-clockwise on screen, stored in degrees.
 			Vector2D parentOffset = -OffsetFromChildBoneCenter;
 			parentOffset.X *= face;
 			parentOffset.Rotate(upperIKBone.WorldRadianAngle - Matf.PiOver2);
 			childBone.CurrentWorldPos = worldPosition + parentOffset;
-			childBone.CurrentWorldAngle = Matf.ToDegrees(upperIKBone.WorldRadianAngle - Matf.PiOver2);
+			childBone.CurrentWorldAngle = -Matf.ToDegrees(upperIKBone.WorldRadianAngle - Matf.PiOver2);
 
 			// The upper segment's end, shifted by this joint's world X and Y, gives the point
 			// where the lower bone attaches.
@@ -310,7 +310,7 @@ namespace TE {
             // Depth comes from the bone's ZPosition minus its TextureZPositionOffset, since the 2D
             // result carries no depth.
             lowerBone.CurrentWorldPos = (newAngle0Pos + parentOffset).ToVector3D(lowerBone.ZPosition - lowerBone.TextureZPositionOffset);
-            lowerBone.CurrentWorldAngle = Matf.ToDegrees(Matf.CosineInterpolate(lowerIKBone.WorldRadianAngle - Matf.PiOver2,
+            lowerBone.CurrentWorldAngle = -Matf.ToDegrees(Matf.CosineInterpolate(lowerIKBone.WorldRadianAngle - Matf.PiOver2,
                 normal.Angle, normalAngle));
 
             List<AnimationJoint> lowerBoneJoints = lowerBone.GetChildJoints();

@@ -116,12 +116,13 @@ namespace TE
         {
             get { return currentWorldAngle; }
             set {
-                // The texture turns the way the skeleton turns the joint offsets (Vector2D.Rotate),
-                // plus its own offset: a value of 30 and an offset of 10 give 40.
-                ZAngle = value + TextureAngleOffset;
+                // The Entity angle is negated after the offset is added, while the render angle
+                // adds the offset after negating. With a value of 30 and an offset of 10, ZAngle
+                // is -40 and the texture angle is -20.
+                ZAngle = -(value + TextureAngleOffset);
                 currentWorldAngle = value;
                 if (ShaderTextureObj != null)
-                { ShaderTextureObj.Angle = value + TextureAngleOffset; }
+                { ShaderTextureObj.Angle = (-value) + TextureAngleOffset; }
             }
         }
         [System.ComponentModel.Browsable(false)]

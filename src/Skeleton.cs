@@ -296,7 +296,7 @@ namespace TE
 
 			RootWorldPosition = 
 				basePosition + 
-				new Vector2D(rootXOffsetTimeline.CurrentValue * face, rootYOffsetTimeline.CurrentValue).Rotated(Matf.ToRadians(RootWorldAngle));
+				new Vector2D(rootXOffsetTimeline.CurrentValue * face, rootYOffsetTimeline.CurrentValue).Rotated(-Matf.ToRadians(RootWorldAngle));
 
 			UpdateAnimations(RootBone, RootWorldPosition, Matf.ToRadians(RootWorldAngle), deltaTime);
 		}
@@ -320,9 +320,11 @@ namespace TE
 				
 				j.AdvanceAnimation(deltaTime);
 				
+				// Bone angles turn counter-clockwise on screen, where y grows downwards, so the
+				// offsets turn by the negated angle.
 				Vector2D offsetFromParentCenter = j.OffsetFromParentBoneCenter;
 				offsetFromParentCenter.X *= face;
-				offsetFromParentCenter.Rotate(radianAngleOffset);
+				offsetFromParentCenter.Rotate(-radianAngleOffset);
 				
 				Vector3D jointPosition = posOffsetBoneCenter + offsetFromParentCenter;
 				j.worldPosition = jointPosition;
@@ -331,7 +333,7 @@ namespace TE
 
 				Vector2D offsetFromChildCenter = j.OffsetFromChildBoneCenter;
 				offsetFromChildCenter.X *= face;
-				offsetFromChildCenter.Rotate(targetAngle);
+				offsetFromChildCenter.Rotate(-targetAngle);
 				
 				Vector3D childBoneCenterPosition = jointPosition - offsetFromChildCenter;
 				
@@ -411,12 +413,12 @@ namespace TE
 					
 					Vector2D parentOffset = j.OffsetFromParentBoneCenter;
 					parentOffset.X *= face;
-					parentOffset.Rotate(radianAngleOffset);
+					parentOffset.Rotate(-radianAngleOffset);
 					Vector3D jointPosition = bone.CurrentWorldPos + 0 * offset + parentOffset;
 					
 					Vector2D childOffset = j.OffsetFromChildBoneCenter;
 					childOffset.X *= face;
-					childOffset.Rotate(targetAngle);
+					childOffset.Rotate(-targetAngle);
 					Vector3D childPosition = jointPosition - childOffset;
 					
 					GraphicsManager.Core.DrawLine3DDashed(offset, jointPosition, boneAttachmentLineWidth, boneCenterColor);

@@ -219,10 +219,10 @@ namespace TE
         // scale, component-wise, by direction
         var toBone = joint.OffsetFromParentBoneCenter;
         toBone.X *= face;
-        toBone.Rotate(Matf.ToRadians(bone.CurrentWorldAngle));
+        toBone.Rotate(-Matf.ToRadians(bone.CurrentWorldAngle));
         var fromBone = joint.OffsetFromChildBoneCenter;
         fromBone.X *= face;
-        fromBone.Rotate(Matf.ToRadians(joint.ChildBone.CurrentWorldAngle));
+        fromBone.Rotate(-Matf.ToRadians(joint.ChildBone.CurrentWorldAngle));
         var body = BodyFromBone(joint.ChildBone);
         body.Update(0, 0);
         bodies.Add(body);

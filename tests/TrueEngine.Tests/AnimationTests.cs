@@ -193,6 +193,8 @@ namespace TrueEngine.Tests
             Vector2D top = (bounds.UpperLeftCorner + bounds.UpperRightCorner) * 0.5f;
             Assert.Equal(hip.WorldPosition.X, top.X, 2);
             Assert.Equal(hip.WorldPosition.Y, top.Y, 2);
+            // Facing right, a positive angle turns a bone counter-clockwise on screen (y grows downwards): the knee goes forward.
+            Assert.Equal(hip.WorldPosition.X + 77.1f, skeleton.GetJoint("knee").WorldPosition.X, 1);
 
             // Turning round (an update by no time) right after a fading animation is added keeps it.
             skeleton.AddAnim(Pose("b", -20, 0), 1);
@@ -226,7 +228,7 @@ namespace TrueEngine.Tests
     {
         static Vector2D End(Bone shin)
         {
-            return shin.CurrentWorldPos.ToVector2D() + shin.EndOffsetFromCenter.Rotated(Matf.ToRadians(shin.CurrentWorldAngle));
+            return shin.CurrentWorldPos.ToVector2D() + shin.EndOffsetFromCenter.Rotated(-Matf.ToRadians(shin.CurrentWorldAngle));
         }
 
         static void Run(Skeleton skeleton)
@@ -252,7 +254,7 @@ namespace TrueEngine.Tests
             hip.IKEnabled = true;
 
             Run(skeleton);                                   // the animated limb end as the target
-            Vector2D shinTop = shin.CurrentWorldPos.ToVector2D() + knee.OffsetFromChildBoneCenter.Rotated(Matf.ToRadians(shin.CurrentWorldAngle));
+            Vector2D shinTop = shin.CurrentWorldPos.ToVector2D() + knee.OffsetFromChildBoneCenter.Rotated(-Matf.ToRadians(shin.CurrentWorldAngle));
             Assert.True((shinTop - animatedKnee).Magnitude < 0.5f, "knee " + shinTop + ", animated " + animatedKnee);
             Assert.True((End(shin) - animatedEnd).Magnitude < 0.5f, "end " + End(shin) + ", animated " + animatedEnd);
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
 using AdvanceMath;
@@ -406,17 +407,33 @@ namespace TrueEngine.Tests
             var region = new OpenGL_Texture(new TextureAtlasInfoSingleImage { ImageName = "default", WidthOriginal = 64, HeightOriginal = 64 }, atlas, ref settings);
             typeof(GraphicsManager).GetField("defaultShaderTexture", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new OpenGL_ShaderTexture(region, null, null));
             var world = ((Farseer_PhysicsWorld)core.CurrentWorld).World;
-            // The skeleton's y grows downwards.
-            core.Gravity = new Vector2D(0, 10);
+            core.Gravity = new Vector2D();
             core.SetGroupCollidesWith(PhysicsCollisionGroup.Ragdolls0, Walls);
             Box(0, 600, 3000, 100, false, Walls);
             int bodiesBefore = world.BodyList.Count;
 
             Skeleton skeleton = Skeleton.CreateBasicCharacterSkeleton();
+            foreach (string turned in new[] { "body_armleftup", "armleftup_armleftdown", "body_head" })
+            {
+                skeleton.GetJoint(turned).ForcedAngle = 40;
+                skeleton.GetJoint(turned).ForcedAngleInterpolation = 1;
+            }
             skeleton.UpdateAnimations(0);
             var ragdoll = new SkeletonRagdoll(skeleton, new PhysicsCharacterManager(), PhysicsCollisionGroup.Ragdolls0, null);
             // One body per bone below the root, held together by revolute joints.
             Assert.Equal(12, world.BodyList.Count - bodiesBefore);
+
+            // Without gravity, each part stays where and at the angle its bone was drawn: its joints are on their anchors.
+            Run(0.2f);
+            for (int i = bodiesBefore; i < world.BodyList.Count; i++)
+            {
+                var part = (SkeletonRagdollPart)((Farseer_PhysicsBody)world.BodyList[i].WrapperOwner).ParentEntity;
+                part.Update(0, 0);
+                Bone bone = skeleton.GetBones().Single(b => Distance(b.CurrentWorldPos.ToVector2D(), part.Position.ToVector2D()) < 2);
+                Assert.InRange(part.NormalmappedDrawList[0].Angle - bone.NormalmappedDrawList[0].Angle, -2f, 2f);
+            }
+            // The skeleton's y grows downwards.
+            core.Gravity = new Vector2D(0, 10);
             float startY = ragdoll.RootBody.PhysicsBody.PositionNonInterpolated.Y;
 
             Run(5);
