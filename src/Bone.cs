@@ -116,10 +116,9 @@ namespace TE
         {
             get { return currentWorldAngle; }
             set {
-                // The Entity angle is negated after the offset is added, while the render angle
-                // adds the offset after negating. With a value of 30 and an offset of 10, ZAngle
-                // is -40 and the texture angle is -20.
-                ZAngle = -(value + TextureAngleOffset);
+                // Both the Entity angle and the render angle add the offset after negating. With
+                // a value of 30 and an offset of 10, ZAngle and the texture angle are both -20.
+                ZAngle = (-value) + TextureAngleOffset;
                 currentWorldAngle = value;
                 if (ShaderTextureObj != null)
                 { ShaderTextureObj.Angle = (-value) + TextureAngleOffset; }
@@ -147,9 +146,9 @@ namespace TE
             set
             {
                 fade = value;
-                // XScale's sign is used to store the direction
+                // The sign comes from the direction
                 // that the bone is facing in:
-                float newXScale = (Math.Sign(XScale)) * fade;
+                float newXScale = (int)face * fade;
                 // Example: an XScale of -1 and a fade of 0.5 give -0.5, and the texture's X scale
                 // becomes -0.5 times TextureScale.X.
                 base.XScale = newXScale;

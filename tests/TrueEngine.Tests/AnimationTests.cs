@@ -203,6 +203,13 @@ namespace TrueEngine.Tests
             Assert.Equal(20, hip.LocalAngleDegrees, 2);
             skeleton.UpdateAnimations(0.6f);
             Assert.Equal(-20, hip.LocalAngleDegrees, 3);
+
+            // Faded out and in again, the bones show again, still facing left.
+            skeleton.SetFade(0);
+            skeleton.UpdateFade(0);
+            skeleton.SetFade(1);
+            skeleton.UpdateFade(0);
+            Assert.Equal(-1, hip.ChildBone.XScale, 3);
         }
 
         [Fact]
