@@ -49,7 +49,7 @@ namespace TE
         /// </remarks>
         public static string Unescape(string s)
         {
-            if (s.StartsWith(QUOTE) && s.EndsWith(QUOTE))
+            if (s.Length > 1 && s.StartsWith(QUOTE) && s.EndsWith(QUOTE))
             {
                 s = s.Substring(1, s.Length - 2);
 
