@@ -265,13 +265,14 @@ namespace TE
             if (VisiblityFadeStartDistance > 0f)
             {
                 float camAndThisDist = Math.Abs(GraphicsManager.Camera.Position.Z - this.ZPosition);
+                float brightness = isBrightnessChild ? childBrightness : 1f;
 				if (camAndThisDist < VisiblityFadeStartDistance)
 				{
-                    newA = (color.A * childBrightness) * (camAndThisDist / VisiblityFadeStartDistance);
+                    newA = (color.A * brightness) * (camAndThisDist / VisiblityFadeStartDistance);
 				}
 				else
 				{
-                    newA = color.A * childBrightness;
+                    newA = color.A * brightness;
 				}
             }
             else if (isBrightnessChild)
