@@ -226,6 +226,7 @@ namespace TE
                                 writer.Flush();
                                 writer.Close();
                                 writer.Dispose();
+                                writer = null;
                             }
                         }
                     }
