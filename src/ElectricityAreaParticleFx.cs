@@ -40,6 +40,7 @@ namespace TE {
             PolygonShape.AddVertice(new Vector2D(300, -300));
             PolygonShape.AddVertice(new Vector2D(300, 300));
             PolygonShape.AddVertice(new Vector2D(-300, 300));
+            poly = PolygonShape.ToArray();
 
             if (!WorldManager.IsCurrentlyInitializing) {
                 var mat = GraphicsManager.GetTexture("particle_electricty");
@@ -138,7 +139,8 @@ namespace TE {
                 PolygonMath.TranslateVertices(ref poly, this.Position.ToVector2D());
                 edited = false;
 
-                particleSystemSettings.startEndPoints = poly;
+                if (particleSystemSettings != null)
+                    particleSystemSettings.startEndPoints = poly;
             }
 
             prevAngle = ZAngle;
