@@ -376,6 +376,7 @@ namespace TE
             // The normal-mapped list starts empty. The textured list is a new list holding the
             // same item references.
             entity.NormalmappedDrawList = new List<ShaderTextureRenderData>();
+            entity.shapePoly = shapePoly == null ? null : (Vector2D[])shapePoly.Clone();
             entity.TexturedDrawList = new ListPublicArray<TextureRenderData>();
             // i holds the count and k is the index; items are read through the list's public Items
             // array.
