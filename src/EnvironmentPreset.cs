@@ -136,6 +136,8 @@ namespace TE
       LFReference = lfReference;
       RoomRolloffFactor = roomRolloffFactor;
       Flags = flags;
+      VoiceWet = VOICE_WET_DEFAULT;
+      VoiceDry = VOICE_DRY_DEFAULT;
     }
   }
 }
