@@ -686,7 +686,14 @@ namespace TE.Fmod
         {
             this.soundPlayersRemoved.Add(player);
             if (player.IsStreamed)
+            {
                 this.streamsRemoved[player.streamChannelId].Add(player);
+                for (int c = 0; c < this.streamChannels.Length && c < this.streamsRemoved.Length; c++)
+                {
+                    if (c != player.streamChannelId && this.streamChannels[c].Contains(player))
+                        this.streamsRemoved[c].Add(player);
+                }
+            }
         }
 
 
