@@ -331,11 +331,11 @@ namespace Farseer
 		}
 		public void ApplyLinearImpulse(Vector2D impulse, Vector2D point)
 		{
-			body.ApplyLinearImpulse(new Vector2(impulse.X, impulse.Y), new Vector2(point.X, point.Y));
+			body.ApplyLinearImpulse(new Vector2(impulse.X, impulse.Y), FUnitConv.ToSimUnits(point));
 		}
 		public void ApplyLinearImpulse(ref Vector2D impulse, ref Vector2D point)
 		{
-			body.ApplyLinearImpulse(new Vector2(impulse.X, impulse.Y), new Vector2(point.X, point.Y));
+			body.ApplyLinearImpulse(new Vector2(impulse.X, impulse.Y), FUnitConv.ToSimUnits(point));
 		}
 		public void ApplyForce(Vector2D force)
 		{
@@ -353,11 +353,11 @@ namespace Farseer
 		}
 		public void ApplyForce(Vector2D force, Vector2D point)
 		{
-			body.ApplyForce(new Vector2(force.X, force.Y), new Vector2(point.X, point.Y));
+			body.ApplyForce(new Vector2(force.X, force.Y), FUnitConv.ToSimUnits(point));
 		}
 		public void ApplyForce(ref Vector2D force, ref Vector2D point)
 		{
-			body.ApplyForce(new Vector2(force.X, force.Y), new Vector2(point.X, point.Y));
+			body.ApplyForce(new Vector2(force.X, force.Y), FUnitConv.ToSimUnits(point));
 		}
 		public void ApplyTorque(float torque)
 		{
@@ -513,15 +513,16 @@ namespace Farseer
 			int fixtureListCount = body.FixtureList.Count;
 			for (int i = 0; i < fixtureListCount; i++)
 			{
+				body.OnSeparation -= OnSeparationFarseer;
 				body.OnSeparation += OnSeparationFarseer;
 			}
 		}
 
 		bool OnCollisionFarseer(Fixture fixtureA, Fixture fixtureB, Contact contact)
 		{
-			Vector2 point;
-			FixedArray2<Vector2> normal;
-			contact.GetWorldManifold(out point, out normal);
+			Vector2 normal;
+			FixedArray2<Vector2> points;
+			contact.GetWorldManifold(out normal, out points);
 
 			Farseer_PhysicsBody fragmentA;
 			Farseer_PhysicsBody fragmentB;
@@ -532,7 +533,7 @@ namespace Farseer
 			if (onCollision == null)
 				return true;
 
-			bool resolve = onCollision((Vector2D)point, fragmentA, fragmentB);
+			bool resolve = onCollision(FUnitConv.ToDispUnits(points[0]), fragmentA, fragmentB);
 
 			return resolve;
 		}

@@ -232,8 +232,10 @@ namespace TrueEngine.Tests
             core.PhysicsPostSolveNotifier += (a, b, i) => impulse = Math.Max(impulse, i);
             ghost.AddOnCollisionEvent((point, a, b) => false);
             IPhysicsBody sticky = Box(-300, 100, 50, 50, true);
+            Vector2D hit = new Vector2D();
             sticky.AddOnCollisionEvent((point, a, b) =>
             {
+                hit = point;
                 sticky.BodyType = PhysicsBodyType.Static;
                 return true;
             });
@@ -243,6 +245,8 @@ namespace TrueEngine.Tests
             Assert.InRange(crate.PositionNonInterpolated.Y, 20f, 30f);
             Assert.True(ghost.PositionNonInterpolated.Y < -100);
             Assert.Equal(PhysicsBodyType.Static, sticky.BodyType);
+            Assert.InRange(hit.X, -330f, -270f);
+            Assert.InRange(hit.Y, -5f, 5f);
             Assert.Equal(0f, sticky.Velocity.Magnitude);
 
             crate.Velocity = new Vector2D(0, 2000);
