@@ -42,6 +42,7 @@ namespace Farseer
             distJoint.DampingRatio = 100.0f;
             
             world.AddJoint(revoJoint);
+            world.AddJoint(distJoint);
         }
 
 
