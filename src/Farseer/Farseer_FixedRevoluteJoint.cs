@@ -40,7 +40,7 @@ namespace Farseer
         {
             get
             {
-                return joint.JointSpeed;
+                return Matf.ToDegrees(joint.JointSpeed);
             }
         }
 
