@@ -102,7 +102,7 @@ namespace Farseer
 		public IPhysicsBody CreateBody2DCircle(Sphere3D sphere, float density, PhysicsCollisionGroup collisionGroup)
 		{
 			Farseer_PhysicsBody body = new Farseer_PhysicsBody(this.world, this);
-			Fixture fixture = body.body.CreateFixture(new CircleShape((float)FUnitConv.ToSimUnits(sphere.Radius), 1f));
+			Fixture fixture = body.body.CreateFixture(new CircleShape((float)FUnitConv.ToSimUnits(sphere.Radius), density));
 			body.CollisionGroup = collisionGroup;
 			return body;
 		}
