@@ -186,7 +186,11 @@ namespace Farseer
 			{
 				angleA %= 360;
 			}
-			float angleB = JointAngle;
+			float angleB = JointAngle % 360;
+			if (angleB < 0)
+			{
+				angleB += 360;
+			}
 			if (angleA < 180 && angleB >= 180)
 			{
 				angleA += 360;
