@@ -21,6 +21,7 @@ namespace TE
             {
                 start = 0;
                 end = 0;
+                throw;
             }
 
             return FixString.Fix(FixString.ReadFile(fullFileName, start, end));
@@ -72,7 +73,7 @@ namespace TE
             }
             catch (Exception)
             {
-                return "";
+                throw;
             }
         }
 
