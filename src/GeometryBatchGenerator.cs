@@ -544,7 +544,7 @@ namespace TE
                 int result = y.Position.Z.CompareTo(x.Position.Z);
                 if (result != 0)
                     return result;
-                return 1;
+                return 0;
             }
             public static readonly TextureObjComparer Instance = new TextureObjComparer();
         }
