@@ -21,9 +21,9 @@ namespace TE.Graphics
 
                         pos *= 3;
 
-                        data[pos + 0] = (byte)((float)rIndex / j * m);
-                        data[pos + 1] = (byte)((float)gIndex / j * m);
-                        data[pos + 2] = (byte)((float)bIndex / j * m);
+                        data[pos + 0] = (byte)((float)rIndex / (j - 1) * m);
+                        data[pos + 1] = (byte)((float)gIndex / (j - 1) * m);
+                        data[pos + 2] = (byte)((float)bIndex / (j - 1) * m);
                     }
                 }
             }
