@@ -93,7 +93,7 @@ namespace TE
 				LoadFile(file);
 				loadedFileIndex++;
 			}
-			if (loadedFileIndex > 0 && loadedFileIndex == filesToLoad.Count) {
+			if (loadedFileIndex == filesToLoad.Count) {
 				if (!assetLoadingFinished) {
 					
 					GenerateTextureAtlases();
