@@ -75,7 +75,7 @@ namespace TE
 				bool buttonStart = input.GetButtonState(GamepadButton.Start) == KeyOrButtonState.JustPressed
 					|| input.GetButtonState(GamepadButton.Start) == KeyOrButtonState.Pressed;
 				
-				if (buttonB) //quit, cancel awaiting key binding
+				if (buttonBjust) //quit, cancel awaiting key binding
 				{
 					this.buttonCancel.Remove();
 					this.OnClose();
