@@ -148,6 +148,8 @@ namespace TE
         public void RemoveItem(GuiButton item)
         {
             items.Remove(item);
+            if (SelectedItem == item)
+                SelectedItem = null;
 
             item.ClearEventSubscriptions();
             item.Remove();
@@ -173,6 +175,7 @@ namespace TE
             }
 
             items.Clear();
+            SelectedItem = null;
             nextItemAddPosition = itemAddStartPosition;
             RecalculateSliderMultiplier();
         }
