@@ -151,8 +151,6 @@ namespace TE
                             soundPlayer.PlaybackSpeed = audioPitch;
                             isSelected = true;
                         }
-
-                        highlightLerp += colorLerpUpChangeSpeed * realDeltaTime;
                     }
                 }
                 else
@@ -160,8 +158,6 @@ namespace TE
                     ReleaseFocusIfNeeded();
 
                     isSelected = false;
-
-                    highlightLerp -= colorLerpDownChangeSpeed * realDeltaTime;
                 }
 
                 //editting
@@ -212,7 +208,6 @@ namespace TE
                             Text = Text.Remove(editPosition, 1);
                             timeEditIntervalLast = timeSinceLastEdit;
                             timeSinceLastEdit = 0;
-                            OnValueChange();
                         }
                     }
                     else if ((keyboard.IsDown(keyDelete) && timeSinceLastEdit > timeEditInterval) || keyboard.IsJustPressed(keyDelete))
@@ -222,7 +217,6 @@ namespace TE
                             Text = Text.Remove(editPosition, 1);
                             timeEditIntervalLast = timeSinceLastEdit;
                             timeSinceLastEdit = 0;
-                            OnValueChange();
                         }
                     }
                     else if (Text.Length < maxLength)
@@ -253,7 +247,6 @@ namespace TE
 
                                 timeEditIntervalLast = timeSinceLastEdit;
                                 timeSinceLastEdit = 0;
-                                OnValueChange();
 
                                 break;
                             }

@@ -217,6 +217,8 @@ namespace TrueEngine.Tests
         public void TextFieldEditsAtItsCursorWhileHoveredUpToItsLength()
         {
             var field = new GuiTextfield("name", new Vector3D(100, 100, 0), 300, 4, null, 1f);
+            int changes = 0;
+            field.OnValueChanged += f => changes++;
             Frame(0, 0);
             // Each key is pressed alone, a quarter second after the last edit (the arrows wait that long).
             Action<Key[]> type = keys =>
@@ -233,6 +235,7 @@ namespace TrueEngine.Tests
             type(new[] { Key.Number1 });
             type(new[] { Key.Space });
             Assert.Equal("aB1", field.Text);
+            Assert.Equal(3, changes); // one notification per typed character
 
             type(new[] { Key.Left });
             type(new[] { Key.BackSpace });
