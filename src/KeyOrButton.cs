@@ -70,9 +70,9 @@ namespace TE
             if (obj is KeyOrButton == false) return false;
 
             KeyOrButton kb = (KeyOrButton)obj;
-            // Equality uses the same two fields that decide the hash, so equal values always hash
-            // alike.
-            return (IsKey == kb.IsKey && Value == kb.Value);
+            // Equality compares the two fields that decide the hash plus the kind and assigned flags,
+            // so equal values always hash alike.
+            return (IsKey == kb.IsKey && Value == kb.Value && IsGamepadButton == kb.IsGamepadButton && IsAssigned == kb.IsAssigned);
         }
 
         public static implicit operator KeyOrButton(Key x)
