@@ -15,6 +15,9 @@ namespace TE
     {
         internal LagCompensatedObject()
         {
+            statePrev = new LagCompensatedObjectState();
+            stateCurrent = new LagCompensatedObjectState();
+            stateRendered = new LagCompensatedObjectState();
         }
 
         WeightedLowPassFilter lagtimeLowPass = new WeightedLowPassFilter(60, 1f / 120);
@@ -71,7 +74,11 @@ namespace TE
         {
             // Blending restarts from what was last drawn rather than the last received state, so
             // no jump shows.
-            statePrev = stateRendered;
+            statePrev.position = stateRendered.position;
+            statePrev.angle = stateRendered.angle;
+            statePrev.velocity = stateRendered.velocity;
+            statePrev.acceleration = stateRendered.acceleration;
+            currentStateInterpolation = 1f;
 
             stateCurrent.position = state.position;
             stateCurrent.angle = state.angle;
