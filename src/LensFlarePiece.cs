@@ -33,9 +33,10 @@ namespace TE
             }
             set
             {
-                texture = GraphicsManager.GetTexture(value, true);
-                if (texture != null)
+                ITexture newTexture = GraphicsManager.GetTexture(value, true);
+                if (newTexture != null)
                 {
+                    texture = newTexture;
                     textureKey = value;
                 }
             }
