@@ -156,7 +156,8 @@ namespace TE.Lidgren
                 }
             }
 
-            server.SendMessage(msg, connectionsToBroadCastTo, deliveryMethod, sequenceChannel);
+            if (connectionsToBroadCastTo.Count > 0)
+                server.SendMessage(msg, connectionsToBroadCastTo, deliveryMethod, sequenceChannel);
         }
         #endregion
         #region Private methods
@@ -467,6 +468,7 @@ namespace TE.Lidgren
         public void Die()
         {
             this.Shutdown("Lost connection with the master server.");
+            this.status = ServerStatus.Closed;
         }
 
         public void OnRegisteredToMasterServer(int id, string privateKey)

@@ -209,6 +209,9 @@ namespace TrueEngine.Tests
                 alice.Peer.Disconnect("quit");
                 Assert.True(Pump(() => handler.Disconnected.Count > 0, step));
                 Assert.Equal(new[] { "alice" }, handler.Disconnected);
+                // Bob is the only client left: sending to all but him reaches nobody and must not throw.
+                NetOutgoingMessage none = server.CreateMessage(7);
+                server.SendToAllButOneClient(none, handler.Connected["bob"].LowLevelConnection, NetDeliveryMethod.ReliableOrdered, 0);
 
                 server.Shutdown("bye");
                 Assert.True(Pump(() => bob.Status == "Disconnected bye", bob.Pump));
