@@ -619,9 +619,8 @@ namespace TE
 					fadeState = FadeState.None;
 				}
 				// blinkIntensity is not updated while fading because the blink branch is skipped,
-				// so its last value scales the stored fade.
-				fadeIntensity *= blinkIntensity;
-				actualIntensity = fadeIntensity;
+				// so its last value scales the brightness but not the stored fade.
+				actualIntensity = fadeIntensity * blinkIntensity;
 				mustUpdate = true;
 			}
 			else if (fadeState == FadeState.FadingOut)
@@ -1015,7 +1014,7 @@ namespace TE
 		private FadeState fadeState = FadeState.None;
 		private GameControllerBase gameController = null;
 		/// <summary>
-		/// Stays within 0 to 1 in the fade branches, and is multiplied by blinkIntensity there.
+		/// Stays within 0 to 1 in the fade branches, and is multiplied by blinkIntensity in the fade-out branch.
 		/// </summary>
 		private float fadeIntensity = 1f;
 		/// <summary>
