@@ -142,7 +142,7 @@ namespace TE
             int i = 0;
             foreach (object t in arg)
             {
-                message = message.Replace("{" + i + "}", t.ToString());
+                message = message.Replace("{" + i + "}", t != null ? t.ToString() : "null");
                 i++;
             }
             Write(message, level);
