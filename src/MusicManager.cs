@@ -154,6 +154,7 @@ namespace TE
         /// </summary>
         public static void FadeOutMusic(float fadeTimeInSeconds)
         {
+            _currentMusicMoodFullNameName = null;
             foreach (var item in _currentMusics)
             {
                 item.FadeOut(fadeTimeInSeconds);
