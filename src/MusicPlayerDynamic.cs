@@ -122,7 +122,7 @@ namespace TE
 						this.ambienceSoundPlayer = SoundManager.PlayStream(sound, SoundStreamChannel.Ambient, -1f, 1.5f, false, out streamRestarted);
 						// The speed is applied only when positive, so both 0 and the -1 default
 						// keep the stream's own speed.
-						if (ambiencePlaybackSpeed > 0f)
+						if (ambiencePlaybackSpeed > 0f && this.ambienceSoundPlayer != null)
 							this.ambienceSoundPlayer.PlaybackSpeed = ambiencePlaybackSpeed;
 					}
 					if (this.ambienceSoundPlayer != null) {
