@@ -104,7 +104,7 @@ namespace TE.OpenGL
         public static float LineWidth { get { return _lineWidth; } set { if (value != _lineWidth) { GL.LineWidth(value); _lineWidth = value; } } }
         private static ColorF _clearColor;
         public static ColorF ClearColor { get { return _clearColor; } set { if (!_clearColor.Equals(value)) { GL.ClearColor(value.R, value.G, value.B, value.A); _clearColor = value; } } }
-        private static double _clearDepth;
+        private static double _clearDepth = 1.0;
         public static double ClearDepth { get { return _clearDepth; } set { if (value != _clearDepth) { GL.ClearDepth(value); _clearDepth = value; } } }
         private static int _clearStencil = 0;
         public static int ClearStencil { get { return _clearStencil; } set { if (value != _clearStencil) { GL.ClearStencil(value); _clearStencil = value; } } }
@@ -171,7 +171,7 @@ namespace TE.OpenGL
                 colorMaskR = r; colorMaskG = g; colorMaskB = b; colorMaskA = a;
             }
         }
-        private static bool depthMaskValue = false;
+        private static bool depthMaskValue = true;
         public static void DepthMask(bool value) {
             if(value != depthMaskValue) {
                 GL.DepthMask(value);
