@@ -12,7 +12,7 @@ namespace TE.OpenGL
                 return 0;
             }
 
-            int ZDiff = (int)(a.Position.Z - b.Position.Z);
+            int ZDiff = a.Position.Z.CompareTo(b.Position.Z);
 
             if (ZDiff != 0)
             {
