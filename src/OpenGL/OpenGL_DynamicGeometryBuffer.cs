@@ -67,6 +67,7 @@ namespace TE.OpenGL
 		public void Resize(int newSize)
 		{
 			Array.Resize(ref updateVertices, newSize);
+			size = newSize;
 			needsResize = true;
 		}
 
