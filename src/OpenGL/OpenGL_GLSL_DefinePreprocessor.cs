@@ -27,12 +27,16 @@ namespace TE.OpenGL
         {
           string statement = lineWithoutWhitespaces.Substring(STR_IFDEF.Length);
           string lineWithoutWhitespaces2;
+          int depth = 0;
+          StringBuilder block = new StringBuilder();
           if (!defines.Contains(statement))
           {
             while ((line = reader.ReadLine()) != null)
             {
               lineWithoutWhitespaces2 = line.Replace(" ", "");
-              if (lineWithoutWhitespaces2.StartsWith(STR_ENDIF))
+              if (lineWithoutWhitespaces2.StartsWith(STR_IFDEF))
+                depth++;
+              else if (lineWithoutWhitespaces2.StartsWith(STR_ENDIF) && depth-- == 0)
                 break;
             }
             continue;
@@ -42,10 +46,13 @@ namespace TE.OpenGL
             while ((line = reader.ReadLine()) != null)
             {
               lineWithoutWhitespaces2 = line.Replace(" ", "");
-              if (lineWithoutWhitespaces2.StartsWith(STR_ENDIF))
+              if (lineWithoutWhitespaces2.StartsWith(STR_IFDEF))
+                depth++;
+              else if (lineWithoutWhitespaces2.StartsWith(STR_ENDIF) && depth-- == 0)
                 break;
-              resultingString.AppendLine(line);
+              block.AppendLine(line);
             }
+            resultingString.Append(Preprocess(block.ToString(), defines));
           }
         }
         else
