@@ -59,6 +59,7 @@ namespace TE.OpenGL
 			if (linkingStatus < 1)
 			{
 				Log.Write("Error linking shader '" + name + "':\n" + error, DebugLevel.Warning);
+				compiledSuccesfully = false;
 			}
 		}
 
