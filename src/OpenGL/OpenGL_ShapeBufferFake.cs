@@ -131,7 +131,7 @@ namespace TE.OpenGL
 
         public int VerticeCount
         {
-            get { return this.vertices.Length; }
+            get { return this.fillCounter; }
         }
 
         public void Draw()
