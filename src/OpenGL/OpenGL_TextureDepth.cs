@@ -49,8 +49,8 @@ namespace TE.OpenGL
             IntPtr pixelPtr = IntPtr.Zero;
             try
             {
-                pixelPtr = Marshal.AllocHGlobal(width * height * 4);
-                GL.TexImage2D(TextureTarget.Texture2D, 0, PixelInternalFormat.DepthComponent, width, height, 0, PixelFormat.DepthComponent, PixelType.Float, pixelPtr);
+                pixelPtr = Marshal.AllocHGlobal((int)size.X * (int)size.Y * 4);
+                GL.TexImage2D(TextureTarget.Texture2D, 0, PixelInternalFormat.DepthComponent, (int)size.X, (int)size.Y, 0, PixelFormat.DepthComponent, PixelType.Float, pixelPtr);
                 Marshal.FreeHGlobal(pixelPtr);
                 pixelPtr = IntPtr.Zero;
             }
@@ -215,6 +215,7 @@ namespace TE.OpenGL
         {
             GL.PushMatrix();
             GL.MatrixMode(MatrixMode.Projection);
+            GL.PushMatrix();
             GL.LoadIdentity();
             GL.Ortho(0, 1, 1, 0, -1000, 1000);
             GL.MatrixMode(MatrixMode.Modelview);
@@ -243,6 +244,9 @@ namespace TE.OpenGL
             GL_StateMachine.Texture2DEnabled = false;
             GL.Disable(EnableCap.ScissorTest);
             GL.PopMatrix();
+            GL.MatrixMode(MatrixMode.Projection);
+            GL.PopMatrix();
+            GL.MatrixMode(MatrixMode.Modelview);
             return col;
         }
 
@@ -253,6 +257,7 @@ namespace TE.OpenGL
             IntPtr tex = Marshal.AllocHGlobal(4 * width * height);
             GL_StateMachine.BindTexture(texture);
             GL.GetTexImage(TextureTarget.Texture2D, 0, PixelFormat.Rgba, PixelType.UnsignedByte, tex);
+            Marshal.FreeHGlobal(tex);
             GL_StateMachine.Texture2DEnabled = false;
         }
 
