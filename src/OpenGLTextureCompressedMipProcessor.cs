@@ -22,6 +22,7 @@ namespace TE
 
 		public OpenGLTextureCompressedMipProcessor()
 		{
+			DefaultNormalMapFilter = NormalMapFilterFunc;
 			#if OPENTK
 			#else
             throw new NotSupportedException("You must #define 'OPENTK'.");
