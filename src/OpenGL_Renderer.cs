@@ -617,6 +617,7 @@ namespace TE
 				switch(ProfileManager.CurrentProfile.PostFxBlurQuality) {
 					case GfxSetting.Best:
 					case GfxSetting.Medium:
+					default:
 			      this.PostFxDrawBlur();
 			      if(this.state.lightShaftType == LightshaftType.Separate20 || 
 							  this.state.lightShaftType == LightshaftType.Separate40
@@ -1049,12 +1050,12 @@ namespace TE
 					switch(light.lightType) {
 						case LightType.Point: {
 							if(light.hasSpecular) {
-								if(!pointEnabled) {
+								if(currentShader != this.shDeferredPointLight) {
 									currentShader = this.shDeferredPointLight;
 									currentShader.Enable();
 									pointEnabled = true;
 								}
-							} else if(!pointNoSpecularEnabled) {
+							} else if(currentShader != this.shDeferredPointLightNoSpecular) {
 								currentShader = this.shDeferredPointLightNoSpecular;
 								currentShader.Enable();
 								pointNoSpecularEnabled = true;
@@ -1072,12 +1073,12 @@ namespace TE
 							break;
 						}
 						case LightType.Spot: {
-							if(!spotEnabled) {
+							if(light.hasSpecular && currentShader != this.shDeferredSpotLight) {
 								currentShader = this.shDeferredSpotLight;
 								currentShader.Enable();
 								spotEnabled = true;
 							}
-							if(!light.hasSpecular && !spotNoSpecularEnabled) {
+							if(!light.hasSpecular && currentShader != this.shDeferredSpotLightNoSpecular) {
 								currentShader = this.shDeferredSpotLightNoSpecular;
 								currentShader.Enable();
 								spotNoSpecularEnabled = true;
@@ -1116,12 +1117,12 @@ namespace TE
 						}
 						case LightType.Path: {
 							if(light.hasSpecular) {
-								if(!pathEnabled) {
+								if(currentShader != this.shDeferredPathLight) {
 									currentShader = this.shDeferredPathLight;
 									currentShader.Enable();
 									pathEnabled = true;
 								}
-							} else if(!pathNoSpecularEnabled) {
+							} else if(currentShader != this.shDeferredPathLightNoSpecular) {
 								currentShader = this.shDeferredPathLightNoSpecular;
 								currentShader.Enable();
 								pathNoSpecularEnabled = true;
@@ -1463,7 +1464,7 @@ namespace TE
 		}
 		void DrawParticleSystems(ParticleRenderMoment renderMoment)
 		{
-			if(this.state.renderBuffersBeforePostFxNormalMapped.Count == 0) { return; }
+			if(this.state.particleSystems.Count == 0) { return; }
 
 			bool firstSystem = false;
 
