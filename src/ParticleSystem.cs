@@ -98,7 +98,7 @@ namespace TE
             }
 
             this.vboDataIndex = 0;
-            int length = this.particleVBODataUpdated.Length - 1;
+            int length = this.particleVBODataUpdated.Length;
             for (int i = 0; i < Settings.zBucketCount; i++)
             {
                 ParticleSameZBucket bucket = this.buckets[i];
