@@ -302,7 +302,9 @@ namespace TE
             {
                 particle.velocity.X += Datas.gravityX * deltatime;
                 particle.velocity.Y += Datas.gravityY * deltatime;
-                particle.velocity -= particle.velocity.Normalized * Datas.frictionMultiplier * deltatime;
+                float speed = particle.velocity.Magnitude;
+                float drop = Datas.frictionMultiplier * deltatime;
+                particle.velocity = speed > Math.Max( drop, 0f ) ? particle.velocity - particle.velocity.Normalized * drop : Vector3D.Zero;
                 particle.energy += deltatime;
                 float animationProgress = particle.energy / particle.customData;
                 particle.alpha = Matf.LinearInterpolate( Datas.startAlpha, Datas.endAlpha, animationProgress );
