@@ -195,6 +195,7 @@ namespace TE
                 PhysicsBody.Friction = friction;
                 PhysicsBody.Restitution = restitution;
                 PhysicsBody.ReverseGravity = gravityIsInvertedInitially;
+                PhysicsBody.PhysicsMaterial = physicsMaterial;
                 PhysicsBody.ParentEntity = this;
             }
         }
@@ -257,6 +258,8 @@ namespace TE
                     beginContactDelegate = BeginContact;
                     endContactDelegate = EndContact;
                 }
+                PhysicsManager.Core.PhysicsBeginContactNotifier -= beginContactDelegate;
+                PhysicsManager.Core.PhysicsEndContactNotifier -= endContactDelegate;
                 PhysicsManager.Core.PhysicsBeginContactNotifier += beginContactDelegate;
                 PhysicsManager.Core.PhysicsEndContactNotifier += endContactDelegate;
             }
