@@ -30,8 +30,7 @@ namespace TE
             for (int i = 0; i < polygon.Length; i++)
             {
                 pntCur = polygon[i];
-                if ((pntLast.Y <= point.Y) != (pntCur.Y <= point.Y) || (pntLast.Y == point.Y) ||
-                    (pntCur.Y == point.Y))
+                if ((pntLast.Y <= point.Y) != (pntCur.Y <= point.Y))
                 {
                     float x = pntLast.X + ((point.Y - pntLast.Y) / (pntCur.Y - pntLast.Y)) * (pntCur.X - pntLast.X);
                     if (point.X < x)

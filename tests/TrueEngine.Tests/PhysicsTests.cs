@@ -459,6 +459,9 @@ namespace TrueEngine.Tests
             Vector2D inside = new Vector2D(10, 10), outside = new Vector2D(110, 10);
             Assert.True(PolygonMath.ContainsInclusive(square, ref inside));
             Assert.False(PolygonMath.ContainsInclusive(square, ref outside));
+            var diamond = new[] { new Vector2D(50, 0), new Vector2D(100, 50), new Vector2D(50, 100), new Vector2D(0, 50) };
+            Vector2D besideCorner = new Vector2D(25, 50);
+            Assert.True(PolygonMath.ContainsInclusive(diamond, ref besideCorner));
 
             List<Vector2D[]> overlap = PolygonMath.IntersectPolygons(square, shifted, null, "test");
             Assert.Single(overlap);
