@@ -147,7 +147,7 @@ namespace TE
 
         public static void AddProfile(string name)
         {
-            if (loadedFileNum < MaxNumberOfProfiles)
+            if (profilesNamePath.Count < MaxNumberOfProfiles)
             {
                 string profileFullFilename = GetProfileFullFilename(name);
                 var newProfile = new Profile(profileFullFilename);
@@ -175,6 +175,11 @@ namespace TE
 
             profilesNamePath.Remove(name);
             lowerCaseProfileNames.Remove(name.ToLowerInvariant());
+
+            if (defaultProfileName == name)
+            {
+                SetAsDefaultProfile(null);
+            }
 
             if (File.Exists(profileFullFilename))
             {
