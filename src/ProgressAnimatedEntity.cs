@@ -491,7 +491,7 @@ namespace TE
             Vector3D angleTarget;
             Vector2D scaleTarget;
 
-            if (keyframe == 0 || this.animationPositions == null)
+            if (this.animationPositions == null)
             {
                 posTarget = Position;
                 angleTarget = Angle;

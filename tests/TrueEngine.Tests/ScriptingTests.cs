@@ -156,6 +156,21 @@ namespace TrueEngine.Tests
             Assert.Equal(50f, door.XPosition, 3);
             scene.InterpolatorManager.Update(0.25f, 0.25f);
             Assert.Equal(new Vector3D(100, 50, 0), door.Position);
+
+            // A lift whose keyframe is a value key goes up to keyframe 3 and back down to keyframe 0.
+            ProgressAnimatedEntity lift = new ProgressAnimatedEntity();
+            lift.IsAnimated = true;
+            lift.AnimationPositions[3] = new Vector3D(0, -80, 0);
+            lift.AnimationProgressKey = "scrTestLiftFloor";
+            lift.AnimationNumScriptSourceCode = "return get_value_progress_key_int('scrTestLiftFloor');";
+            lift.AnimationDurationScriptSourceCode = "return 0.5;";
+            lift.Init(null);
+            Run<bool>("add_or_set_value_progress_key_int('scrTestLiftFloor', 3); return true;");
+            scene.InterpolatorManager.Update(0.5f, 0.5f);
+            Assert.Equal(-80f, lift.YPosition, 3);
+            Run<bool>("add_or_set_value_progress_key_int('scrTestLiftFloor', 0); return true;");
+            scene.InterpolatorManager.Update(0.5f, 0.5f);
+            Assert.Equal(0f, lift.YPosition, 3);
         }
     }
 }
