@@ -24,6 +24,7 @@ namespace TE
         }
 
         public Randomizer(int seed)
+            : base(seed)
         {
             this.random = new Random(seed);
         }
