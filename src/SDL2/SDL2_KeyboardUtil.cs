@@ -92,10 +92,9 @@ namespace SDL2
             keyMap.Add(SDL.SDL_Scancode.SDL_SCANCODE_KP_ENTER,        Key.NumpadEnter);
             keyMap.Add(SDL.SDL_Scancode.SDL_SCANCODE_KP_MINUS,        Key.NumpadMinus);
             keyMap.Add(SDL.SDL_Scancode.SDL_SCANCODE_KP_MULTIPLY,     Key.NumpadMultiply);
-            // The keypad period has no engine key and is reported as Key.Unknown, the same result
-            // ToKey gives for an unlisted scancode. The keypad decimal above is the entry that
-            // yields NumpadDecimal.
-            keyMap.Add(SDL.SDL_Scancode.SDL_SCANCODE_KP_PERIOD,       Key.Unknown);
+            // The keypad period shares NumpadDecimal with the keypad decimal above, so either
+            // scancode yields NumpadDecimal.
+            keyMap.Add(SDL.SDL_Scancode.SDL_SCANCODE_KP_PERIOD,       Key.NumpadDecimal);
             keyMap.Add(SDL.SDL_Scancode.SDL_SCANCODE_KP_PLUS,         Key.NumpadPlus);
 
             // Function keys run from F1 to F24 with no gaps.
@@ -143,7 +142,7 @@ namespace SDL2
             keyMap.Add(SDL.SDL_Scancode.SDL_SCANCODE_LSHIFT,          Key.ShiftLeft);
             keyMap.Add(SDL.SDL_Scancode.SDL_SCANCODE_RSHIFT,          Key.ShiftRight);
 
-           // Application and slash resolve to Key.Unknown, like the keypad period.
+           // Application and slash resolve to Key.Unknown.
            keyMap.Add(SDL.SDL_Scancode.SDL_SCANCODE_APPLICATION,     Key.Unknown);
             keyMap.Add(SDL.SDL_Scancode.SDL_SCANCODE_SLASH,           Key.Unknown);
             keyMap.Add(SDL.SDL_Scancode.SDL_SCANCODE_BACKSLASH,       Key.BackSlash);
