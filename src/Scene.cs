@@ -65,7 +65,7 @@ namespace TE
             // frame.
             culler.Update();
             DelayManager.Update(preciseRealDeltatime, preciseDeltatime);
-            InterpolatorManager.Update(preciseRealDeltatime, deltatime);
+            InterpolatorManager.Update(preciseRealDeltatime, preciseDeltatime);
         }
 
         public uint EntityCount { get { return entityCount; } }
