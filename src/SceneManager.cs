@@ -29,6 +29,8 @@ namespace TE
                     list[i].Remove();
 
                 scenes.Remove(scene);
+                if (currentScene == scene)
+                    currentScene = null;
                 scene.Dispose();
             }
         }
