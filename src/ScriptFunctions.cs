@@ -349,10 +349,9 @@ namespace TE
                     ITransformationAttachable attachable = ent as ITransformationAttachable;
                     if(attachable == null)
                     {
-                        break;
+                        continue;
                     }
                     attachable.GetAttachmentHandler().UnAttach();
-                    break;
                 }
             }
         }
@@ -743,6 +742,7 @@ namespace TE
             if(intId < 1)
             {
                 Log.Write("add_npc id parameter must be at least 1.", DebugLevel.Warning);
+                return;
             }
             IScriptableCharacter character = GameController.SpawnNPC((float) x, (float) y, hasItem, true, customTextureNamePrefix);
             if(character == null)
