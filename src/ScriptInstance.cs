@@ -46,8 +46,9 @@ namespace TE
 					}
 					else if (returnedType == typeof(double) && expectedReturnType == typeof(int))
 					{
+						int convertedResult = Convert.ToInt32(result);
 						AfterScriptExecution();
-						return (int)Convert.ToInt32(result);
+						return convertedResult;
 					}
 					else if (returnedType == typeof(double) && expectedReturnType == typeof(float))
 					{
@@ -135,6 +136,7 @@ namespace TE
 			for (int index = postScriptExecutableActions.Count - 1; index > -1; index--)
 			{
 				Action action = postScriptExecutableActions[index];
+				postScriptExecutableActions.RemoveAt(index);
 				action();
 			}
 			postScriptExecutableActions.Clear();
