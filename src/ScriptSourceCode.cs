@@ -27,7 +27,17 @@ namespace TE
 
         private bool triedCompile = false;
 
-        public string Text { get; set; }
+        private string text;
+        public string Text
+        {
+            get { return text; }
+            set
+            {
+                text = value;
+                compiledScript = null;
+                triedCompile = false;
+            }
+        }
 
         public ScriptSourceCode()
         {
@@ -61,6 +71,11 @@ namespace TE
             }
 
             return string.Equals(obj2.Text, this.Text);
+        }
+
+        public override int GetHashCode()
+        {
+            return Text != null ? Text.GetHashCode() : 0;
         }
 
         public object Clone()
