@@ -367,6 +367,7 @@ namespace TE
 			if (!File.Exists(targetFileName))
 			{
 				Log.Write("Fraglink target '" + targetFileName + "' not found.", DebugLevel.Warning);
+				parser.Close();
 				// A missing target returns early, so nothing is loaded, replaced or counted.
 				return;
 			}
