@@ -33,7 +33,7 @@ namespace TE{
         /// Initializes a new instance of SineWaveGenerator with the specified speed and weight.
         /// </summary>
         /// <param name="speed">The speed of progression</param>
-        public SineWaveGenerator(float speed, WeightedValueSource weight) : base(1.0f){
+        public SineWaveGenerator(float speed, WeightedValueSource weight) : base(weight){
             Speed = speed;
         }
         
