@@ -75,6 +75,7 @@ namespace TE
 					if(animationFinishedActionToBeAddedToFirstAnimatedJoint != null)
 					{
 						j.AddAnimationFinishedAction(animationFinishedActionToBeAddedToFirstAnimatedJoint);
+						animationFinishedActionToBeAddedToFirstAnimatedJoint = null;
 					}
 				}
 					
@@ -770,9 +771,9 @@ namespace TE
 		{
 			try
 			{
-				if(System.IO.File.Exists(fullFilename)) System.IO.File.Delete(fullFilename);
-				
 				string content = this.Serialize();
+				
+				if(System.IO.File.Exists(fullFilename)) System.IO.File.Delete(fullFilename);
 				
 				FileHandling.SaveTextFileContent(fullFilename, content);
 			}
