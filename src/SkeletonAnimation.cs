@@ -102,6 +102,7 @@ namespace TE
 				if (this.nameTimelines.ContainsKey(trackJointName))
 				{
 					this.nameTimelines.Remove(trackJointName);
+					this.NumOfTracks -= 1;
 				}
 				track.Length = this._length;
 				this.nameTimelines.Add(trackJointName, track);	
@@ -387,6 +388,7 @@ namespace TE
 			copy.Speed = this.Speed;
 			
 			copy._length = this._length;
+			copy.name = this.name;
 			
 			copy.xOffsetTrack = this.xOffsetTrack.GetCopy();
 			copy.yOffsetTrack = this.yOffsetTrack.GetCopy();
