@@ -266,6 +266,11 @@ namespace TE
       }
       else
       {
+        rect.Width = bone.PhysicsW;
+        rect.Height = bone.PhysicsH;
+        rect.Angle = -bone.CurrentWorldAngle;
+        rect.CenterXOffset = bone.PhysicsW * 0.5f;
+        rect.CenterYOffset = bone.PhysicsH * 0.5f;
         rb = new SkeletonRagdollPart(this, bone.Texture, new Vector3D(), rect.GetCornerArrayCopy(), bone.PhysicsDensity, collisionGroup, angle);
         rb.scaleMult = new Vector2D(Math.Abs(scale.X), Math.Abs(scale.Y));
       }
