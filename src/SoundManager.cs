@@ -109,7 +109,7 @@ namespace TE
 				return null;
 			}
 			EnvironmentPreset envPreset;
-			bool success = reverbCollection.TryGetValue(key, out envPreset);
+			bool success = reverbCollection.TryGetValue(key.ToLowerInvariant(), out envPreset);
 			if (success)
 			{
 				return envPreset;
@@ -230,7 +230,7 @@ namespace TE
 			{
 				return null;
 			}
-			if (sounds == null)
+			if (sounds == null || sounds.Length == 0)
 			{
 				return null;
 			}

@@ -199,6 +199,12 @@ namespace TrueEngine.Tests
             Assert.Same(second, SoundManager.Core.GetCurrentMainStream(SoundStreamChannel.Music0));
             Assert.Null(SoundManager.Core.GetCurrentMainStream(SoundStreamChannel.Music1));
             Assert.Equal(new[] { music2, music2, music, music }, SoundManager.Core.LastPlayedStreams(SoundStreamChannel.Music0).Reverse().Take(4));
+
+            // A stream played directly sits in the ambient and the first music channel; removing it leaves neither.
+            ISoundPlayer direct = SoundManager.Core.Play(music, new Vector3D(), 1f);
+            direct.Remove();
+            SoundManager.Core.Update(0, 0);
+            Assert.DoesNotContain(direct, SoundManager.Core.GetStreams(SoundStreamChannel.Music0));
         }
 
         [Fact]
@@ -210,6 +216,7 @@ namespace TrueEngine.Tests
                 Assert.Same(beep2, SoundManager.PlaySound(new[] { beep, beep2 }, beep, new Vector3D(), 0, 0).Sound);
             Assert.Same(beep, SoundManager.PlaySound(new[] { beep }, beep, new Vector3D(), 0, 0).Sound);
             Assert.Null(SoundManager.PlaySound(new[] { SoundManager.Get("music") }, null, new Vector3D(), 0, 0));
+            Assert.Null(SoundManager.PlaySound(new ISound[0], beep, new Vector3D(), 0, 0));
         }
 
         [Fact]
