@@ -195,9 +195,10 @@ namespace TE
                 {
                     currentFolder = Path.GetDirectoryName(currentFolder);
 
-                    if (currentFolder + FileHandling.DirectorySeparator == FileHandling.PathData)
+                    if (currentFolder == null || currentFolder + FileHandling.DirectorySeparator == FileHandling.PathData)
                     {
                         Log.Write("Could not find config file for the font texture " + fullPathAndName, DebugLevel.Error);
+                        break;
                     }
 
                     fullToTry = currentFolder + FileHandling.DirectorySeparator + ending;
