@@ -223,7 +223,7 @@ namespace TE
 
 
                     r += imageLayerType;
-                    eligableLayers.Add(r, layer);
+                    if (!eligableLayers.ContainsKey(r)) eligableLayers.Add(r, layer);
                 }
             }
             if (eligableLayers.Count == 0)
