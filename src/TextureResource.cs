@@ -92,6 +92,7 @@ namespace TE
                     if (fullPath + FileHandling.DirectorySeparator == FileHandling.PathData) //Upper most traversion should stop at the "Data" directory.
                     {
                         Log.Write("Could not find config file for the texture " + fullPathAndName, DebugLevel.Error);
+                        break;
                     }
                     testFilePath = fullPath + FileHandling.DirectorySeparator + settingsFileName;
                 }
@@ -211,7 +212,7 @@ namespace TE
                     // start and end of the image
                     case 0xd8: case 0xd9: len = 0; break;
                     // restart
-                    case 0xdd: len = 2; break;
+                    case 0xdd: len = 4; break;
                     // the rest
                     default:
                         int lenhi = r.ReadByte();
@@ -229,8 +230,8 @@ namespace TE
                     byte[] data = r.ReadBytes(len);
 
                     // this is what we are looking for
-                    // SOF0(Start Of Frame 0) marker
-                    if (type == 0xc0)
+                    // an SOF (Start Of Frame) marker: C0 to CF apart from DHT (C4), JPG (C8) and DAC (CC)
+                    if (type >= 0xc0 && type <= 0xcf && type != 0xc4 && type != 0xc8 && type != 0xcc)
                     {
                         size.X = data[3] << 8 | data[4]; // width
                         size.Y = data[1] << 8 | data[2]; // height
