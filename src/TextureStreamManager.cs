@@ -137,6 +137,14 @@ namespace TE
 				var taskQueue = uploadImmediately ? updateTasks : roomEndTasks;
 				taskQueue.QueueTask(() =>
 				{
+					if (!referencedTextures.Contains(tex))
+					{
+						// Texture was freed while its bitmap was loading, so it is not uploaded
+						tex.TextureStreamingState.isLoaded = false;
+						tex.TextureStreamingState.isLoading = false;
+						return;
+					}
+
 					PreRenderTask preRenderTask = new PreRenderTask(() =>
 					{
 						tex.LoadToGPU();
