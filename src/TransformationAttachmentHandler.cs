@@ -35,6 +35,7 @@ namespace TE
       float totalWeights = 0.0f;
       Vector3D totalOffset = new Vector3D();
       float angleToUse = 0.0f;
+      float totalAngleWeights = 0.0f;
       bool useAngle = false;
       foreach (var target in _targets)
       {
@@ -58,13 +59,14 @@ namespace TE
         if (target._followRotation)
         {
           angleToUse += (target._entity.ZAngle + target._rotationOffset) * target._offsetWeight;
+          totalAngleWeights += target._offsetWeight;
           useAngle = true;
         }
       }
       totalOffset.X /= totalWeights;
       totalOffset.Y /= totalWeights;
       totalOffset.Z /= totalWeights;
-      angleToUse /= totalWeights;
+      angleToUse /= totalAngleWeights;
       _attachedEntity.Position = totalOffset;
       if (useAngle)
         _attachedEntity.ZAngle = angleToUse;
@@ -95,12 +97,15 @@ namespace TE
             _followRotation = followRotation,
             _followSmoothly = followSmoothly
           };
+          var startOffset = offset;
+          startOffset.RotateZ(-entity.ZAngle);
+          target.pos = entity.Position + startOffset;
           _targets.Add(target);
         }
       }
       if (_targets.Count == 1)
       {
-        Vector3D pos = _targets[0]._entity.Position;
+        Vector3D pos = _targets[0].pos;
         _targets[0].pos = pos;
         _attachedEntity.Position = pos;
       }
@@ -137,6 +142,9 @@ namespace TE
                 _followRotation = followRotation,
                 _followSmoothly = followSmoothly
               };
+              var startOffset = offset;
+              startOffset.RotateZ(-bone.ZAngle);
+              target.pos = bone.Position + startOffset;
               _targets.Add(target);
             }
           }
