@@ -96,7 +96,8 @@ namespace TE
                         int strLength = ValueTypeStringConverter.Int(StringHelper.GetLine(s, pos, out nextPos));
                         pos = nextPos + 1; // + 1 to get past the newline char
                         string serializedData = s.Substring(pos, strLength);
-                        pos += (strLength + 1); // + 1 to get past the newline char
+                        pos += strLength;
+                        pos += (pos < s.Length && s[pos] == '\r') ? 2 : 1; // get past the "\r\n" or "\n" newline
                         object item = Activator.CreateInstance(type);
                         ClassSerializer.DeserializeFromString(serializedData, item);
                         retVal.AddObj(item);

@@ -42,6 +42,11 @@ namespace TrueEngine.Tests
             Assert.Equal(2, copy.Count);
             Assert.Equal(3, ((MusicManagerMusicTrackConfig)copy.Get(0)).TargetTrackId);
             Assert.Equal(7, ((MusicManagerMusicTrackConfig)copy.Get(1)).TargetTrackId);
+            // Written on Windows, where AppendLine ends each line with "\r\n".
+            string a = ClassSerializer.Serialize(config), b = ClassSerializer.Serialize(copy.Get(1));
+            var fromWindows = (TrueEngineSerializableEditableCollection)collection.DeSerialize(StringHelper.EncodeToBase64(
+                "2\r\nMusicManagerMusicTrackConfig\r\n" + a.Length + "\r\n" + a + "\r\n" + b.Length + "\r\n" + b + "\r\n"));
+            Assert.Equal(7, ((MusicManagerMusicTrackConfig)fromWindows.Get(1)).TargetTrackId);
 
             var item = (MusicManagerMusicTrackConfig)TrueEngineSerializableEditableItemHelper.DeSerialize(TrueEngineSerializableEditableItemHelper.Serialize(config));
             Assert.Equal(3, item.TargetTrackId);
