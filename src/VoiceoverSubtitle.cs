@@ -45,7 +45,7 @@ namespace TE
             {
                 if (curSub.Next != null)
                 {
-                    if (time > curSub.Time && time < curSub.Next.Time)
+                    if (time < curSub.Next.Time)
                     {
                         result = curSub;
                         break;
