@@ -22,6 +22,7 @@ namespace TE
             for (int i = 0; i < previousValueCount; ++i)
             {
                 this.previousMultipliers[i] = 1;
+                this.previousValues[i] = initialValue;
             }
         }
 
@@ -37,7 +38,6 @@ namespace TE
         {
             float sum = 0;
             float multiplierSum = 0;
-            this.timeStep = 1f / 720f;
             float passed = deltaTime + this.timeAccumulator;
             this.timeAccumulator = passed - passed;
             AddValue(value, passed / this.timeStep, ref sum, ref multiplierSum);
