@@ -20,6 +20,7 @@ namespace TE.Winforms
         }
 
         bool isCursorVisible;
+        bool isCursorHidden;
 
         public bool IsCursorVisible
         {
@@ -30,10 +31,11 @@ namespace TE.Winforms
             set
             {
                 isCursorVisible = value;
-                if (isCursorVisible)
+                if (isCursorVisible && isCursorHidden)
                     System.Windows.Forms.Cursor.Show();
-                else
+                else if (!isCursorVisible && !isCursorHidden)
                     System.Windows.Forms.Cursor.Hide();
+                isCursorHidden = !isCursorVisible;
             }
         }
     }
