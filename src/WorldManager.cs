@@ -77,7 +77,16 @@ namespace TE {
             // we must not apply the maproom key because if we do, the SceneEditor might add the new maprooms and rooms created here to the editor scene,
             // which of course would cause a mess.
             MapRoom.DontInitWhenSettingRoomKey = true;
-            LevelFile.LoadFromFile(fileName, controller);
+            try {
+                LevelFile.LoadFromFile(fileName, controller);
+            }
+            catch {
+                MapRoom.DontInitWhenSettingRoomKey = false;
+                isCurrentlyInitializing = false;
+                SceneManager.RemoveScene(SceneManager.CurrentScene);
+                SceneManager.CurrentScene = prevScene;
+                throw;
+            }
             controller.Remove();
             MapRoom.DontInitWhenSettingRoomKey = false; // we settings set it back to normal
 
