@@ -134,7 +134,9 @@ namespace Farseer
             for (; desiredAngle < 0; desiredAngle += 360);
             if (desiredAngle > 360)
                 desiredAngle %= 360;
-            float curAngle = this.JointAngle;
+            float curAngle = this.JointAngle % 360;
+            if (curAngle < 0)
+                curAngle += 360;
             if (desiredAngle < 180 && curAngle >= 180)
                 desiredAngle += 360;
             else if (desiredAngle > 180 && curAngle <= 180)
