@@ -76,7 +76,7 @@ namespace TE
                 bool alreadyPlaying;
                 float fadeInTime = MoodGlobalConfig.FadeInTime;
                 _soundPlayer = SoundManager.PlayStream(this.Track, _channel, 0, fadeInTime, false, out alreadyPlaying);
-                if (_mood.Data.Speed != 0)
+                if (_mood.Data.Speed != 0 && _soundPlayer != null)
                     _soundPlayer.PlaybackSpeed = _mood.Data.Speed;
             }
         }
