@@ -20,6 +20,7 @@ namespace TE.OTK
         }
 
         bool isCursorVisible;
+        bool isCursorHidden;
         public bool IsCursorVisible
         {
             get
@@ -29,10 +30,11 @@ namespace TE.OTK
             set
             {
                 isCursorVisible = value;
-                if (isCursorVisible)
+                if (isCursorVisible && isCursorHidden)
                     System.Windows.Forms.Cursor.Show();
-                else
+                else if (!isCursorVisible && !isCursorHidden)
                     System.Windows.Forms.Cursor.Hide();
+                isCursorHidden = !isCursorVisible;
             }
         }
     }
