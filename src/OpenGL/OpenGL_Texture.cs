@@ -759,6 +759,7 @@ namespace TE.OpenGL
 		{
 			GL.PushMatrix();
 			GL.MatrixMode(MatrixMode.Projection);
+			GL.PushMatrix();
 			GL.LoadIdentity();
 			GL.Ortho(0, 1, 1, 0, -1000, 1000); // note: y-axis inverted!
 			GL.MatrixMode(MatrixMode.Modelview);
@@ -792,6 +793,9 @@ namespace TE.OpenGL
 			
 			GL.Disable(EnableCap.ScissorTest);
 			GL.PopMatrix();
+			GL.MatrixMode(MatrixMode.Projection);
+			GL.PopMatrix();
+			GL.MatrixMode(MatrixMode.Modelview);
 			
 			return result;
 		}
