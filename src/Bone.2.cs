@@ -1,5 +1,0 @@
-using AdvanceMath;
-
-namespace TE
-{
-}
