@@ -1,4 +1,5 @@
 using FarseerPhysics331;
+using TE;
 
 namespace Farseer
 {
@@ -6,27 +7,27 @@ namespace Farseer
     {
         public static float ToSimUnits(float dispUnits)
         {
-            return dispUnits * 0.005f;
+            return dispUnits * PhysicsManager.DISPLAY_TO_SIM_UNITS;
         }
 
         public static float ToDispUnits(float simUnits)
         {
-            return simUnits * 200f;
+            return simUnits * PhysicsManager.SIM_TO_DISPLAY_UNITS;
         }
 
         public static FarseerPhysics331.Vector2 ToSimUnits(this AdvanceMath.Vector2D dispUnits)
         {
             return new FarseerPhysics331.Vector2(
-                dispUnits.X * 0.005f,
-                dispUnits.Y * 0.005f
+                dispUnits.X * PhysicsManager.DISPLAY_TO_SIM_UNITS,
+                dispUnits.Y * PhysicsManager.DISPLAY_TO_SIM_UNITS
                 );
         }
 
         public static AdvanceMath.Vector2D ToDispUnits(this FarseerPhysics331.Vector2 simUnits)
         {
             return new AdvanceMath.Vector2D(
-                simUnits.X * 200f,
-                simUnits.Y * 200f
+                simUnits.X * PhysicsManager.SIM_TO_DISPLAY_UNITS,
+                simUnits.Y * PhysicsManager.SIM_TO_DISPLAY_UNITS
                 );
         }
     }

@@ -44,7 +44,7 @@ namespace Farseer
 			newWorld.World.ContactManager.EndContact += this.OnEndContact;
 			newWorld.World.ContactManager.PostSolve += this.OnPostSolve;
 			
-			newWorld.TimeStep = 0.008333334f;
+			newWorld.TimeStep = PhysicsManager.TIMESTEP_DEFAULT;
 			
 			return newWorld;
 		}
