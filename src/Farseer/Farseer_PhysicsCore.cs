@@ -102,7 +102,7 @@ namespace Farseer
 		public IPhysicsBody CreateBody2DCircle(Sphere3D sphere, float density, PhysicsCollisionGroup collisionGroup)
 		{
 			Farseer_PhysicsBody body = new Farseer_PhysicsBody(this.world, this);
-			Fixture fixture = body.body.CreateFixture(new CircleShape((float)FUnitConv.ToSimUnits(sphere.Radius), density));
+			Fixture fixture = body.body.CreateFixture(new CircleShape(FUnitConv.ToSimUnits(sphere.Radius), density));
 			body.CollisionGroup = collisionGroup;
 			return body;
 		}
@@ -110,7 +110,7 @@ namespace Farseer
 		public IPhysicsBody CreateBody2DCircle(float radius, float density, PhysicsCollisionGroup collisionGroup)
 		{
 			Farseer_PhysicsBody body = new Farseer_PhysicsBody(this.world, this);
-			Fixture fixture = body.body.CreateFixture(new CircleShape((float)FUnitConv.ToSimUnits(radius), density));
+			Fixture fixture = body.body.CreateFixture(new CircleShape(FUnitConv.ToSimUnits(radius), density));
 			body.CollisionGroup = collisionGroup;
 			return body;
 		}
@@ -118,7 +118,7 @@ namespace Farseer
 		public IPhysicsBody CreateBody2DEllipse(float xRadius, float yRadius, float density, PhysicsCollisionGroup collisionGroup)
 		{
 			Farseer_PhysicsBody body = new Farseer_PhysicsBody(this.world, this);
-			Vertices vertices = PolygonTools.CreateEllipse((float)FUnitConv.ToSimUnits(xRadius), (float)FUnitConv.ToSimUnits(yRadius), 16);
+			Vertices vertices = PolygonTools.CreateEllipse(FUnitConv.ToSimUnits(xRadius), FUnitConv.ToSimUnits(yRadius), 16);
 			Fixture fixture = body.body.CreateFixture(new PolygonShape(vertices, density));
 			body.CollisionGroup = collisionGroup;
 			return body;
