@@ -16,6 +16,13 @@ namespace TE
       public bool _followSmoothly;
       public bool _followRotation;
       public Vector3D pos;
+      // Where the target's entity puts the attached one: its position plus the offset turned by its angle.
+      public Vector3D GoalPosition()
+      {
+        var animatedOffset = _offset;
+        animatedOffset.RotateZ(-_entity.ZAngle);
+        return _entity.Position + animatedOffset;
+      }
     }
     private readonly Entity _attachedEntity;
     private readonly List<Target> _targets = new List<Target>();
@@ -40,20 +47,18 @@ namespace TE
       foreach (var target in _targets)
       {
         // -----Update the target's poses
-        // rotate animated offset
-        var animatedOffset = target._offset;
-        animatedOffset.RotateZ(-target._entity.ZAngle);
+        Vector3D goal = target.GoalPosition();
         totalWeights += target._offsetWeight;
         // smooth the position
         if (target._followSmoothly)
         {
           float speed = 2.0f;
-          target.pos.X = Matf.InterpolateTowardsValue(target.pos.X, target._entity.Position.X + animatedOffset.X, realDeltatime, speed);
-          target.pos.Y = Matf.InterpolateTowardsValue(target.pos.Y, target._entity.Position.Y + animatedOffset.Y, realDeltatime, speed);
-          target.pos.Z = Matf.InterpolateTowardsValue(target.pos.Z, target._entity.Position.Z + animatedOffset.Z, realDeltatime, speed);
+          target.pos.X = Matf.InterpolateTowardsValue(target.pos.X, goal.X, realDeltatime, speed);
+          target.pos.Y = Matf.InterpolateTowardsValue(target.pos.Y, goal.Y, realDeltatime, speed);
+          target.pos.Z = Matf.InterpolateTowardsValue(target.pos.Z, goal.Z, realDeltatime, speed);
         }
         else
-          target.pos = target._entity.Position + animatedOffset;
+          target.pos = goal;
         totalOffset += target.pos * target._offsetWeight;
         // if we follow rotation, add the weighted angle
         if (target._followRotation)
@@ -97,18 +102,12 @@ namespace TE
             _followRotation = followRotation,
             _followSmoothly = followSmoothly
           };
-          var startOffset = offset;
-          startOffset.RotateZ(-entity.ZAngle);
-          target.pos = entity.Position + startOffset;
+          target.pos = target.GoalPosition();
           _targets.Add(target);
         }
       }
       if (_targets.Count == 1)
-      {
-        Vector3D pos = _targets[0].pos;
-        _targets[0].pos = pos;
-        _attachedEntity.Position = pos;
-      }
+        _attachedEntity.Position = _targets[0].pos;
     }
     public void AttachToBone(string entityGroup, string boneName, Vector3D offset, float rotationOffset, float offsetWeight, bool followRotation, bool followSmoothly, bool relative)
     {
@@ -142,9 +141,7 @@ namespace TE
                 _followRotation = followRotation,
                 _followSmoothly = followSmoothly
               };
-              var startOffset = offset;
-              startOffset.RotateZ(-bone.ZAngle);
-              target.pos = bone.Position + startOffset;
+              target.pos = target.GoalPosition();
               _targets.Add(target);
             }
           }
