@@ -1030,12 +1030,6 @@ namespace TE
 				}
 
 				GL_StateMachine.SetBlend(BlendingFactorSrc.One, BlendingFactorDest.One);
-				bool pointEnabled = false;
-				bool spotEnabled = false;
-				bool pathEnabled = false;
-				bool pointNoSpecularEnabled = false;
-				bool spotNoSpecularEnabled = false;
-				bool pathNoSpecularEnabled = false;
 				OpenGL_GLSL_LinkedShader currentShader = null;
 				count = this.lightList.Count;
 				for(int i = 0; i < count; i++) {
@@ -1053,12 +1047,10 @@ namespace TE
 								if(currentShader != this.shDeferredPointLight) {
 									currentShader = this.shDeferredPointLight;
 									currentShader.Enable();
-									pointEnabled = true;
 								}
 							} else if(currentShader != this.shDeferredPointLightNoSpecular) {
 								currentShader = this.shDeferredPointLightNoSpecular;
 								currentShader.Enable();
-								pointNoSpecularEnabled = true;
 							}
 							Vector3D relative = lightPosition - cameraPositionFlipped;
 							currentShader.SetParameter(5, ref relative);
@@ -1076,12 +1068,10 @@ namespace TE
 							if(light.hasSpecular && currentShader != this.shDeferredSpotLight) {
 								currentShader = this.shDeferredSpotLight;
 								currentShader.Enable();
-								spotEnabled = true;
 							}
 							if(!light.hasSpecular && currentShader != this.shDeferredSpotLightNoSpecular) {
 								currentShader = this.shDeferredSpotLightNoSpecular;
 								currentShader.Enable();
-								spotNoSpecularEnabled = true;
 							}
 							float outerAngleCos = light.spotOuterAngleCos;
 							Vector3D direction = new Vector3D(0.0f, 0.0f, 1.0f);
@@ -1120,12 +1110,10 @@ namespace TE
 								if(currentShader != this.shDeferredPathLight) {
 									currentShader = this.shDeferredPathLight;
 									currentShader.Enable();
-									pathEnabled = true;
 								}
 							} else if(currentShader != this.shDeferredPathLightNoSpecular) {
 								currentShader = this.shDeferredPathLightNoSpecular;
 								currentShader.Enable();
-								pathNoSpecularEnabled = true;
 							}
 							currentShader.SetParameter(6, radius);
 							currentShader.SetParameter(7, ref lightColor);
