@@ -242,6 +242,7 @@ namespace Farseer
 		{
 			if (isActive == false)
 			{
+				world.AddBody(body);
 				isActive = true;
 			}
 		}

@@ -103,6 +103,13 @@ namespace TrueEngine.Tests
             core.Update(0.013f);
             body.UpdateInterpolatedTransformation();
             Assert.InRange(body.Position.X, body.PositionNonInterpolatedPrev.X, body.PositionNonInterpolated.X);
+
+            // Deactivated and activated again, the body moves on with the world.
+            body.Deactivate();
+            body.Activate();
+            float x = body.PositionNonInterpolated.X;
+            core.Update(0.1f);
+            Assert.InRange(body.PositionNonInterpolated.X - x, 50f, 70f);
         }
 
         [Fact]
