@@ -82,11 +82,11 @@ namespace TE.Lidgren
         #endregion
         #region Properties
         /// <summary>
-        /// Gets the registration status with the master server.
+        /// Gets the registration status with the master server; a local server registers nowhere and reads OK.
         /// </summary>
         public MasterserverCommunicationStatus RegistrationStatus
         {
-            get { return this.masterServer.RegistrationStatus; }
+            get { return this.masterServer != null ? this.masterServer.RegistrationStatus : MasterserverCommunicationStatus.OK; }
         }
 
         /// <summary>

@@ -176,6 +176,7 @@ namespace TrueEngine.Tests
         {
             int port = FreeUdpPort();
             Lidgren_Server server = new Lidgren_Server(new ServerInfo("lan game", new IPEndPoint(IPAddress.Loopback, port), true), new Settings());
+            Assert.Equal(MasterserverCommunicationStatus.OK, server.RegistrationStatus);
             Handler handler = new Handler();
             server.RegisterIncomingMessageHandler(handler);
             Client alice = new Client("alice"), bob = new Client("bob");
