@@ -54,6 +54,7 @@ namespace TE
             }
             else
             {
+                response?.Close();
                 pageFetchState = HttpFetchState.Error;
             }
         }

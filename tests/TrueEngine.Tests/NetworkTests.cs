@@ -400,6 +400,25 @@ namespace TrueEngine.Tests
             {
                 carol.Peer.Shutdown("");
             }
+
+            // Answers other than 200 are errors and give their connection back: the third fetch from the host gets its page.
+            using (HttpListener web = new HttpListener())
+            {
+                string url = "http://127.0.0.1:" + FreeTcpPort() + "/";
+                web.Prefixes.Add(url);
+                web.Start();
+                foreach (int status in new[] { 201, 201, 200 })
+                {
+                    new Thread(() =>
+                    {
+                        HttpListenerResponse response = web.GetContext().Response;
+                        response.StatusCode = status;
+                        response.OutputStream.Write(new byte[] { 111, 107 }, 0, 2);
+                        response.Close();
+                    }) { IsBackground = true }.Start();
+                    Assert.Equal(status == 200 ? "ok" : null, new HttpFetcher(url, 2000).pageSource);
+                }
+            }
         }
     }
 }
