@@ -298,7 +298,7 @@ namespace TE
                 {
                     this.valueNames = (string[])valueNames;
                 
-                    if( this.valueNames.Length != max - min )
+                    if( this.valueNames.Length != max - min + 1 )
                     {
                         Log.Write( min >= max, "Gui slider valueNames length doesn't fit the number of different values.", DebugLevel.Error );
                     }

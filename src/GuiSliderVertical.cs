@@ -59,7 +59,7 @@ namespace TE {
 			this.value = min;
 
 
-			if (valueNames != null && valueNames.Length != max - min) {
+			if (valueNames != null && valueNames.Length != max - min + 1) {
 				Log.Write(min >= max, "Gui slider valueNames length doesn't fit the number of different values.", DebugLevel.Error);
 			}
 			
