@@ -61,6 +61,7 @@ namespace TE
                 catch (Exception e)
                 {
                     e.Handle();
+                    isSerializable = false;
                     Log.Write("  Error serializing object: " + attr.CodeName + ".", DebugLevel.Warning);
                 }
             }

@@ -34,6 +34,9 @@ namespace TrueEngine.Tests
             ClassSerializer.Deserialize(path, fromFile);
             Assert.Equal(2.5f, fromFile.MinRadius);
             Assert.True(fromFile.VolumeRelativeToPlayerDistance);
+            // An object that can't be serialized leaves the file as it was.
+            ClassSerializer.Serialize(path, new UnregisteredConfig());
+            Assert.Contains("MinRadius 2.5", File.ReadAllText(path));
 
             var collection = new TrueEngineSerializableEditableCollection();
             collection.AddObj(config);
@@ -119,6 +122,12 @@ namespace TrueEngine.Tests
             Assert.Equal(TextureFormat.RgbaS3tcDxt5, read.format);
             Assert.Equal(4, read.sizeY);
             Assert.Equal(new byte[] { 5 }, read.data[1]);
+        }
+
+        // Marked, but in an assembly that SerializationManager does not register.
+        [TrueEngineSerializable("UnregisteredConfig")]
+        class UnregisteredConfig
+        {
         }
 
         [Fact]
