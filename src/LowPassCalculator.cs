@@ -14,7 +14,7 @@ namespace TE
         public void AddValue(float newPos, float deltaT)
         {
             invDeltaT = 1.0f / deltaT;
-            if (oldDeltaT != deltaT)
+            if (oldDeltaT == 0)
             {
                 oldDeltaT = deltaT;
                 invDeltaT = 1.0f / deltaT;
