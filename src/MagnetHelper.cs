@@ -335,6 +335,7 @@ namespace TE
                
                 stuck = true;
                 snappedMagnet = mag;
+                lastSnapped = snappedMagnet.SnapPosition;
                 
                 return snappedMagnet.SnapPosition;
             }

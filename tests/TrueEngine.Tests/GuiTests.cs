@@ -361,6 +361,8 @@ namespace TrueEngine.Tests
             Assert.Same(down, helper.snappedMagnet.ParentObject);
             stick(new Vector2D(1, 0));
             Assert.Same(right, helper.snappedMagnet.ParentObject);
+            helper.SnapToMagnet(left.Magnet);
+            Assert.Equal(left.Magnet.SnapPosition, MagnetHelper.LastSnappedHudPoint());
             Assert.Same(centre, centre.Magnet.ParentObject);
             Assert.Null(title.Magnet.ParentObject);
         }
