@@ -14,8 +14,6 @@ namespace TE
     {
         static char[] CHAR_SPLITTER_ARRAY = new char[] { CHAR_SPLITTER };
 
-        static char[] CHAR_SPLITTER_ARRAY_CSV = new char[] { CHAR_SPLITTER_CSV };
-
         const char CHAR_SPLITTER = ' ';
         const char CHAR_SPLITTER_CSV = ',';
         const char CHAR_FLOAT = 'F';
@@ -156,7 +154,7 @@ namespace TE
             if (csvUnderlyingType == null)
                 sp = s.Split(CHAR_SPLITTER_ARRAY);
             else
-                sp = s.Split(CHAR_SPLITTER_ARRAY_CSV);
+                sp = Csv.Split(s, StringSplitOptions.None);
 
             Id = sp[0][0];
 
@@ -226,7 +224,7 @@ namespace TE
                         int j = 0;
                         for (int i = startOffset; i < count; i++)
                         {
-                            arr.SetValue(serializableDataType.DeSerialize(sp[i]), j);
+                            arr.SetValue(serializableDataType.DeSerialize(Csv.Unescape(sp[i])), j);
                             j++;
                         }
 

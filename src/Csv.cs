@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 
 namespace TE
 {
@@ -57,6 +58,19 @@ namespace TE
                     s = s.Replace(ESCAPED_QUOTE, QUOTE);
             }
             return s;
+        }
+
+        /// <summary>
+        /// Splits a string at the commas that lie outside quoted fields.
+        /// </summary>
+        /// <param name="s">The string to split.</param>
+        /// <param name="options">Whether empty fields are left out.</param>
+        /// <returns>The fields, still in escaped form.</returns>
+        public static string[] Split(string s, StringSplitOptions options)
+        {
+            // A comma lies outside the quoted fields when an even number of quotes follows it.
+            string[] fields = Regex.Split(s, ",(?=(?:[^\"]*\"[^\"]*\")*[^\"]*$)");
+            return options == StringSplitOptions.RemoveEmptyEntries ? Array.FindAll(fields, field => field.Length > 0) : fields;
         }
     }
 }

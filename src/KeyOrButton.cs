@@ -107,18 +107,23 @@ namespace TE
 
         public string Serialize()
         {
-            // Writes the invariant text of Value, then the separator, then the invariant text of
-            // IsKey, so the output does not depend on the current culture.
-            return ValueTypeStringConverter.ToStringInvariant(Value) + CHAR_SEPARATOR + ValueTypeStringConverter.ToStringInvariant(IsKey);
+            // Writes the invariant text of Value, IsKey, IsGamepadButton and IsAssigned, with the
+            // separator between them, so the output does not depend on the current culture.
+            return ValueTypeStringConverter.ToStringInvariant(Value) + CHAR_SEPARATOR + ValueTypeStringConverter.ToStringInvariant(IsKey) + CHAR_SEPARATOR + ValueTypeStringConverter.ToStringInvariant(IsGamepadButton) + CHAR_SEPARATOR + ValueTypeStringConverter.ToStringInvariant(IsAssigned);
         }
 
         public object DeSerialize(string s)
         {
             // The text must contain at least two parts; text without the separator makes
-            // strings[1] throw IndexOutOfRangeException. The result is a new value returned as
-            // object, and this instance is left unchanged.
+            // strings[1] throw IndexOutOfRangeException. Text written before the gamepad and
+            // assigned flags has only two parts and reads as an assigned key or mouse button. The
+            // result is a new value returned as object, and this instance is left unchanged.
             string[] strings = s.Split(CHAR_SEPARATOR);
-            KeyOrButton data = new KeyOrButton(ValueTypeStringConverter.Int(strings[0]), ValueTypeStringConverter.Bool(strings[1]));
+            if (strings.Length > 3 && !ValueTypeStringConverter.Bool(strings[3]))
+                return default(KeyOrButton);
+            KeyOrButton data = strings.Length > 2 && ValueTypeStringConverter.Bool(strings[2])
+                ? new KeyOrButton((GamepadButton)ValueTypeStringConverter.Int(strings[0]))
+                : new KeyOrButton(ValueTypeStringConverter.Int(strings[0]), ValueTypeStringConverter.Bool(strings[1]));
             return data;
         }
     }

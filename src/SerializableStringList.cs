@@ -7,8 +7,6 @@ namespace TE
     {
         private const char CHAR_SEPARATOR = ',';
 
-        private static readonly char[] CHAR_SEPARATOR_ARRAY = new char[] { CHAR_SEPARATOR };
-
         public readonly List<string> Items = new List<string>();
 
         public string Serialize()
@@ -28,7 +26,7 @@ namespace TE
         {
             var list = new SerializableStringList();
 
-            string[] sArray = s.Split(CHAR_SEPARATOR_ARRAY, System.StringSplitOptions.RemoveEmptyEntries);
+            string[] sArray = Csv.Split(s, System.StringSplitOptions.RemoveEmptyEntries);
             foreach (var item in sArray)
             {
                 list.Items.Add(Csv.Unescape(item));

@@ -67,8 +67,16 @@ namespace TrueEngine.Tests
             var list = new SerializableStringList();
             list.Items.Add("a");
             list.Items.Add("b c");
+            list.Items.Add("d, e");
             var listCopy = (SerializableStringList)SerializationManager.ParseToType(typeof(SerializableStringList), SerializationManager.ObjectToString(list));
             Assert.Equal(list.Items, listCopy.Items);
+            var lists = (SerializableStringList[])SerializationManager.ParseToType(typeof(SerializableStringList[]), SerializationManager.ObjectToString(new[] { list, new SerializableStringList() }));
+            Assert.Equal(2, lists.Length);
+            Assert.Equal(list.Items, lists[0].Items);
+
+            var padButton = SerializationManager.ParseToType(typeof(KeyOrButton), SerializationManager.ObjectToString(new KeyOrButton(GamepadButton.A)));
+            Assert.Equal(new KeyOrButton(GamepadButton.A), padButton);
+            Assert.Equal(default(KeyOrButton), SerializationManager.ParseToType(typeof(KeyOrButton), SerializationManager.ObjectToString(default(KeyOrButton))));
 
             var doors = new DoorLinkageDataCollection();
             doors.doorLinks.Add(1, new DoorLinkageData(1, "Room2", 4));
