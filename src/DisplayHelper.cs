@@ -32,23 +32,18 @@ namespace TE
             SDL2_InitHelper.SDL2_InitIfNeeded();
 
             int display = 0;
-            if (Globals.RenderWindow != null)
+            if (Globals.RenderWindow != null && !useDisplay0)
             {
-                if (!useDisplay0)
-                {
-                    IntPtr windowPtr = (Globals.RenderWindow as SDL2_OpenGL_DisplayWindow).RawSDLWindowPointer;
-                    display = SDL.SDL_GetWindowDisplayIndex(windowPtr);
-                }
-
-                SDL.SDL_DisplayMode mode;
-                SDL.SDL_GetDesktopDisplayMode(display, out mode);
-
-                Log.Write("Detected desktop resolution - " + mode.w + " x " + mode.h);
-
-                return new Vector2i(mode.w, mode.h);
+                IntPtr windowPtr = (Globals.RenderWindow as SDL2_OpenGL_DisplayWindow).RawSDLWindowPointer;
+                display = SDL.SDL_GetWindowDisplayIndex(windowPtr);
             }
 
-            return default(Vector2i);
+            SDL.SDL_DisplayMode mode;
+            SDL.SDL_GetDesktopDisplayMode(display, out mode);
+
+            Log.Write("Detected desktop resolution - " + mode.w + " x " + mode.h);
+
+            return new Vector2i(mode.w, mode.h);
         }
 
         public static float GetRefreshRate()
