@@ -25,7 +25,7 @@ namespace TE.OpenGL
 
         //won't seep to make a difference while rendering
         [ThreadStatic]
-        private Boolean correction;
+        private Boolean correction = true;
 
         //charset
         private static String generalLatin = " !\"#$%&'()*+,-./0123456789:;<=>?@ABCDEFGHIJKLMNOPQRSTUVWXYZ[\\]^_`abcdefghijklmnopqrstuvwxyz{|}~¡¢£¥§©«°·»¿ÀÁÂÃÄÅÆÇÈÉÊËÌÍÎÏÑÒÓÔÕÖØÙÚÛÜßàáâãäåæçèéêëìíîïñòóôõö÷øùúûüÿ€ŠšŒœŸ–—‘’‚‛“”„";
