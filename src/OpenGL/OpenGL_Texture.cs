@@ -552,7 +552,7 @@ namespace TE.OpenGL
 			if (GraphicsManager.RenderingMode == RenderMode.Default)
 			{
 				GL_StateMachine.Texture2DEnabled = true;
-				GL_StateMachine.BindTexture(textureGLHandle);
+				GL_StateMachine.BindTexture(this);
 			}
 			else
 			{
