@@ -747,7 +747,11 @@ namespace TE.OpenGL
 			GL_StateMachine.Texture2DEnabled = true;
 			GL_StateMachine.BindTexture(textureGLHandle);
 
-			GL.CopyTexSubImage2D(TextureTarget.Texture2D, 0, 0, 0, (int)Globals.RenderWindow.ViewportOffset.X + (int)Globals.RenderWindow.ViewportSize.X, (int)Globals.RenderWindow.ViewportOffset.Y + (int)Globals.RenderWindow.ViewportSize.Y, -(int)Globals.RenderWindow.ViewportSize.X, -(int)Globals.RenderWindow.ViewportSize.Y);
+			// GL copies no negative extents: the viewport is read, turned half round (both axes mirrored) and uploaded.
+			int[] pixels = new int[(int)Globals.RenderWindow.ViewportSize.X * (int)Globals.RenderWindow.ViewportSize.Y];
+			GL.ReadPixels((int)Globals.RenderWindow.ViewportOffset.X, (int)Globals.RenderWindow.ViewportOffset.Y, (int)Globals.RenderWindow.ViewportSize.X, (int)Globals.RenderWindow.ViewportSize.Y, PixelFormat.Rgba, PixelType.UnsignedByte, pixels);
+			Array.Reverse(pixels);
+			GL.TexSubImage2D(TextureTarget.Texture2D, 0, 0, 0, (int)Globals.RenderWindow.ViewportSize.X, (int)Globals.RenderWindow.ViewportSize.Y, PixelFormat.Rgba, PixelType.UnsignedByte, pixels);
 		}
 
 		public ColorF GetColorAtTexPosition(int xpos, int ypos)
