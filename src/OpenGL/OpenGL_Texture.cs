@@ -789,7 +789,7 @@ namespace TE.OpenGL
 			IntPtr texmem = Marshal.AllocHGlobal(4);
 			GL.ReadPixels(offsetx, offsety, 1, 1, PixelFormat.Rgba, PixelType.UnsignedByte, texmem);
 			
-			ColorF result = new ColorF(Marshal.ReadByte(texmem, 3) * Matf.ColorbyteToFloatMultiplier, Marshal.ReadByte(texmem, 0) * Matf.ColorbyteToFloatMultiplier, Marshal.ReadByte(texmem, 1) * Matf.ColorbyteToFloatMultiplier, Marshal.ReadByte(texmem, 2) * Matf.ColorbyteToFloatMultiplier);
+			ColorF result = new ColorF(Marshal.ReadByte(texmem, 0) * Matf.ColorbyteToFloatMultiplier, Marshal.ReadByte(texmem, 1) * Matf.ColorbyteToFloatMultiplier, Marshal.ReadByte(texmem, 2) * Matf.ColorbyteToFloatMultiplier, Marshal.ReadByte(texmem, 3) * Matf.ColorbyteToFloatMultiplier);
 
 			Marshal.FreeHGlobal(texmem);
 

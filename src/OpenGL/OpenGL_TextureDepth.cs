@@ -236,10 +236,10 @@ namespace TE.OpenGL
             IntPtr data = Marshal.AllocHGlobal(4);
             GL.ReadPixels(x, y, 1, 1, PixelFormat.Rgba, PixelType.UnsignedByte, data);
             ColorF col = new ColorF(
-                Marshal.ReadByte(data, 3) * Matf.ColorbyteToFloatMultiplier,
                 Marshal.ReadByte(data, 0) * Matf.ColorbyteToFloatMultiplier,
                 Marshal.ReadByte(data, 1) * Matf.ColorbyteToFloatMultiplier,
-                Marshal.ReadByte(data, 2) * Matf.ColorbyteToFloatMultiplier);
+                Marshal.ReadByte(data, 2) * Matf.ColorbyteToFloatMultiplier,
+                Marshal.ReadByte(data, 3) * Matf.ColorbyteToFloatMultiplier);
             Marshal.FreeHGlobal(data);
             GL_StateMachine.Texture2DEnabled = false;
             GL.Disable(EnableCap.ScissorTest);
